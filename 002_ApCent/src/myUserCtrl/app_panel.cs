@@ -1,0 +1,2144 @@
+namespace ApCent.myUserCtrl
+{
+    using brataTec;
+    using brataTec.PInvoke;
+    using HTTP_LIB;
+    using Microsoft.Win32;
+    using System;
+    using System.CodeDom.Compiler;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using System.Windows.Markup;
+    using System.Windows.Media;
+    using System.Windows.Media.Imaging;
+    using System.Windows.Shapes;
+    using System.Windows.Threading;
+    using System.Xml;
+
+    public class APP_Panel : UserControl, IComponentConnector
+    {
+        private delegate void Delg_SetApBtnState(FUParam fp);
+
+        private delegate void Delg_UpdApBtn(int iBtn);
+
+        private const uint SWP_NOSIZE = 1;
+
+        private const uint SWP_NOMOVE = 2;
+
+        private readonly nint HWND_BOTTOM = new IntPtr(1);
+
+        private int gapp_page_count;
+
+        private int wset_page_count;
+
+        private int uninst_num = -1;
+
+        private int uninst_item;
+
+        private int pre_uninst_item;
+
+        private int count_of_service;
+
+        private bool bGApp_Tab_pressed;
+
+        private bool bWSet_Tab_pressed;
+
+        private bool bThird_Tab_pressed;
+
+        private bool bItemAdded;
+
+        private bool bUninstalling;
+
+        private bool bLoaded;
+
+        private bool bOnce = true;
+
+        private ApInfo unInstApInfo;
+
+        private HTTP_DL_LIB http_obj2;
+
+        private Task Task_procNotifyData;
+
+        private bool bDLSuc2 = true;
+
+        private bool bInitDLoad = true;
+
+        private string tempPicPath = "";
+
+        private string curAppPage = "";
+
+        private string apBtnName = "";
+
+        private string wsBtnName = "";
+
+        private string tpBtnName = "";
+
+        private string PrgfilesX86 = "";
+
+        private string fListXml_copy1 = "fListXml_copy1.xml";
+
+        private ContextMenu cm = new ContextMenu();
+
+        private AutoResetEvent dl_arEvent2 = new AutoResetEvent(initialState: false);
+
+        private List<WSetting> lstWSetData = new List<WSetting>();
+
+        private List<ThrPartData> lstThrPartData = new List<ThrPartData>();
+
+        private List<ThrPartData> lstThrPartData_Tmp = new List<ThrPartData>();
+
+        private DispatcherTimer t6 = new DispatcherTimer();
+
+        private DispatcherTimer t7 = new DispatcherTimer();
+
+        private DispatcherTimer t8 = new DispatcherTimer();
+
+        private Grid gapp_grid_1 = new Grid();
+
+        private Grid gapp_grid_2 = new Grid();
+
+        private Grid wset_grid1 = new Grid();
+
+        private Grid wset_grid2 = new Grid();
+
+        private Grid third_part_grid1 = new Grid();
+
+        private Grid third_part_grid2 = new Grid();
+
+        internal Grid App_panel_rootGrid;
+
+        internal Grid Tab_grid;
+
+        internal ucTabBtn GApp_Tab;
+
+        internal ucTabBtn WSet_Tab;
+
+        internal ucTabBtn Third_Tab;
+
+        internal Grid Third_grid;
+
+        internal ApCent.PageTransitions.PageTransition pageTransitionControl4;
+
+        internal Grid WSetting_grid;
+
+        internal Rectangle WSet_Rect;
+
+        internal ApCent.PageTransitions.PageTransition pageTransitionControl3;
+
+        internal ucSwitchPage WSet_switch;
+
+        internal Grid GApp_grid;
+
+        internal Rectangle GApp_Rect;
+
+        internal ApCent.PageTransitions.PageTransition pageTransitionControl2;
+
+        internal ucSwitchPage GApp_switch;
+
+        internal Grid InstMsgGrid;
+
+        internal TextBlock txblk_InstGAppMsg;
+
+        private bool _contentLoaded;
+
+        public APP_Panel()
+        {
+            InitializeComponent();
+            PrgfilesX86 = GetProgramFileX86Folder();
+            tempPicPath = App.tempFolder + "APC_Temp";
+            fListXml_copy1 = fListXml_copy1.Insert(0, App.tempFolder);
+            if (Directory.Exists(tempPicPath))
+            {
+                App.expFunc.EmptyFolder(tempPicPath);
+            }
+            else
+            {
+                try
+                {
+                    Directory.CreateDirectory(tempPicPath);
+                }
+                catch (Exception ex)
+                {
+                    App.CusMsgBox("[ex268]: Create temp folder APC_Temp fail, " + ex.Message, IconType.ERR, BtnType.BTN_OK);
+                    Application.Current.Shutdown(0);
+                }
+            }
+            try
+            {
+                http_obj2 = new HTTP_DL_LIB(DL_UI_Callback2, DL_UI_Completed_Callback2);
+                string text = http_obj2.Get_DL_Server_Addr();
+                App.eLog.wrLog("Download server is " + text);
+            }
+            catch (Exception ex2)
+            {
+                bInitDLoad = false;
+                App.eLog.wrLog("Create HTTP_DL_LIB instance fail, " + ex2.Message, bWrTime: true);
+            }
+            ReadRegData(Registry.LocalMachine, ref App.lstApInfo);
+            CopyPic_Task();
+            cm.AddHandler(MenuItem.ClickEvent, new RoutedEventHandler(MenuItem_Click));
+            MenuItem menuItem = new MenuItem();
+            string str32 = "Uninstall";
+            App.GetMultiLangStr(108, ref str32);
+            menuItem.Header = str32;
+            cm.Items.Add(menuItem);
+            gapp_page_count = (App.lstApInfo.Count - count_of_service) / 24;
+            if (App.lstApInfo.Count % 24 != 0)
+            {
+                gapp_page_count++;
+            }
+            GApp_switch.PageCount = gapp_page_count;
+            GApp_switch.CurPage = 0;
+            BuildGAppGrid(bInit: true);
+            pageTransitionControl2.ShowPage(gapp_grid_1);
+            t6.Tick += t6_handler;
+            t6.Interval = new TimeSpan(0, 0, 4);
+            t6.Start();
+            t7.Tick += t7_handler;
+            t7.Interval = new TimeSpan(0, 0, 4);
+            t8.Tick += t8_handler;
+            t8.Interval = new TimeSpan(4, 0, 0);
+            Task.Factory.StartNew(delegate
+            {
+                ReadWsXml();
+                base.Dispatcher.BeginInvoke(new Action(BuildWSetAppGrid));
+            });
+            Task.Factory.StartNew(delegate
+            {
+                base.Dispatcher.BeginInvoke(new Action(BuildThirPartAppGrid));
+            });
+            ConfigProcNDataTask();
+            Task_procNotifyData.Start();
+        }
+
+        public void ChangeLang()
+        {
+            foreach (WSetBtn item in wset_grid1.Children)
+            {
+                item.ChangeLanguage();
+            }
+            foreach (WSetBtn item2 in wset_grid2.Children)
+            {
+                item2.ChangeLanguage();
+            }
+        }
+
+        public void HideApBtn(int _apNum, bool _Hide)
+        {
+            if (t6.IsEnabled)
+            {
+                t6.Stop();
+            }
+            for (int i = 0; i < App.lstApInfo.Count; i++)
+            {
+                ApInfo value = App.lstApInfo[i];
+                if (value.ap_num == _apNum)
+                {
+                    value.bHide = _Hide;
+                    App.lstApInfo[i] = value;
+                    Delg_UpdApBtn method = delg_UpdApBtn;
+                    Dispatcher.Invoke(method, 1);
+                    break;
+                }
+            }
+            t6.Start();
+        }
+
+        private void App_panel_rootGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!bLoaded)
+            {
+                if (curAppPage == "" || curAppPage == "GApp_Tab")
+                {
+                    curAppPage = "GApp_Tab";
+                    GApp_Tab.bIsSelected = true;
+                }
+                else
+                {
+                    switch (curAppPage)
+                    {
+                        case "WSet_Tab":
+                            WSet_Tab.bIsSelected = true;
+                            break;
+                        case "Third_Tab":
+                            Third_Tab.bIsSelected = true;
+                            break;
+                    }
+                }
+                t7.Start();
+                t8.Start();
+                bLoaded = true;
+            }
+        }
+
+        private void ReadRegData(RegistryKey rootKey, ref List<ApInfo> lstAp)
+        {
+            RegistryKey registryKey = rootKey;
+            string name = null;
+            string text = null;
+            if (rootKey == Registry.LocalMachine)
+            {
+                name = "SOFTWARE\\norrano\\AppCenter\\ApInfo";
+            }
+            else
+            {
+                name = "Software\\Norrano";
+            }
+            try
+            {
+                registryKey = rootKey.OpenSubKey(name);
+                string[] subKeyNames = registryKey.GetSubKeyNames();
+                registryKey.Close();
+                if (subKeyNames.Length < 1)
+                {
+                    string str29 = "No NORRANO Utility has been installed.";
+                    App.GetMultiLangStr(101, ref str29);
+                    return;
+                }
+                else
+                {
+                    string[] array = subKeyNames;
+                    foreach (string text2 in array)
+                    {
+                        string empty = string.Empty;
+                        string value = null;
+                        int ap_num = 0;
+                        int num = 0;
+                        bool flag = false;
+                        if (text2.ToLower() == "appcenter")
+                        {
+                            continue;
+                        }
+                        empty = name + "\\" + text2;
+                        ApInfo item = default(ApInfo);
+                        try
+                        {
+                            registryKey = rootKey.OpenSubKey(empty);
+                            if (registryKey == null)
+                            {
+                                continue;
+                            }
+                            if ((int)registryKey.GetValue("Spec", 0) != 2)
+                            {
+                                continue;
+                            }
+                            num = (int)registryKey.GetValue("Special", 0);
+                            int num2 = (int)registryKey.GetValue("MinorVer", 0);
+                            if (num == 0)
+                            {
+                                if (num2 != 1)
+                                {
+                                    continue;
+                                }
+                                item.bIsService = false;
+                            }
+                            else
+                            {
+                                item.bIsService = true;
+                                count_of_service++;
+                            }
+                            item.ap_num = (int)registryKey.GetValue("ApNum", 99);
+                            item.ap_name = (string)registryKey.GetValue("Name", "");
+                            item.exe_path = (string)registryKey.GetValue("Path", "");
+                            item.uninstall = (string)registryKey.GetValue("Uninstall", "");
+                            if (item.exe_path != null)
+                            {
+                                ap_num = item.exe_path.LastIndexOf('\\');
+                                if (ap_num != -1)
+                                {
+                                    value = item.exe_path.Substring(0, ap_num + 1);
+                                }
+                            }
+                            string str30 = "Unknown";
+                            App.GetMultiLangStr(78, ref str30);
+                            item.version = (string)registryKey.GetValue("Version", str30);
+                            item.folder = text2;
+                            text = (string)registryKey.GetValue("BtnNor2");
+                            if (text != null)
+                            {
+                                if (File.Exists(text))
+                                {
+                                    item.btnNor = text;
+                                    item.tmp_btnNor = GetTmpPicPath(item.btnNor);
+                                }
+                                else
+                                {
+                                    item.btnNor = null;
+                                }
+                            }
+                            else
+                            {
+                                item.btnNor = null;
+                            }
+                            item.resideAp = (string)registryKey.GetValue("ResideAp");
+                            if (item.resideAp != null)
+                            {
+                                if (!File.Exists(value + item.resideAp))
+                                {
+                                    item.resideAp = null;
+                                    item.bIsReside = false;
+                                }
+                                else
+                                {
+                                    item.bIsReside = true;
+                                }
+                            }
+                            else
+                            {
+                                item.bIsReside = false;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            if (bOnce)
+                            {
+                                App.eLog.wrLog("[ex002]: Read Registry key thrown exception, " + text2 + " will be ignore");
+                            }
+                            continue;
+                        }
+                        finally
+                        {
+                            if (registryKey != null)
+                            {
+                                registryKey.Close();
+                                registryKey = null;
+                            }
+                        }
+                        if (item.ap_name == null)
+                        {
+                            if (bOnce)
+                            {
+                                App.eLog.wrLog("Miss \"Name\" value, " + text2 + " will be ignore.");
+                            }
+                            continue;
+                        }
+                        if (item.exe_path == null)
+                        {
+                            if (bOnce)
+                            {
+                                App.eLog.wrLog("Miss \"Path\" value, " + text2 + " will be ignore.");
+                            }
+                            continue;
+                        }
+                        if (!File.Exists(item.exe_path))
+                        {
+                            if (bOnce)
+                            {
+                                App.eLog.wrLog("Exe file is not exist, " + text2 + " will be ignore.");
+                            }
+                            continue;
+                        }
+                        if (item.version == null)
+                        {
+                            if (bOnce)
+                            {
+                                App.eLog.wrLog("Miss \"Version\" value, " + text2 + " will be ignore.");
+                            }
+                            continue;
+                        }
+                        if (item.uninstall == null && bOnce)
+                        {
+                            App.eLog.wrLog("Miss \"Uninstall\" value, " + text2 + " will be ignore.");
+                        }
+                        if (num == 0 && item.btnNor == null)
+                        {
+                            if (bOnce)
+                            {
+                                App.eLog.wrLog("Miss \"BtnNor\" value, " + text2 + " will be ignore.");
+                            }
+                            continue;
+                        }
+                        foreach (ApInfo item2 in lstAp)
+                        {
+                            if (item2.ap_name == item.ap_name)
+                            {
+                                flag = true;
+                                break;
+                            }
+                        }
+                        if (!flag)
+                        {
+                            item.bHide = false;
+                            lstAp.Add(item);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (bOnce)
+                {
+                    App.eLog.wrLog("[ex001]: Open HKLM\\Software\\NORRANO throw exception, " + ex.Message);
+                }
+            }
+            finally
+            {
+                if (registryKey != null)
+                {
+                    registryKey.Close();
+                    registryKey = null;
+                }
+            }
+            if (bOnce)
+            {
+                bOnce = false;
+            }
+        }
+
+        private void SetLedToAutoMode()
+        {
+            RegistryKey registryKey = Registry.LocalMachine;
+            string name = "Software\\Norrano\\AppCenter\\ApInfo\\AmbientLED";
+            foreach (ApInfo lstApInfo in App.lstApInfo)
+            {
+                if (!(lstApInfo.ap_name.ToLower() == "ambient led"))
+                {
+                    continue;
+                }
+                try
+                {
+                    registryKey = registryKey.OpenSubKey(name);
+                    if (registryKey != null && (int)registryKey.GetValue("LedColorMode", 0) == 2)
+                    {
+                        string text = (string)registryKey.GetValue("Path", "");
+                        if (text != "" || text != null)
+                        {
+                            int num = text.LastIndexOf('\\');
+                            if (num != -1)
+                            {
+                                text = text.Substring(0, num + 1);
+                                text += "AmbLED.exe";
+                                App.LaunchApp(text, "/sa");
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    App.eLog.wrLog("[ex594]: " + ex.Message);
+                }
+                finally
+                {
+                    registryKey?.Close();
+                }
+                break;
+            }
+        }
+
+        private void BuildGAppGrid(bool bInit)
+        {
+            int i = 0;
+            if (bInit)
+            {
+                InitGrid(ref gapp_grid_1);
+                InitGrid(ref gapp_grid_2);
+            }
+            if (App.lstApInfo.Count > 0)
+            {
+                i = AddBtnToPanel(0, ref gapp_grid_1);
+                if (gapp_page_count > 1)
+                {
+                    i = AddBtnToPanel(i, ref gapp_grid_2);
+                }
+            }
+        }
+
+        private void BuildWSetAppGrid()
+        {
+            int i = 0;
+            if (lstWSetData.Count == 0)
+            {
+                return;
+            }
+            wset_page_count = lstWSetData.Count / 24;
+            if (lstWSetData.Count % 24 != 0)
+            {
+                wset_page_count++;
+            }
+            WSet_switch.PageCount = wset_page_count;
+            WSet_switch.CurPage = 0;
+            InitGrid(ref wset_grid1);
+            InitGrid(ref wset_grid2);
+            i = AddWSetBtnToPanel(0, ref wset_grid1);
+            if (wset_page_count > 1)
+            {
+                i = AddWSetBtnToPanel(i, ref wset_grid2);
+            }
+            pageTransitionControl3.ShowPage(wset_grid1);
+        }
+
+        private void BuildThirPartAppGrid()
+        {
+            GetInstalledThirdPartyApp(bRe_Enum: false);
+            AddThridPartyToGrid(bInit: true);
+            pageTransitionControl4.ShowPage(third_part_grid1);
+        }
+
+        private string GetProgramFileX86Folder()
+        {
+            if (8 == IntPtr.Size || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")))
+            {
+                return Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+            }
+            return Environment.GetEnvironmentVariable("ProgramFiles");
+        }
+
+        private void GetInstalledThirdPartyApp(bool bRe_Enum)
+        {
+            if (!bRe_Enum)
+            {
+                Get_GoogleChrome(ref lstThrPartData);
+                Get_GoogleDrive(ref lstThrPartData);
+                Get_Intel_XTU(ref lstThrPartData);
+                Get_NIS(ref lstThrPartData);
+                return;
+            }
+            if (lstThrPartData_Tmp.Count != 0)
+            {
+                lstThrPartData_Tmp.Clear();
+            }
+            Get_GoogleChrome(ref lstThrPartData_Tmp);
+            Get_GoogleDrive(ref lstThrPartData_Tmp);
+            Get_Intel_XTU(ref lstThrPartData_Tmp);
+            Get_NIS(ref lstThrPartData_Tmp);
+        }
+
+        private void Get_NIS(ref List<ThrPartData> listObj)
+        {
+            string text = "";
+            string text2 = "";
+            string cmd = "";
+            bool flag = false;
+            if (GVar.bIsX64)
+            {
+                text = "\\Norton Security\\Engine64";
+            }
+            else
+            {
+                text = "\\Norton Security\\Engine";
+            }
+            text = text.Insert(0, PrgfilesX86);
+            try
+            {
+                foreach (string item in from dir in Directory.EnumerateDirectories(text)
+                                        select dir)
+                {
+                    text2 = item + "\\uiStub.exe";
+                    if (File.Exists(text2))
+                    {
+                        flag = true;
+                        cmd = text2;
+                        break;
+                    }
+                }
+                if (flag)
+                {
+                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/nis.png"));
+                    ThrPartData item2 = default(ThrPartData);
+                    item2.bOpenFolder = false;
+                    item2.Name = "Norton Security";
+                    item2.imgSrc = imgSrc;
+                    item2.Cmd = cmd;
+                    listObj.Add(item2);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Get_GoogleChrome(ref List<ThrPartData> listObj)
+        {
+            string text = "\\Google\\Chrome";
+            text = text.Insert(0, PrgfilesX86);
+            if (Directory.Exists(text))
+            {
+                text += "\\Application\\chrome.exe";
+                if (File.Exists(text))
+                {
+                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/gchrome.png"));
+                    ThrPartData item = default(ThrPartData);
+                    item.bOpenFolder = false;
+                    item.Name = "Google Chrome";
+                    item.imgSrc = imgSrc;
+                    item.Cmd = text;
+                    listObj.Add(item);
+                }
+            }
+        }
+
+        private void Get_GoogleDrive(ref List<ThrPartData> listObj)
+        {
+            string text = "\\Google\\Drive";
+            text = text.Insert(0, PrgfilesX86);
+            if (Directory.Exists(text))
+            {
+                text += "\\googledrivesync.exe";
+                if (File.Exists(text))
+                {
+                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/gdrive.png"));
+                    ThrPartData item = default(ThrPartData);
+                    item.bOpenFolder = true;
+                    item.Name = "Google Drive";
+                    item.imgSrc = imgSrc;
+                    item.Cmd = text;
+                    listObj.Add(item);
+                }
+            }
+        }
+
+        private void Get_Intel_XTU(ref List<ThrPartData> listObj)
+        {
+            string text = "\\Intel\\Intel(R) Extreme Tuning Utility\\Client\\XtuUiLauncher.exe";
+            text = text.Insert(0, PrgfilesX86);
+            if (File.Exists(text))
+            {
+                ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/xtu.png"));
+                ThrPartData item = default(ThrPartData);
+                item.bOpenFolder = false;
+                item.Name = "Intel(R) Extreme Tuning Utility";
+                item.imgSrc = imgSrc;
+                item.Cmd = text;
+                listObj.Add(item);
+            }
+        }
+
+        private void Get_XSplit(ref List<ThrPartData> listObj)
+        {
+            string text = "\\SplitmediaLabs\\XSplit Broadcaster\\XSplit.Core.exe";
+            text = text.Insert(0, PrgfilesX86);
+            if (File.Exists(text))
+            {
+                ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/xsplit.png"));
+                ThrPartData item = default(ThrPartData);
+                item.bOpenFolder = false;
+                item.Name = "XSplit";
+                item.imgSrc = imgSrc;
+                item.Cmd = text;
+                listObj.Add(item);
+            }
+        }
+
+        private void AddThridPartyToGrid(bool bInit)
+        {
+            if (lstThrPartData.Count != 0)
+            {
+                if (bInit)
+                {
+                    InitGrid(ref third_part_grid1);
+                }
+                AddThrPartBtnToPanel(0, ref third_part_grid1);
+            }
+        }
+
+        private int AddThrPartBtnToPanel(int tpidx, ref Grid _grid)
+        {
+            if (_grid.Children.Count != 0)
+            {
+                _grid.Children.Clear();
+            }
+            for (int i = 0; i < 4; i++)
+            {
+                for (int j = 0; j < 6; j++)
+                {
+                    if (tpidx >= lstThrPartData.Count)
+                    {
+                        return tpidx;
+                    }
+                    ThrPartData thrPartData = lstThrPartData[tpidx];
+                    ThirPartBtn thirPartBtn = new ThirPartBtn(thrPartData.bOpenFolder, thrPartData.Name, thrPartData.Cmd, thrPartData.imgSrc);
+                    thirPartBtn.MouseEnter += tpbtn_MouseEnter;
+                    thirPartBtn.MouseLeave += tpbtn_MouseLeave;
+                    thirPartBtn.MouseLeftButtonDown += tpbtn_MouseLButtonDown;
+                    thirPartBtn.MouseLeftButtonUp += tpbtn_MouseLButtonUp;
+                    Grid.SetRow(thirPartBtn, i);
+                    Grid.SetColumn(thirPartBtn, j);
+                    _grid.Children.Add(thirPartBtn);
+                    tpidx++;
+                }
+            }
+            return tpidx;
+        }
+
+        private void ReadWsXml()
+        {
+            string fileName = App.CurrentPath + "ws.xml";
+            XmlDocument xmlDocument = new XmlDocument();
+            try
+            {
+                xmlDocument.Load(fileName);
+                foreach (XmlElement childNode in xmlDocument.SelectSingleNode("wsetting").ChildNodes)
+                {
+                    string attribute = childNode.GetAttribute("name");
+                    if ((GVar.OsType == OSTYPE.WIN10 || GVar.OsType == OSTYPE.WIN11) && (attribute.ToLower() == "notification area icons" || attribute.ToLower() == "action center"))
+                    {
+                        continue;
+                    }
+                    string attribute2 = childNode.GetAttribute("langid");
+                    string attribute3 = childNode.GetAttribute("png");
+                    string attribute4 = childNode.GetAttribute("cmd");
+                    string text = childNode.GetAttribute("userundll");
+                    WSetting item = new WSetting(attribute, attribute2, attribute3, attribute4, text);
+                    lstWSetData.Add(item);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.eLog.wrLog("[ex281]: Read ws.xml fail, " + ex.Message);
+            }
+        }
+
+        private void CopyPic_Task()
+        {
+            for (int i = 0; i < App.lstApInfo.Count; i++)
+            {
+                ApInfo value = App.lstApInfo[i];
+                string text = null;
+                string text2 = "";
+                string text3 = tempPicPath + "\\";
+                int num = -1;
+                int num2 = -1;
+                if (!string.IsNullOrEmpty(value.btnNor))
+                {
+                    text = value.btnNor.ToLower();
+                    num = text.IndexOf("norrano");
+                    if (num != -1)
+                    {
+                        num += 9;
+                        num2 = text.IndexOf('\\', num);
+                        if (num2 != -1)
+                        {
+                            string text4 = text.Substring(num, num2 - num);
+                            if (text.IndexOf('\\', num2 + 1) != -1)
+                            {
+                                text2 = text.Substring(0, num2 + 6);
+                                text3 = text3 + text4 + "\\skin2";
+                                try
+                                {
+                                    App.expFunc.DirectoryCopy(text2, text3, bRecursive: true);
+                                }
+                                catch (Exception ex)
+                                {
+                                    App.eLog.wrLog("[ex227]: Copy picture fail, " + ex.Message);
+                                    Environment.Exit(1);
+                                }
+                                string tmp_btnNor = tempPicPath + text.Substring(num - 1);
+                                value.tmp_btnNor = tmp_btnNor;
+                                App.lstApInfo[i] = value;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private void ConfigProcNDataTask()
+        {
+            Task_procNotifyData = new Task(delegate
+            {
+                for (int num = 5; !App.bGetData && num > 0; num--)
+                {
+                    Thread.Sleep(1000);
+                }
+                SortingNotifyData();
+            });
+            Task_procNotifyData.ContinueWith(delegate
+            {
+                base.Dispatcher.Invoke(new Action(ApplyLv2ToUI));
+                t6.Stop();
+                ApplyLv1ToUI();
+                t6.Start();
+            });
+        }
+
+        private bool ChkProcessIsRunning(string _path, string name)
+        {
+            bool result = false;
+            Process[] processesByName = Process.GetProcessesByName(name);
+            string text = _path + name;
+            Process[] array = processesByName;
+            foreach (Process process in array)
+            {
+                string text2 = process.MainModule.FileName.ToLower();
+                string value = text.ToLower();
+                if (text2 == value)
+                {
+                    result = true;
+                    break;
+                }
+            }
+            return result;
+        }
+
+        private void ApplyLv1ToUI()
+        {
+            List<UAPInfo> list = new List<UAPInfo>();
+            int num = 0;
+            if (!App.CheckInternetConnection())
+            {
+                return;
+            }
+            App.eLog.wrLog("[msg_278]: Waiting for fListXml.xml token");
+            while (App.bfListXml_InUse)
+            {
+                Thread.Sleep(1000);
+            }
+            App.bfListXml_InUse = true;
+            if (File.Exists(App.XmlApList))
+            {
+                try
+                {
+                    File.Delete(App.XmlApList);
+                }
+                catch (Exception ex)
+                {
+                    App.eLog.wrLog("[ex683]: Delete fList.xml fail, " + ex.Message);
+                }
+            }
+            if (!bInitDLoad)
+            {
+                App.bfListXml_InUse = false;
+                return;
+            }
+            http_obj2.DL_File("", "fList.xml", App.tempFolder);
+            dl_arEvent2.WaitOne();
+            if (!File.Exists(App.XmlApList))
+            {
+                App.eLog.wrLog("Miss fList.xml, skip force update");
+                App.bfListXml_InUse = false;
+                return;
+            }
+            try
+            {
+                File.Copy(App.XmlApList, fListXml_copy1, overwrite: true);
+                App.bfListXml_InUse = false;
+                App.eLog.wrLog("[msg_279]: Release fListXml.xml token");
+                XmlDocument xmlDocument = new XmlDocument();
+                xmlDocument.Load(fListXml_copy1);
+                foreach (XmlNode item in xmlDocument.SelectNodes("xml_data/folder_list/folder"))
+                {
+                    string value = item.Attributes["name"].Value;
+                    int num2 = App.StrToInt(item.Attributes["ap_num"].Value);
+                    if (num2 != -1)
+                    {
+                        foreach (int item2 in App.lstLv1App)
+                        {
+                            if (item2 == num2)
+                            {
+                                num++;
+                                UAPInfo uAPInfo = new UAPInfo(num2, value, "", 0L);
+                                list.Add(uAPInfo);
+                            }
+                        }
+                    }
+                    if (num == App.lstLv1App.Count)
+                    {
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex2)
+            {
+                App.eLog.wrLog("[ex421]: Read fList.xml date fail,  " + ex2.Message);
+            }
+            for (int i = 0; i < list.Count; i++)
+            {
+                UAPInfo value2 = list[i];
+                try
+                {
+                    string text = App.tempFolder + value2.Folder + "\\";
+                    string text2 = "";
+                    string path = text;
+                    http_obj2.DL_File(value2.Folder, "ver2.ini", text);
+                    dl_arEvent2.WaitOne();
+                    if (!ReadIni(App.tempFolder, value2.Folder, ref value2.Build, ref value2.fSize))
+                    {
+                        continue;
+                    }
+                    text2 = App.InsertBuildStr(value2.Build);
+                    path += text2;
+                    if (ChkProcessIsRunning(text, text2))
+                    {
+                        continue;
+                    }
+                    http_obj2.DL_File(value2.Folder, text2, text);
+                    dl_arEvent2.WaitOne();
+                    if (!File.Exists(path))
+                    {
+                        continue;
+                    }
+                    if (new FileInfo(path).Length != value2.fSize)
+                    {
+                        continue;
+                    }
+                    FUParam fp = new FUParam(bDN: true, value2.uApNum, "Update now.");
+                    SetApBtnState(fp);
+                    if (App.LaunchApp(path, "", true) != 0)
+                    {
+                        App.eLog.wrLog("[msg211]: Launch UpdPack.exe for " + value2.Folder + " fail.");
+                    }
+                    fp = new FUParam(bDN: false, value2.uApNum, value2.Build);
+                    SetApBtnState(fp);
+                }
+                catch (Exception ex3)
+                {
+                    App.eLog.wrLog("[ex259]: Force update task fail,  " + ex3.Message);
+                }
+            }
+        }
+
+        private void ApplyLv2ToUI()
+        {
+            foreach (int item in App.lstLv2App)
+            {
+                bool flag = false;
+                for (int i = 0; i < gapp_grid_1.Children.Count; i++)
+                {
+                    AppBtn appBtn = (AppBtn)gapp_grid_1.Children[i];
+                    if (appBtn.ApNum == item)
+                    {
+                        appBtn.ToolTipText = "APP need to update for use.";
+                        appBtn.bDisable = true;
+                        gapp_grid_1.Children[i] = appBtn;
+                        flag = true;
+                        break;
+                    }
+                }
+                if (flag || gapp_page_count <= 1)
+                {
+                    continue;
+                }
+                for (int j = 0; j < gapp_grid_2.Children.Count; j++)
+                {
+                    AppBtn appBtn2 = (AppBtn)gapp_grid_2.Children[j];
+                    if (appBtn2.ApNum == item)
+                    {
+                        appBtn2.ToolTipText = "APP need to update for use.";
+                        appBtn2.bDisable = true;
+                        gapp_grid_2.Children[j] = appBtn2;
+                        flag = true;
+                        break;
+                    }
+                }
+            }
+        }
+
+        private void GetNotifyData2()
+        {
+            if (!File.Exists(App.specialXml))
+            {
+                return;
+            }
+            XmlDocument xmlDocument = new XmlDocument();
+            try
+            {
+                if (App.lstNotifyData.Count != 0)
+                {
+                    App.lstNotifyData.Clear();
+                }
+                xmlDocument.Load(App.specialXml);
+                XmlNodeList xmlNodeList = xmlDocument.SelectNodes("contents/cases/items");
+                foreach (XmlNode item in xmlNodeList)
+                {
+                    string value = item.Attributes["level"].Value;
+                    string value2 = item.Attributes["ap_num"].Value;
+                    string value3 = item.Attributes["ap_name"].Value;
+                    List<string> modelList = item.Attributes["model"].Value.Split(',').ToList();
+                    string value4 = item.Attributes["ver_start"].Value;
+                    string value5 = item.Attributes["ver_end"].Value;
+                    string value6 = item.Attributes["msg_idx"].Value;
+                    int num = App.StrToInt(value);
+                    int num2 = App.StrToInt(value2);
+                    if (num != -1 && num2 != -1)
+                    {
+                        App.lstNotifyData.Add(new NotifyData(num, num2, value3, modelList, value4, value5, value6));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                App.eLog.wrLog("[ex347]: Read IXTELIOSpecial.xml fail, " + ex.Message);
+            }
+        }
+
+        private void SetApBtnState(FUParam p)
+        {
+            if (base.Dispatcher.CheckAccess())
+            {
+                SetBtnState(p);
+                return;
+            }
+            Delg_SetApBtnState method = SetBtnState;
+            Dispatcher.Invoke(method, p);
+        }
+
+        private void SetBtnState(FUParam p)
+        {
+            bool flag = false;
+            for (int i = 0; i < gapp_grid_1.Children.Count; i++)
+            {
+                AppBtn appBtn = (AppBtn)gapp_grid_1.Children[i];
+                if (appBtn.ApNum == p.iApNum)
+                {
+                    appBtn.ToolTipText = p.sTip;
+                    appBtn.bDisable = p.bDisBtn;
+                    gapp_grid_1.Children[i] = appBtn;
+                    flag = true;
+                    break;
+                }
+            }
+            if (flag || gapp_page_count <= 1)
+            {
+                return;
+            }
+            for (int j = 0; j < gapp_grid_2.Children.Count; j++)
+            {
+                AppBtn appBtn2 = (AppBtn)gapp_grid_2.Children[j];
+                if (appBtn2.ApNum == p.iApNum)
+                {
+                    appBtn2.ToolTipText = p.sTip;
+                    appBtn2.bDisable = p.bDisBtn;
+                    gapp_grid_2.Children[j] = appBtn2;
+                    break;
+                }
+            }
+        }
+
+        private bool InModelList(NotifyData nfData, string model_name)
+        {
+            bool result = false;
+            if (nfData.ModelList.Count == 1 && nfData.ModelList[0] == "")
+            {
+                result = true;
+            }
+            else
+            {
+                foreach (string model in nfData.ModelList)
+                {
+                    if (model.ToLower() == model_name.ToLower())
+                    {
+                        result = true;
+                        break;
+                    }
+                }
+            }
+            return result;
+        }
+
+        private void SortingNotifyData()
+        {
+            List<ApInfo> list = App.lstApInfo.ToList();
+            App.lstLv1App.Clear();
+            App.lstLv2App.Clear();
+            if (App.lstNotifyData.Count == 0)
+            {
+                App.eLog.wrLog("App.lstNotifyData.Count == 0");
+                return;
+            }
+            foreach (NotifyData lstNotifyDatum in App.lstNotifyData)
+            {
+                foreach (ApInfo item in list)
+                {
+                    if (lstNotifyDatum.Ap_Num != item.ap_num || !InModelList(lstNotifyDatum, App.modelName) || !CheckBuildDate(item.version, lstNotifyDatum.ver_start, lstNotifyDatum.ver_end))
+                    {
+                        continue;
+                    }
+                    switch (lstNotifyDatum.level)
+                    {
+                        case 1:
+                            App.eLog.wrLog($"[msg_541]: lstLv1App.Add(), Name: {item.ap_name}, ver: {item.version}, ver_end: {lstNotifyDatum.ver_end}");
+                            App.lstLv1App.Add(lstNotifyDatum.Ap_Num);
+                            break;
+                        case 2:
+                            App.lstLv2App.Add(lstNotifyDatum.Ap_Num);
+                            break;
+                    }
+                }
+            }
+        }
+
+        private void DL_UI_Completed_Callback2(HTTP_DL_LIB.DL_Status_str Dl_status)
+        {
+            if (Dl_status.DL_Status == 1)
+            {
+                bDLSuc2 = true;
+            }
+            else
+            {
+                bDLSuc2 = false;
+            }
+            dl_arEvent2.Set();
+        }
+
+        private void DL_UI_Callback2(HTTP_DL_LIB.DL_Status_str Dl_status)
+        {
+        }
+
+        private string GetApVersion(string Name)
+        {
+            string result = "BXX.XXXX.X";
+            RegistryKey registryKey = Registry.LocalMachine;
+            string name = null;
+            name = "SOFTWARE\\Norrano\\AppCenter\\ApInfo\\" + Name;
+            try
+            {
+                registryKey = Registry.LocalMachine.OpenSubKey(name);
+                if (registryKey != null)
+                {
+                    result = (string)registryKey.GetValue("Version", "BXX.XXXX.X");
+                }
+            }
+            catch (Exception ex)
+            {
+                App.eLog.wrLog("[ex541]: Get APP Version fail,  " + ex.Message);
+            }
+            finally
+            {
+                if (registryKey != null)
+                {
+                    registryKey.Close();
+                    registryKey = null;
+                }
+            }
+            return result;
+        }
+
+        private bool CheckBuildDate(string installedVer, string verStart, string verEnd)
+        {
+            bool result = false;
+            BuildDate default2 = default(BuildDate);
+            BuildDate default3 = default(BuildDate);
+            BuildDate default4 = default(BuildDate);
+            bool flag = false;
+            bool flag2 = false;
+            int num = 0;
+            if (InvaildString(installedVer))
+            {
+                return false;
+            }
+            if (InvaildString(verEnd))
+            {
+                return false;
+            }
+            default2.BDate = GetBuildDate(installedVer, ref default2.Minor);
+            if (default2.BDate.Equals(DateTime.MinValue))
+            {
+                return false;
+            }
+            if (verStart != null && verStart != "")
+            {
+                default3.BDate = GetBuildDate(verStart, ref default3.Minor);
+                if (default3.BDate.Equals(DateTime.MinValue))
+                {
+                    return false;
+                }
+                num = DateTime.Compare(default2.BDate, default3.BDate);
+                if (num > 0)
+                {
+                    flag = true;
+                }
+                else if (num == 0 && default2.Minor > default3.Minor)
+                {
+                    flag = true;
+                }
+            }
+            else
+            {
+                flag = true;
+            }
+            default4.BDate = GetBuildDate(verEnd, ref default4.Minor);
+            if (default4.BDate.Equals(DateTime.MinValue))
+            {
+                return false;
+            }
+            num = DateTime.Compare(default2.BDate, default4.BDate);
+            if (num < 0)
+            {
+                flag2 = true;
+            }
+            else if (num == 0 && default2.Minor < default4.Minor)
+            {
+                flag2 = true;
+            }
+            if (flag && flag2)
+            {
+                result = true;
+            }
+            return result;
+        }
+
+        private bool InvaildString(string str)
+        {
+            if (string.IsNullOrEmpty(str) || string.IsNullOrWhiteSpace(str))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        private DateTime GetBuildDate(string strDate, ref int minor)
+        {
+            string s;
+            int num = 0;
+            int num2 = 0;
+            int num3 = 0;
+            DateTime result = default(DateTime);
+            try
+            {
+                s = strDate.Substring(1, 2);
+                num = int.Parse(s);
+                num += 2000;
+                s = strDate.Substring(4, 2);
+                num2 = int.Parse(s);
+                s = strDate.Substring(6, 2);
+                num3 = int.Parse(s);
+                s = strDate.Substring(9);
+                minor = int.Parse(s);
+                result = new DateTime(num, num2, num3);
+            }
+            catch (Exception ex)
+            {
+                result = DateTime.MinValue;
+                App.eLog.wrLog("[ex235]: " + ex.Message);
+            }
+            return result;
+        }
+
+        private bool ReadIni(string path, string folder, ref string build, ref long f_size)
+        {
+            bool result = true;
+            int nSize = 256;
+            string lpFileName = path + folder + "\\ver2.ini";
+            StringBuilder stringBuilder = new StringBuilder(nSize);
+            WinAPI.GetPrivateProfileString("Info", "Ver", "unknown", stringBuilder, nSize, lpFileName);
+            build = stringBuilder.ToString();
+            if (build == "unknown")
+            {
+                return false;
+            }
+            WinAPI.GetPrivateProfileString("Info", "Size", "0", stringBuilder, nSize, lpFileName);
+            if (!long.TryParse(stringBuilder.ToString(), out f_size))
+            {
+                return false;
+            }
+            return result;
+        }
+
+        private int AddBtnToPanel(int apidx, ref Grid _grid)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                int j = 0;
+                while (j < 6)
+                {
+                    if (apidx > App.lstApInfo.Count - 1)
+                    {
+                        break;
+                    }
+                    ApInfo apInfo = App.lstApInfo[apidx];
+                    if (string.IsNullOrEmpty(apInfo.btnNor) || apInfo.bHide)
+                    {
+                        apidx++;
+                        continue;
+                    }
+                    AppBtn appBtn = new AppBtn(apidx, apInfo.ap_name, apInfo.ap_num, apInfo.version, apInfo.exe_path, apInfo.tmp_btnNor, apInfo.tmp_btnOn, apInfo.resideAp);
+                    appBtn.HorizontalAlignment = HorizontalAlignment.Center;
+                    appBtn.MouseEnter += apbtn_MouseEnter;
+                    appBtn.MouseLeave += apbtn_MouseLeave;
+                    appBtn.MouseLeftButtonDown += apbtn_MouseLButtonDown;
+                    appBtn.MouseLeftButtonUp += apbtn_MouseLButtonUp;
+                    appBtn.ToolTipText = apInfo.ap_name + " " + apInfo.version;
+                    if (apInfo.uninstall != null && appBtn.ContextMenu == null)
+                    {
+                        appBtn.ContextMenu = cm;
+                    }
+                    Grid.SetRow(appBtn, i);
+                    Grid.SetColumn(appBtn, j);
+                    _grid.Children.Add(appBtn);
+                    apidx++;
+                    j++;
+                }
+            }
+            return apidx;
+        }
+
+        private int AddWSetBtnToPanel(int wsidx, ref Grid _grid)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                for (int j = 0; j < 6; j++)
+                {
+                    if (wsidx >= lstWSetData.Count)
+                    {
+                        return wsidx;
+                    }
+                    WSetting wSetting = lstWSetData[wsidx];
+                    WSetBtn wSetBtn = new WSetBtn(wSetting.Name, wSetting.Langid, wSetting.Png, wSetting.Cmd, wSetting.Use_rundll);
+                    wSetBtn.MouseEnter += wsbtn_MouseEnter;
+                    wSetBtn.MouseLeave += wsbtn_MouseLeave;
+                    wSetBtn.MouseLeftButtonDown += wsbtn_MouseLButtonDown;
+                    wSetBtn.MouseLeftButtonUp += wsbtn_MouseLButtonUp;
+                    Grid.SetRow(wSetBtn, i);
+                    Grid.SetColumn(wSetBtn, j);
+                    _grid.Children.Add(wSetBtn);
+                    wsidx++;
+                }
+            }
+            return wsidx;
+        }
+
+        private void InitGrid(ref Grid _grid)
+        {
+            _grid.ShowGridLines = false;
+            ColumnDefinition item = new ColumnDefinition();
+            ColumnDefinition item2 = new ColumnDefinition();
+            ColumnDefinition item3 = new ColumnDefinition();
+            ColumnDefinition item4 = new ColumnDefinition();
+            ColumnDefinition item5 = new ColumnDefinition();
+            ColumnDefinition item6 = new ColumnDefinition();
+            _grid.ColumnDefinitions.Add(item);
+            _grid.ColumnDefinitions.Add(item2);
+            _grid.ColumnDefinitions.Add(item3);
+            _grid.ColumnDefinitions.Add(item4);
+            _grid.ColumnDefinitions.Add(item5);
+            _grid.ColumnDefinitions.Add(item6);
+            RowDefinition item7 = new RowDefinition();
+            RowDefinition item8 = new RowDefinition();
+            RowDefinition item9 = new RowDefinition();
+            RowDefinition item10 = new RowDefinition();
+            _grid.RowDefinitions.Add(item7);
+            _grid.RowDefinitions.Add(item8);
+            _grid.RowDefinitions.Add(item9);
+            _grid.RowDefinitions.Add(item10);
+            _grid.Margin = new Thickness(55.0, 22.0, 55.0, 40.0);
+        }
+
+        private string SelectBtnColor(int scolor, string path)
+        {
+            int num = -1;
+            string empty = "";
+            path = path.ToLower();
+            num = path.IndexOf("color");
+            if (num == -1)
+            {
+                return null;
+            }
+            empty = path.Substring(num, 6);
+            if (path.Substring(num + 6, 1) != scolor.ToString())
+            {
+                path = path.Replace(empty, "color" + scolor);
+            }
+            return path;
+        }
+
+        private bool ChkPicExist(string picPath)
+        {
+            int startIndex = -1;
+            int num;
+            string oldValue = null;
+            num = ((!(App.chipsetType == "2")) ? 3 : 4);
+            picPath = picPath.ToLower();
+            startIndex = picPath.IndexOf("color");
+            if (startIndex == -1)
+            {
+                if (bOnce)
+                {
+                    App.eLog.wrLog("Invaild path: " + picPath);
+                }
+                return false;
+            }
+            for (int i = 0; i < num; i++)
+            {
+                oldValue = picPath.Substring(startIndex, 6);
+                picPath = picPath.Replace(oldValue, "color" + i);
+                if (!File.Exists(picPath))
+                {
+                    if (bOnce)
+                    {
+                        App.eLog.wrLog("miss " + picPath);
+                    }
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private string ChkNorBtnExist(string path)
+        {
+            int num = -1;
+            string text = "";
+            path = path.ToLower();
+            num = path.IndexOf("sz");
+            if (num == -1)
+            {
+                return null;
+            }
+            text = path.Substring(num, 3);
+            if (path.Substring(num + 2, 1) != App.resolution.ToString())
+            {
+                path = path.Replace(text, "sz" + App.resolution.ToString());
+            }
+            return path;
+        }
+
+        private Canvas GetVectCanvas2(string xkeyName)
+        {
+            return (Canvas)Application.Current.TryFindResource(xkeyName);
+        }
+
+        private string GetTmpPicPath(string srcPic)
+        {
+            string result = "";
+            int num = -1;
+            if (srcPic == "" || srcPic == null)
+            {
+                return result;
+            }
+            num = srcPic.ToLower().IndexOf("norrano");
+            if (num != -1)
+            {
+                result = srcPic.Substring(num + 8);
+                result = result.Insert(0, tempPicPath);
+            }
+            return result;
+        }
+
+        private void SendWpfWindowBack()
+        {
+            if (App.this_wnd != IntPtr.Zero)
+            {
+                App.SetWindowPos(App.this_wnd, HWND_BOTTOM, 0, 0, 0, 0, 3u);
+            }
+        }
+
+        private void unselected_before_page()
+        {
+            switch (curAppPage)
+            {
+                case "GApp_Tab":
+                    GApp_Tab.bIsSelected = false;
+                    GApp_grid.Visibility = Visibility.Hidden;
+                    break;
+                case "WSet_Tab":
+                    WSet_Tab.bIsSelected = false;
+                    WSetting_grid.Visibility = Visibility.Hidden;
+                    break;
+                case "Third_Tab":
+                    Third_Tab.bIsSelected = false;
+                    Third_grid.Visibility = Visibility.Hidden;
+                    break;
+            }
+        }
+
+        private void switch_to_page(string newPage)
+        {
+            unselected_before_page();
+            switch (newPage)
+            {
+                case "GApp_Tab":
+                    bGApp_Tab_pressed = false;
+                    GApp_Tab.bIsSelected = true;
+                    GApp_grid.Visibility = Visibility.Visible;
+                    break;
+                case "WSet_Tab":
+                    bWSet_Tab_pressed = false;
+                    WSet_Tab.bIsSelected = true;
+                    WSetting_grid.Visibility = Visibility.Visible;
+                    break;
+                case "Third_Tab":
+                    bThird_Tab_pressed = false;
+                    Third_Tab.bIsSelected = true;
+                    Third_grid.Visibility = Visibility.Visible;
+                    break;
+            }
+            curAppPage = newPage;
+        }
+
+        private void CopyPicToTmp(ref ApInfo _ai)
+        {
+            string text = "";
+            string text2 = "";
+            string text3 = tempPicPath + "\\";
+            int num = -1;
+            int num2 = -1;
+            if (string.IsNullOrEmpty(_ai.btnNor))
+            {
+                return;
+            }
+            text = _ai.btnNor.ToLower();
+            num = text.IndexOf("norrano");
+            if (num == -1)
+            {
+                return;
+            }
+            num += 9;
+            num2 = text.IndexOf('\\', num);
+            if (num2 != -1)
+            {
+                string text4 = text.Substring(num, num2 - num);
+                if (text.IndexOf('\\', num2 + 1) != -1)
+                {
+                    text2 = text.Substring(0, num2 + 6);
+                    text3 = text3 + text4 + "\\skin2";
+                    try
+                    {
+                        App.expFunc.DirectoryCopy(text2, text3, bRecursive: true);
+                        string tmp_btnNor = tempPicPath + text.Substring(num - 1);
+                        _ai.tmp_btnNor = tmp_btnNor;
+                    }
+                    catch (Exception ex)
+                    {
+                        App.eLog.wrLog("[ex228]: CopyPicToTmp() exception, " + ex.Message);
+                    }
+                }
+            }
+        }
+
+        private void ChkNotify_Thread()
+        {
+            if (!App.CheckInternetConnection())
+            {
+                return;
+            }
+            App.eLog.wrLog("[msg_211]: ChkNotify_Thread() is called.");
+            Task.Factory.StartNew(delegate
+            {
+                if (bInitDLoad)
+                {
+                    http_obj2.DL_File("", "IXTELIOSpecial.xml", App.tempFolder);
+                }
+            });
+            dl_arEvent2.WaitOne();
+            if (File.Exists(App.specialXml))
+            {
+                GetNotifyData2();
+                SortingNotifyData();
+                t6.Stop();
+                base.Dispatcher.Invoke(new Action(ApplyLv2ToUI));
+                ApplyLv1ToUI();
+                t6.Start();
+            }
+        }
+
+        private void uninst_task()
+        {
+            string text = null;
+            string runFromTempArg = null;
+            int num = -1;
+            int num2 = -1;
+            text = unInstApInfo.uninstall;
+            num = text.IndexOf("/M");
+            if (num != -1)
+            {
+                runFromTempArg = text.Substring(num);
+                runFromTempArg += " /X";
+                text = text.Substring(0, num - 1);
+            }
+            else
+            {
+                num = text.IndexOf("-runfromtemp");
+                if (num != -1)
+                {
+                    runFromTempArg = text.Substring(num);
+                    text = text.Substring(0, num - 1);
+                    num2 = runFromTempArg.IndexOf('-', 1);
+                    if (num2 != -1)
+                    {
+                        runFromTempArg = runFromTempArg.Substring(num2);
+                    }
+                }
+            }
+            if (runFromTempArg == null)
+            {
+                MessageBox.Show("Invaild uninstall command", "ApCent.exe", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+            else
+            {
+                if (App.LaunchApp(text, runFromTempArg, bWait: true) != 0)
+                {
+                    App.eLog.wrLog("Uninstall fail: " + text);
+                }
+                t6.Start();
+                bUninstalling = false;
+            }
+        }
+
+        private void delg_UpdApBtn(int iBtn)
+        {
+            if (iBtn != 0)
+            {
+                gapp_grid_1.Children.Clear();
+                if (gapp_page_count > 1)
+                {
+                    gapp_grid_2.Children.Clear();
+                }
+                BuildGAppGrid(bInit: false);
+            }
+        }
+
+        private void UpdApBtn()
+        {
+            List<ApInfo> list = new List<ApInfo>();
+            List<ApInfo> list2 = new List<ApInfo>();
+            List<int> list3 = new List<int>();
+            List<int> list4 = new List<int>();
+            ReadRegData(Registry.LocalMachine, ref list);
+            list2.AddRange(App.lstApInfo);
+            for (int i = 0; i < list2.Count; i++)
+            {
+                ApInfo apInfo = list2[i];
+                bool flag = false;
+                foreach (ApInfo item in list)
+                {
+                    if (apInfo.ap_num == item.ap_num)
+                    {
+                        flag = true;
+                        break;
+                    }
+                }
+                if (!flag)
+                {
+                    App.eLog.wrLog("Remove app btn: " + apInfo.ap_name);
+                    list4.Add(i);
+                }
+            }
+            for (int j = 0; j < list.Count; j++)
+            {
+                ApInfo apInfo2 = list[j];
+                bool flag = false;
+                foreach (ApInfo item2 in list2)
+                {
+                    if (apInfo2.ap_num == item2.ap_num)
+                    {
+                        flag = true;
+                        break;
+                    }
+                }
+                if (!flag)
+                {
+                    list3.Add(j);
+                    CopyPicToTmp(ref apInfo2);
+                    App.eLog.wrLog("Add new app btn : " + apInfo2.ap_name);
+                }
+            }
+            int iBtn = 0;
+            if (list4.Count != 0 || list3.Count != 0)
+            {
+                iBtn = 1;
+            }
+            App.lstApInfo.Clear();
+            App.lstApInfo.AddRange(list);
+            Delg_UpdApBtn method = delg_UpdApBtn;
+            Dispatcher.Invoke(method, iBtn);
+        }
+
+        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            if (uninst_item == pre_uninst_item)
+            {
+                return;
+            }
+            if (bUninstalling)
+            {
+                App.CusMsgBox("Another uninstall is processing, please wait a moment.", IconType.INFO, BtnType.BTN_OK);
+                return;
+            }
+            pre_uninst_item = uninst_item;
+            t6.Stop();
+            bUninstalling = true;
+            unInstApInfo = App.lstApInfo[uninst_num];
+            App.lstApInfo.RemoveAt(uninst_num);
+            Delg_UpdApBtn method = delg_UpdApBtn;
+            Dispatcher.Invoke(method, 1);
+            new Thread(uninst_task)
+            {
+                IsBackground = true
+            }.Start();
+        }
+
+        private void apbtn_MouseEnter(object sender, MouseEventArgs e)
+        {
+            AppBtn appBtn = sender as AppBtn;
+            if (appBtn != null && !appBtn.bDisable)
+            {
+                base.Cursor = Cursors.Hand;
+                uninst_num = appBtn.ap_index;
+                uninst_item = appBtn.ApNum;
+            }
+        }
+
+        private void apbtn_MouseLeave(object sender, MouseEventArgs e)
+        {
+            AppBtn appBtn = sender as AppBtn;
+            if (appBtn != null && !appBtn.bDisable)
+            {
+                base.Cursor = Cursors.Arrow;
+            }
+        }
+
+        private void apbtn_MouseLButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            AppBtn appBtn = sender as AppBtn;
+            if (appBtn != null && !appBtn.bDisable)
+            {
+                apBtnName = appBtn.Name;
+                e.Handled = true;
+            }
+        }
+
+        private void apbtn_MouseLButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            AppBtn appBtn = sender as AppBtn;
+            if (appBtn != null && !appBtn.bDisable && appBtn.Name == apBtnName)
+            {
+                App.LaunchApp(appBtn.ExePath, "");
+            }
+        }
+
+        private void wsbtn_MouseEnter(object sender, MouseEventArgs e)
+        {
+            if (sender is WSetBtn)
+            {
+                base.Cursor = Cursors.Hand;
+            }
+        }
+
+        private void wsbtn_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (sender is WSetBtn)
+            {
+                base.Cursor = Cursors.Arrow;
+            }
+        }
+
+        private void wsbtn_MouseLButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            WSetBtn wSetBtn = sender as WSetBtn;
+            if (wSetBtn != null)
+            {
+                wsBtnName = wSetBtn.Name;
+                e.Handled = true;
+            }
+        }
+
+        private void wsbtn_MouseLButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            WSetBtn wSetBtn = sender as WSetBtn;
+            if (wSetBtn != null && wSetBtn.Name == wsBtnName)
+            {
+                SendWpfWindowBack();
+                wSetBtn.Launch();
+            }
+        }
+
+        private void tpbtn_MouseEnter(object sender, MouseEventArgs e)
+        {
+            if (sender is ThirPartBtn)
+            {
+                base.Cursor = Cursors.Hand;
+            }
+        }
+
+        private void tpbtn_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (sender is ThirPartBtn)
+            {
+                base.Cursor = Cursors.Arrow;
+            }
+        }
+
+        private void tpbtn_MouseLButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ThirPartBtn thirPartBtn = sender as ThirPartBtn;
+            if (thirPartBtn != null)
+            {
+                tpBtnName = thirPartBtn.Name;
+                e.Handled = true;
+            }
+        }
+
+        private void tpbtn_MouseLButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ThirPartBtn thirPartBtn = sender as ThirPartBtn;
+            if (thirPartBtn != null && thirPartBtn.Name == tpBtnName)
+            {
+                thirPartBtn.Launch();
+            }
+        }
+
+        private void tabbtn_MouseEnter(object sender, MouseEventArgs e)
+        {
+            ucTabBtn ucTabBtn = sender as ucTabBtn;
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            {
+                ucTabBtn.SetHoverState(bHover: true);
+            }
+        }
+
+        private void tabbtn_MouseLeave(object sender, MouseEventArgs e)
+        {
+            ucTabBtn ucTabBtn = sender as ucTabBtn;
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            {
+                ucTabBtn.SetHoverState(bHover: false);
+            }
+        }
+
+        private void tabbtn_MouseLButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ucTabBtn ucTabBtn = sender as ucTabBtn;
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            {
+                switch (ucTabBtn.Name)
+                {
+                    case "GApp_Tab":
+                        bGApp_Tab_pressed = true;
+                        break;
+                    case "WSet_Tab":
+                        bWSet_Tab_pressed = true;
+                        break;
+                    case "Third_Tab":
+                        bThird_Tab_pressed = true;
+                        break;
+                }
+                e.Handled = true;
+            }
+        }
+
+        private void tabbtn_MouseLButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ucTabBtn ucTabBtn = sender as ucTabBtn;
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            {
+                switch_to_page(ucTabBtn.Name);
+            }
+        }
+
+        private void t6_handler(object sender, EventArgs e)
+        {
+            if (pre_uninst_item != -1)
+            {
+                pre_uninst_item = -1;
+            }
+            new Thread(UpdApBtn)
+            {
+                IsBackground = true
+            }.Start();
+        }
+
+        private void t7_handler(object sender, EventArgs e)
+        {
+            GetInstalledThirdPartyApp(bRe_Enum: true);
+            if (lstThrPartData.Count != lstThrPartData_Tmp.Count)
+            {
+                lstThrPartData.Clear();
+                lstThrPartData.AddRange(lstThrPartData_Tmp);
+                base.Dispatcher.BeginInvoke(new Action(delegate
+                {
+                    AddThridPartyToGrid(bInit: false);
+                }));
+            }
+        }
+
+        private void t8_handler(object sender, EventArgs e)
+        {
+            new Thread(ChkNotify_Thread)
+            {
+                IsBackground = true
+            }.Start();
+        }
+
+        private void grid_MouseEnter(object sender, MouseEventArgs e)
+        {
+            Grid grid = sender as Grid;
+            if (grid == null)
+            {
+                return;
+            }
+            switch (grid.Name)
+            {
+                case "GApp_grid":
+                    if (gapp_page_count > 1 && GApp_switch.Visibility == Visibility.Hidden)
+                    {
+                        GApp_switch.Visibility = Visibility.Visible;
+                    }
+                    break;
+                case "WSetting_grid":
+                    if (wset_page_count > 1 && WSet_switch.Visibility == Visibility.Hidden)
+                    {
+                        WSet_switch.Visibility = Visibility.Visible;
+                    }
+                    break;
+            }
+        }
+
+        private void grid_MouseLeave(object sender, MouseEventArgs e)
+        {
+            Grid grid = sender as Grid;
+            if (grid == null)
+            {
+                return;
+            }
+            switch (grid.Name)
+            {
+                case "GApp_grid":
+                    if (GApp_switch.Visibility == Visibility.Visible)
+                    {
+                        GApp_switch.Visibility = Visibility.Hidden;
+                    }
+                    break;
+                case "WSetting_grid":
+                    if (WSet_switch.Visibility == Visibility.Visible)
+                    {
+                        WSet_switch.Visibility = Visibility.Hidden;
+                    }
+                    break;
+            }
+        }
+
+        private void OnSwitchPageNotify(object sender, SwitchPageNotifydEventArgs e)
+        {
+            ucSwitchPage ucSwitchPage = sender as ucSwitchPage;
+            if (ucSwitchPage == null)
+            {
+                return;
+            }
+            switch (ucSwitchPage.Name)
+            {
+                case "GApp_switch":
+                    if (e.iPage == 1)
+                    {
+                        if (pageTransitionControl2.TransitionType != PageTransitionType.LeftSlide)
+                        {
+                            pageTransitionControl2.TransitionType = PageTransitionType.LeftSlide;
+                        }
+                        pageTransitionControl2.ShowPage(gapp_grid_2);
+                    }
+                    else
+                    {
+                        if (pageTransitionControl2.TransitionType != PageTransitionType.RightSlide)
+                        {
+                            pageTransitionControl2.TransitionType = PageTransitionType.RightSlide;
+                        }
+                        pageTransitionControl2.ShowPage(gapp_grid_1);
+                    }
+                    break;
+                case "WSet_switch":
+                    if (e.iPage == 1)
+                    {
+                        if (pageTransitionControl3.TransitionType != PageTransitionType.LeftSlide)
+                        {
+                            pageTransitionControl3.TransitionType = PageTransitionType.LeftSlide;
+                        }
+                        pageTransitionControl3.ShowPage(wset_grid2);
+                    }
+                    else
+                    {
+                        if (pageTransitionControl3.TransitionType != PageTransitionType.RightSlide)
+                        {
+                            pageTransitionControl3.TransitionType = PageTransitionType.RightSlide;
+                        }
+                        pageTransitionControl3.ShowPage(wset_grid1);
+                    }
+                    break;
+            }
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (!_contentLoaded)
+            {
+                _contentLoaded = true;
+                Uri resourceLocator = new Uri("/ApCent;component/myuserctrl/app_panel.xaml", UriKind.Relative);
+                Application.LoadComponent(this, resourceLocator);
+            }
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        internal Delegate _CreateDelegate(Type delegateType, string handler)
+        {
+            return Delegate.CreateDelegate(delegateType, this, handler);
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    App_panel_rootGrid = (Grid)target;
+                    App_panel_rootGrid.Loaded += App_panel_rootGrid_Loaded;
+                    break;
+                case 2:
+                    Tab_grid = (Grid)target;
+                    break;
+                case 3:
+                    GApp_Tab = (ucTabBtn)target;
+                    break;
+                case 4:
+                    WSet_Tab = (ucTabBtn)target;
+                    break;
+                case 5:
+                    Third_Tab = (ucTabBtn)target;
+                    break;
+                case 6:
+                    Third_grid = (Grid)target;
+                    break;
+                case 7:
+                    pageTransitionControl4 = (ApCent.PageTransitions.PageTransition)target;
+                    break;
+                case 8:
+                    WSetting_grid = (Grid)target;
+                    WSetting_grid.MouseEnter += grid_MouseEnter;
+                    WSetting_grid.MouseLeave += grid_MouseLeave;
+                    break;
+                case 9:
+                    WSet_Rect = (Rectangle)target;
+                    break;
+                case 10:
+                    pageTransitionControl3 = (ApCent.PageTransitions.PageTransition)target;
+                    break;
+                case 11:
+                    WSet_switch = (ucSwitchPage)target;
+                    break;
+                case 12:
+                    GApp_grid = (Grid)target;
+                    GApp_grid.MouseEnter += grid_MouseEnter;
+                    GApp_grid.MouseLeave += grid_MouseLeave;
+                    break;
+                case 13:
+                    GApp_Rect = (Rectangle)target;
+                    break;
+                case 14:
+                    pageTransitionControl2 = (ApCent.PageTransitions.PageTransition)target;
+                    break;
+                case 15:
+                    GApp_switch = (ucSwitchPage)target;
+                    break;
+                case 16:
+                    InstMsgGrid = (Grid)target;
+                    break;
+                case 17:
+                    txblk_InstGAppMsg = (TextBlock)target;
+                    break;
+                default:
+                    _contentLoaded = true;
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.ServiceProcess;
+
+namespace EasyTuneEngineService
+{
+    /// <summary>
+    /// RunInstaller(true) lets the installer tools find this class.
+    /// </summary>
+    [RunInstaller(true)]
+    public class ProjectInstaller : System.Configuration.Install.Installer
+    {
+        private System.ComponentModel.IContainer components = null;
+        private System.ServiceProcess.ServiceProcessInstaller serviceProcessInstaller1;
+        private System.ServiceProcess.ServiceInstaller serviceInstaller1;
+
+        public ProjectInstaller()
+        {
+            InitializeComponent();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Installs to run as LocalSystem, so no username or password is needed; starts
+        /// automatically, delayed after other automatic services.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.serviceProcessInstaller1 = new System.ServiceProcess.ServiceProcessInstaller();
+            this.serviceInstaller1 = new System.ServiceProcess.ServiceInstaller();
+            // 
+            // serviceProcessInstaller1
+            // 
+            this.serviceProcessInstaller1.Account = System.ServiceProcess.ServiceAccount.LocalSystem;
+            this.serviceProcessInstaller1.Password = null;
+            this.serviceProcessInstaller1.Username = null;
+            // 
+            // serviceInstaller1
+            // 
+            this.serviceInstaller1.DelayedAutoStart = true;
+            this.serviceInstaller1.Description = "EasyTune Engine service";
+            this.serviceInstaller1.DisplayName = "EasyTune Engine Service";
+            this.serviceInstaller1.ServiceName = "EasyTuneEngineService";
+            this.serviceInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
+            // 
+            // ProjectInstaller
+            // 
+            this.Installers.AddRange(new System.Configuration.Install.Installer[] {
+            this.serviceProcessInstaller1,
+            this.serviceInstaller1});
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace OcButtonService.Processor
+{
+    /// <summary>
+    /// Processor vendors.
+    /// </summary>
+    internal enum ProcessorVendors
+    {
+        /// <summary>
+        /// First member, so default(ProcessorVendors) is Intel.
+        /// </summary>
+        Intel,
+
+        Amd
+    }
+}
