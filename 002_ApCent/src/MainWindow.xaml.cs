@@ -78,7 +78,7 @@ namespace ApCent
             this.InitializeComponent();
             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
 
-            AppCent = AppCent.Insert(0, GVar.CurrentPath);
+            AppCent = AppCent.Insert(0, App.tempFolder);
             PreRun = PreRun.Insert(0, GVar.CurrentPath);
             gcupdExe = gcupdExe.Insert(0, GVar.CurrentPath);
             dmpSpdExe = dmpSpdExe.Insert(0, GVar.CurrentPath);
@@ -925,7 +925,7 @@ namespace ApCent
             }
         }
 
-        bool ConnectToWeb(string webSite)
+        static bool ConnectToWeb(string webSite)
         {
             try
             {
@@ -941,7 +941,7 @@ namespace ApCent
             }
         }
 
-        bool CheckInternetConnection()
+        internal static bool CheckInternetConnection()
         {
             if (ConnectToWeb("http://www.northwind.example"))
                 return true;
@@ -1773,10 +1773,16 @@ namespace ApCent
                     if (intervalDay >= 30)
                         bSchedule = true;
                     break;
+
+                case (int)UpdateSchedule.US_Quarterly:
+                    if (intervalDay >= 90)
+                        bSchedule = true;
+                    break;
             }
 
             if (bSchedule)
             {
+                LastUpdTime = nowTime;
                 WinAPI.WritePrivateProfileString("Setting", "lcut", nowTime.ToShortDateString(), App.SettingIni);
 
                 if (WinExec(gcupdExe, SW_HIDE) <= 31)

@@ -17,12 +17,12 @@ namespace CldStnSrv
     {
         public event PropertyChangedEventHandler PropertyChanged; //必须實現 INotifyPropertyChanged 接口
 
-        private string _color = "0";
+        private string _color = "";
         private string _bgcolor = "0";
         private string _lang = "eng";
         private string tx_ok = "OK";
         private string tx_cancel = "Cancel";
-        public static LibEventLog.LogFile eLog = new LibEventLog.LogFile("CldStnSrv");
+        public static LogFile eLog = new LogFile("CldStnSrv");
         public static ExpFunc expFunc = new ExpFunc();
 
         /// <summary>
@@ -112,6 +112,7 @@ namespace CldStnSrv
             get { return _lang; }
             set
             {
+                CurLangId = value;
                 if (_lang != value)
                 {
                     _lang = value;

@@ -127,7 +127,7 @@ namespace CldStnSrv
 
                 // The watcher is kept only through its event subscription and runs for the life of
                 // the process.
-                ManagementEventWatcher watcher = new ManagementEventWatcher(qery);
+                ManagementEventWatcher watcher = new ManagementEventWatcher(new ManagementScope(@"root\default"), qery);
                 watcher.EventArrived += new EventArrivedEventHandler(ColorChangedHandleEvent);
                 watcher.Start();
             }
@@ -150,7 +150,7 @@ namespace CldStnSrv
                     @"ValueName='Bg'"
                 );
 
-                ManagementEventWatcher watcher = new ManagementEventWatcher(qery);
+                ManagementEventWatcher watcher = new ManagementEventWatcher(new ManagementScope(@"root\default"), qery);
                 watcher.EventArrived += new EventArrivedEventHandler(bgColorChangedHandleEvent);
                 watcher.Start();
             }
@@ -173,7 +173,7 @@ namespace CldStnSrv
                     @"ValueName='Lang'"
                 );
 
-                ManagementEventWatcher watcher = new ManagementEventWatcher(qery);
+                ManagementEventWatcher watcher = new ManagementEventWatcher(new ManagementScope(@"root\default"), qery);
                 watcher.EventArrived += new EventArrivedEventHandler(LangChangedHandleEvent);
                 watcher.Start();
             }
@@ -239,9 +239,11 @@ namespace CldStnSrv
                                     break;
 
                                 case (int)APType.HotSpot:
+                                    bSetIsChecked = false;      // no checkbox here, so no event clears it
                                     break;
 
                                 case (int)APType.AutoGreen:
+                                    bSetIsChecked = false;
                                     break;
 
                                 default:
@@ -1062,16 +1064,15 @@ namespace CldStnSrv
                     {
 
                             
-                        // Set before the switch because the RC and RO cases change IsChecked and
-                        // raise an event that must be swallowed. HomeCloud and HotSpot change no
-                        // checkbox, so the flag stays set until the next checkbox event.
+                        // Set before the switch because the HomeCloud, RC and RO cases change
+                        // IsChecked and raise an event that must be swallowed. HotSpot has no
+                        // checkbox here, so it clears the flag again.
                         bSetIsChecked = true;
                         switch (aps.iAPType)
                         {
                             case (int)APType.HomeCloud:
-                                // Home Cloud only updates the button state here, its checkbox is
-                                // not changed by the timer.
-                                btnHC.bResideNow = aps.bEnable = bExist;
+                                chkbx_hc_en.IsChecked =
+                                    btnHC.bResideNow = aps.bEnable = bExist;
                                 break;
 
                             case (int)APType.RC:
@@ -1089,6 +1090,7 @@ namespace CldStnSrv
 
                             case (int)APType.HotSpot:
                                 btnHS.bResideNow = aps.bEnable = bExist;
+                                bSetIsChecked = false;
                                 break;
 
                             default:

@@ -494,7 +494,7 @@ namespace Driver_Lib
         {
 
             RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey key = hklm.OpenSubKey(@"SOFTWARE\Norrano\AppCenter");
+            RegistryKey key = hklm.OpenSubKey(@"SOFTWARE\Gigabyte\AppCenter");
             // DL_Obj must be created before this runs, which is why the constructor builds it
             // first.
             string Default_Web_Addr = DL_Obj.Get_DL_Server_Addr();

@@ -4,6 +4,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Windows;
+using brataTec;
 
 namespace gcupd
 {

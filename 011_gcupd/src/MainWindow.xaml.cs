@@ -49,7 +49,7 @@ namespace gcupd
         string BiosStr = "";
 
         string XmlApList = "fList.xml";
-        string XmlApUpdInfo = "ApUpdate.xml";
+        string XmlApUpdInfo = "APUpdate.xml";
         string XmlDrvUpdInfo = "Update.xml";
         string XmlThirdUpdInfo = "Util.xml";
         string tempFolder = System.IO.Path.GetTempPath();
@@ -74,10 +74,11 @@ namespace gcupd
 
             expFunc.Initial();
 
-            string str_path = brataTec.GVar.CurrentPath;
+            Drv_Obj = new Driver_Lib.Update_Lib();
+            string str_path = Drv_Obj.XML_file_path;
 
             // The server list goes to the temp folder, while the three update files are expected
-            // under the program's current path.
+            // where the driver library writes them.
             XmlApList = XmlApList.Insert(0, tempFolder);
             XmlApUpdInfo = XmlApUpdInfo.Insert(0, str_path);
             XmlDrvUpdInfo = XmlDrvUpdInfo.Insert(0, str_path);
@@ -98,7 +99,6 @@ namespace gcupd
             {
                 System.IO.File.Delete(XmlThirdUpdInfo);
             }
-            Drv_Obj = new Driver_Lib.Update_Lib();
             Drv_Obj.Search_Success_Fun += Drv_Obj_Search_Success_Fun;
 
             // NoDrvUpd must be read before the check thread starts, because ChkNewDrv relies on
@@ -931,11 +931,11 @@ namespace gcupd
 
             if (rootkey == Registry.LocalMachine)
             {
-                ap_path = @"SOFTWARE\NORRANO\APPCENTER\APINFO\";
+                ap_path = @"SOFTWARE\GIGABYTE\APPCENTER\APINFO\";
             }
             else
             {
-                ap_path = @"Software\Norrano\";
+                ap_path = @"Software\Gigabyte\";
             }
                 
             try
@@ -1142,7 +1142,7 @@ namespace gcupd
         private void ReadRegData()
         {
             RegistryKey keyLocal = Registry.LocalMachine;
-            string AppCenter_Path = @"Software\Norrano\AppCenter\";                                // AppCenter Path
+            string AppCenter_Path = @"Software\Gigabyte\AppCenter\";                                // AppCenter Path
 
             try
             {

@@ -266,7 +266,7 @@ namespace ApCent.myUserCtrl
 
         private void Drv_Obj_Search_Success_Fun(int Sel)
         {
-            if (Sel == 1)
+            if (Sel == -1)
             {
                 App.eLog.wrLog("[err_847]: Create Drv_Obj_Search_Success_Fun(), Check update fail ", false);
             }
@@ -524,7 +524,7 @@ namespace ApCent.myUserCtrl
                 {
                     App.Get_Bios_Info(biosInfoData, biosInfoDataLen);
                     BIOSInfo m_info = (BIOSInfo)RawDataToObject(ref biosInfoData, typeof(BIOSInfo));
-                    BiosModalName = (m_info != null)? m_info.BiosModalName : App.strInfo78;
+                    BiosModalName = m_info.BiosModalName ?? App.strInfo78;
                     UpdInfo bk_info = new UpdInfo(-1, BiosStr, "", "", BiosModalName, BiosStr, 0, "0 Bytes");
                     bk_info.UpdType = UPDTYPE.BIOS;
                     bk_info.bReboot = true;
@@ -1420,6 +1420,9 @@ namespace ApCent.myUserCtrl
                     {
                         App.eLog.wrLog("Launch " + cur_dl_item + " error.", true);
                         msg = string.Format("{0}!\r\n", App.strInfo64);
+                        bUpdFail = true;
+                        ui2.UpdState = UPD_STATE.UPDATE_FAIL;
+                        App.lstNeedUpd[cur_upd_ap_idx] = ui2;
                     }
                 }
                 else
@@ -2410,6 +2413,7 @@ namespace ApCent.myUserCtrl
             }
             catch(Exception e)
             {
+                iRet = 1;
                 App.eLog.wrLog("[ex245]: ShellRun " + Exe + " fail, " + e.Message, false);
             }
             proc.Close();

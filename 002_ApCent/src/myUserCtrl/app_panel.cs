@@ -24,7 +24,7 @@ namespace ApCent.myUserCtrl
     using System.Windows.Threading;
     using System.Xml;
 
-    public class APP_Panel : UserControl, IComponentConnector
+    public partial class APP_Panel : UserControl
     {
         private delegate void Delg_SetApBtnState(FUParam fp);
 
@@ -113,42 +113,6 @@ namespace ApCent.myUserCtrl
         private Grid third_part_grid1 = new Grid();
 
         private Grid third_part_grid2 = new Grid();
-
-        internal Grid App_panel_rootGrid;
-
-        internal Grid Tab_grid;
-
-        internal ucTabBtn GApp_Tab;
-
-        internal ucTabBtn WSet_Tab;
-
-        internal ucTabBtn Third_Tab;
-
-        internal Grid Third_grid;
-
-        internal ApCent.PageTransitions.PageTransition pageTransitionControl4;
-
-        internal Grid WSetting_grid;
-
-        internal Rectangle WSet_Rect;
-
-        internal ApCent.PageTransitions.PageTransition pageTransitionControl3;
-
-        internal ucSwitchPage WSet_switch;
-
-        internal Grid GApp_grid;
-
-        internal Rectangle GApp_Rect;
-
-        internal ApCent.PageTransitions.PageTransition pageTransitionControl2;
-
-        internal ucSwitchPage GApp_switch;
-
-        internal Grid InstMsgGrid;
-
-        internal TextBlock txblk_InstGAppMsg;
-
-        private bool _contentLoaded;
 
         public APP_Panel()
         {
@@ -287,11 +251,11 @@ namespace ApCent.myUserCtrl
             string text = null;
             if (rootKey == Registry.LocalMachine)
             {
-                name = "SOFTWARE\\norrano\\AppCenter\\ApInfo";
+                name = "SOFTWARE\\gigabyte\\AppCenter\\ApInfo";
             }
             else
             {
-                name = "Software\\Norrano";
+                name = "Software\\Gigabyte";
             }
             try
             {
@@ -477,7 +441,7 @@ namespace ApCent.myUserCtrl
             {
                 if (bOnce)
                 {
-                    App.eLog.wrLog("[ex001]: Open HKLM\\Software\\NORRANO throw exception, " + ex.Message);
+                    App.eLog.wrLog("[ex001]: Open HKLM\\Software\\GIGABYTE throw exception, " + ex.Message);
                 }
             }
             finally
@@ -497,7 +461,7 @@ namespace ApCent.myUserCtrl
         private void SetLedToAutoMode()
         {
             RegistryKey registryKey = Registry.LocalMachine;
-            string name = "Software\\Norrano\\AppCenter\\ApInfo\\AmbientLED";
+            string name = "Software\\Gigabyte\\AppCenter\\ApInfo\\AmbientLED";
             foreach (ApInfo lstApInfo in App.lstApInfo)
             {
                 if (!(lstApInfo.ap_name.ToLower() == "ambient led"))
@@ -810,7 +774,7 @@ namespace ApCent.myUserCtrl
                 if (!string.IsNullOrEmpty(value.btnNor))
                 {
                     text = value.btnNor.ToLower();
-                    num = text.IndexOf("norrano");
+                    num = text.IndexOf("gigabyte");
                     if (num != -1)
                     {
                         num += 9;
@@ -980,13 +944,13 @@ namespace ApCent.myUserCtrl
                     {
                         continue;
                     }
-                    FUParam fp = new FUParam(bDN: true, value2.uApNum, "Update now.");
+                    FUParam fp = new FUParam(bDis: true, value2.uApNum, "Update now.");
                     SetApBtnState(fp);
                     if (App.LaunchApp(path, "", true) != 0)
                     {
                         App.eLog.wrLog("[msg211]: Launch UpdPack.exe for " + value2.Folder + " fail.");
                     }
-                    fp = new FUParam(bDN: false, value2.uApNum, value2.Build);
+                    fp = new FUParam(bDis: false, value2.uApNum, value2.Build);
                     SetApBtnState(fp);
                 }
                 catch (Exception ex3)
@@ -1188,7 +1152,7 @@ namespace ApCent.myUserCtrl
             string result = "BXX.XXXX.X";
             RegistryKey registryKey = Registry.LocalMachine;
             string name = null;
-            name = "SOFTWARE\\Norrano\\AppCenter\\ApInfo\\" + Name;
+            name = "SOFTWARE\\Gigabyte\\AppCenter\\ApInfo\\" + Name;
             try
             {
                 registryKey = Registry.LocalMachine.OpenSubKey(name);
@@ -1285,7 +1249,7 @@ namespace ApCent.myUserCtrl
             return false;
         }
 
-        private DateTime GetBuildDate(string strDate, ref int minor)
+        internal static DateTime GetBuildDate(string strDate, ref int minor)
         {
             string s;
             int num = 0;
@@ -1503,7 +1467,7 @@ namespace ApCent.myUserCtrl
             {
                 return result;
             }
-            num = srcPic.ToLower().IndexOf("norrano");
+            num = srcPic.ToLower().IndexOf("gigabyte");
             if (num != -1)
             {
                 result = srcPic.Substring(num + 8);
@@ -1575,7 +1539,7 @@ namespace ApCent.myUserCtrl
                 return;
             }
             text = _ai.btnNor.ToLower();
-            num = text.IndexOf("norrano");
+            num = text.IndexOf("gigabyte");
             if (num == -1)
             {
                 return;
@@ -2049,94 +2013,6 @@ namespace ApCent.myUserCtrl
                         }
                         pageTransitionControl3.ShowPage(wset_grid1);
                     }
-                    break;
-            }
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!_contentLoaded)
-            {
-                _contentLoaded = true;
-                Uri resourceLocator = new Uri("/ApCent;component/myuserctrl/app_panel.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal Delegate _CreateDelegate(Type delegateType, string handler)
-        {
-            return Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    App_panel_rootGrid = (Grid)target;
-                    App_panel_rootGrid.Loaded += App_panel_rootGrid_Loaded;
-                    break;
-                case 2:
-                    Tab_grid = (Grid)target;
-                    break;
-                case 3:
-                    GApp_Tab = (ucTabBtn)target;
-                    break;
-                case 4:
-                    WSet_Tab = (ucTabBtn)target;
-                    break;
-                case 5:
-                    Third_Tab = (ucTabBtn)target;
-                    break;
-                case 6:
-                    Third_grid = (Grid)target;
-                    break;
-                case 7:
-                    pageTransitionControl4 = (ApCent.PageTransitions.PageTransition)target;
-                    break;
-                case 8:
-                    WSetting_grid = (Grid)target;
-                    WSetting_grid.MouseEnter += grid_MouseEnter;
-                    WSetting_grid.MouseLeave += grid_MouseLeave;
-                    break;
-                case 9:
-                    WSet_Rect = (Rectangle)target;
-                    break;
-                case 10:
-                    pageTransitionControl3 = (ApCent.PageTransitions.PageTransition)target;
-                    break;
-                case 11:
-                    WSet_switch = (ucSwitchPage)target;
-                    break;
-                case 12:
-                    GApp_grid = (Grid)target;
-                    GApp_grid.MouseEnter += grid_MouseEnter;
-                    GApp_grid.MouseLeave += grid_MouseLeave;
-                    break;
-                case 13:
-                    GApp_Rect = (Rectangle)target;
-                    break;
-                case 14:
-                    pageTransitionControl2 = (ApCent.PageTransitions.PageTransition)target;
-                    break;
-                case 15:
-                    GApp_switch = (ucSwitchPage)target;
-                    break;
-                case 16:
-                    InstMsgGrid = (Grid)target;
-                    break;
-                case 17:
-                    txblk_InstGAppMsg = (TextBlock)target;
-                    break;
-                default:
-                    _contentLoaded = true;
                     break;
             }
         }
