@@ -222,7 +222,7 @@ namespace Libinstaller
                 string PID = m_WMI.Product.Replace("-CF", "").ToUpper();
 
                 // CreateSubKey opens the key, creating it when it is absent.
-                RegistryKey myKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\NORRANO\AppCenter");
+                RegistryKey myKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GIGABYTE\AppCenter");
 
                 if (myKey != null)
                 {

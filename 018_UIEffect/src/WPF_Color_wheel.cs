@@ -21,7 +21,7 @@ namespace UIEffect
 
         public WPF_Color_wheel(int BmpWidth, int BmpHeight)
         {
-            DrawColorWheel(BmpWidth, BmpWidth);
+            DrawColorWheel(BmpWidth, BmpHeight);
         }
 
         /// <summary>

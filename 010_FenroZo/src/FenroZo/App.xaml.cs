@@ -341,7 +341,7 @@ namespace FenroZo
         private static void ReadRegData()
         {
             RegistryKey rKey = Registry.LocalMachine;
-            string skey = @"Software\Norrano\AppCenter\";
+            string skey = @"Software\Gigabyte\AppCenter\";
             try
             {
                 rKey = rKey.OpenSubKey(skey);

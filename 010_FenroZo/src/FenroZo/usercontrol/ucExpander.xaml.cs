@@ -41,7 +41,7 @@ namespace FenroZo.usercontrol
             {
                 ucForm2 ucb = new ucForm2();
                 ucb.Name = string.Format("bio_{0}", idx);
-                ucb.SetText(ui.new_ver, ui.cur_ver, "48596328546321445 KB", App.strInfo82);
+                ucb.SetText(ui.new_ver, ui.cur_ver, App.FlashSize, App.strInfo82);
                 ucb.NotifySelectEvent += this.NotifyItemSelected;
                 this.sp_content.Children.Add(ucb);
                 return;

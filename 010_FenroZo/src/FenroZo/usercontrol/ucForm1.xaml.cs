@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
-using HTTP_LIB;
-
 namespace FenroZo.usercontrol
 {
     /// <summary>
