@@ -305,10 +305,19 @@ namespace AdjustService
             }
         }
 
+        /// <summary>
+        /// A string value named after the host under the AppCenter key replaces it, e.g.
+        /// "pool.ntp.org" = "localhost"; without one the host is used as it is.
+        /// </summary>
+        private static string Host(string host)
+        {
+            return (Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Gigabyte\AppCenter", host, host) as string) ?? host;
+        }
+
         private bool CheckForInternetConnection()
         {
-            if (ConnectToWeb("http://www.contoso.example")) return true;
-            if (ConnectToWeb("http://www.microsoft.com")) return true;
+            if (ConnectToWeb(Host("http://www.contoso.example"))) return true;
+            if (ConnectToWeb(Host("http://www.microsoft.com"))) return true;
 
             return false;
         }
@@ -333,7 +342,7 @@ namespace AdjustService
                 Buffer.BlockCopy(requestStamp, 0, ntpData, 40, 8);
                 // Only the first resolved address is tried. An empty list returns the failure
                 // value.
-                IPAddress[] ntpHost = Dns.GetHostEntry("pool.ntp.org").AddressList;
+                IPAddress[] ntpHost = Dns.GetHostEntry(Host("pool.ntp.org")).AddressList;
 
                 if (ntpHost.Length == 0)
                 {

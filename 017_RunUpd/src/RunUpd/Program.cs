@@ -6,6 +6,7 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Reflection;
+using PreRun;
 
 public struct VerInfo
 {
@@ -239,7 +240,7 @@ namespace RunUpd
         private static bool GetLocVer()
         {
             RegistryKey rk = Microsoft.Win32.Registry.LocalMachine;
-            string subkey = "Software\\Norrano\\AppCenter";
+            string subkey = "Software\\Gigabyte\\AppCenter";
             bool ret = true;
             try
             {
@@ -314,7 +315,7 @@ namespace RunUpd
         public static void WrVerToReg()
         {
             RegistryKey rk = Microsoft.Win32.Registry.LocalMachine;
-            string subkey = "Software\\Norrano\\AppCenter";
+            string subkey = "Software\\Gigabyte\\AppCenter";
             if ((vi_Srv.ver == "none") || (vi_Srv.ver == null))
             {
                 logfile.wrLog("WrVerToReg(): ver == none", true);
@@ -326,7 +327,7 @@ namespace RunUpd
                 try
                 {
                     rk.SetValue("Version", vi_Srv.ver, RegistryValueKind.String);
-                    logfile.wrLog("WrVerToReg(): update Version to " + build + " success", true);
+                    logfile.wrLog("WrVerToReg(): update Version to " + vi_Srv.ver + " success", true);
                 }
                 catch (Exception ex)
                 {

@@ -1,0 +1,65 @@
+using System.IO;
+using System.Threading;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Tests.RunUpd
+{
+    public class RunUpdTests
+    {
+        // Runs RunUpd with an update pack of this size claim in a temp folder, with ApCent.exe and
+        // UpdPack.exe as scripts that leave a mark; returns the mark left and the registry Version.
+        static string[] Run(int sizeOffset)
+        {
+            string folder = Directory.GetCurrentDirectory(), dir = Sandbox.NewFolder();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                Directory.CreateDirectory("AppCenter");
+                File.WriteAllText("ApCent.exe", "#!/bin/sh\ntouch " + dir + "/ApCent\n");
+                File.WriteAllText("AppCenter/UpdPack.exe", "#!/bin/sh\ntouch " + dir + "/UpdPack\n");
+                System.Diagnostics.Process.Start("chmod", "+x ApCent.exe AppCenter/UpdPack.exe").WaitForExit();
+                File.WriteAllText("AppCenter/verInfo.ini", "[Info]\nVer=B24.0301.2\nPackSize="
+                    + (new FileInfo("AppCenter/UpdPack.exe").Length + sizeOffset) + "\n");
+                Sandbox.UseRegistry();
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Gigabyte\AppCenter", "Version", "B24.0115.1");
+
+                var program = System.Type.GetType("RunUpd.Program, RunUpd");
+                program.GetField("tempFolder", Flags).SetValue(null, dir + "/");
+                program.GetField("verInfo", Flags).SetValue(null, dir + "/AppCenter\\verInfo.ini");
+                try
+                {
+                    Sandbox.Call(program, null, "Main");
+                }
+                finally
+                {
+                    // Main keeps its single-instance mutex; let it go, or the next run exits the process.
+                    var mutex = (Mutex)program.GetField("mutex", Flags).GetValue(null);
+                    mutex.ReleaseMutex();
+                    mutex.Dispose();
+                }
+                for (int i = 0; i < 50 && !File.Exists("ApCent") && !File.Exists("UpdPack"); i++) Thread.Sleep(100);
+                return new[] { File.Exists("ApCent") ? "ApCent" : File.Exists("UpdPack") ? "UpdPack" : "none",
+                    (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Gigabyte\AppCenter", "Version", null) };
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+            }
+        }
+
+        const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+
+        [Fact]
+        public void NewerPackIsStartedAndItsVersionKept()
+        {
+            Assert.Equal(new[] { "UpdPack", "B24.0301.2" }, Run(0));
+        }
+
+        [Fact]
+        public void PackOfTheWrongSizeStartsApCentInstead()
+        {
+            Assert.Equal(new[] { "ApCent", "B24.0115.1" }, Run(1));
+        }
+    }
+}
