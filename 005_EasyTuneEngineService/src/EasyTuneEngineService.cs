@@ -16,22 +16,22 @@ using System.Security.Principal;
 
 using EasyTuneEngineService.Operations;
 
-using Norrano.Diagnostics;
-using Norrano.Processor;
-using Norrano.SystemManagement;
+using Gigabyte.Diagnostics;
+using Gigabyte.Processor;
+using Gigabyte.SystemManagement;
 
-using Norrano.WmiAcpi;
-using Norrano.WmiAcpi.Overclock;
-using Norrano.EasyTune.Common;
-using Norrano.EasyTune.Common.Overclock.QuickBoost;
-using Norrano.EasyTune.Remoting.Overclock;
-using Norrano.EnvironmentControl.Remoting.Mainboard;
-using Norrano.EnvironmentControl.Remoting.CoolingDevice;
-using Norrano.EnvironmentControl.Remoting.HardwareMonitor;
-using Norrano.EnvironmentControl.Remoting.PowerManagementProtocol;
+using Gigabyte.WmiAcpi;
+using Gigabyte.WmiAcpi.Overclock;
+using Gigabyte.EasyTune.Common;
+using Gigabyte.EasyTune.Common.Overclock.QuickBoost;
+using Gigabyte.EasyTune.Remoting.Overclock;
+using Gigabyte.EnvironmentControl.Remoting.Mainboard;
+using Gigabyte.EnvironmentControl.Remoting.CoolingDevice;
+using Gigabyte.EnvironmentControl.Remoting.HardwareMonitor;
+using Gigabyte.EnvironmentControl.Remoting.PowerManagementProtocol;
 
-using Norrano.EasyTune;
-using Norrano.EasyTune.EasyFunctions;
+using Gigabyte.EasyTune;
+using Gigabyte.EasyTune.EasyFunctions;
 
 namespace EasyTuneEngineService
 {
@@ -721,10 +721,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(OverclockAdvancedControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_OVERCLOCK_ADVANCED,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_overclockAdvancedMgr = new OverclockAdvancedControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_overclockAdvancedMgr, EasyTuneEngineService.STR_OBJECT_URI_OVERCLOCK_ADVANCED);
@@ -761,10 +757,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(OverclockBasicControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_OVERCLOCK_BASIC,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_overclockBasicMgr = new OverclockBasicControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_overclockBasicMgr, EasyTuneEngineService.STR_OBJECT_URI_OVERCLOCK_BASIC);
@@ -843,10 +835,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(QuickBoostControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_QUICKBOOST,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_quickBoostMgr = new QuickBoostControlWrapper(this.m_overclockBasicMgr, this.m_overclockAdvancedMgr);
 
         ObjRef objRef = RemotingServices.Marshal(this.m_quickBoostMgr, EasyTuneEngineService.STR_OBJECT_URI_QUICKBOOST);
@@ -895,10 +883,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(MemoryTimingControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_MEMORYTIMING,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_memoryTimingMgr = new MemoryTimingControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_memoryTimingMgr, EasyTuneEngineService.STR_OBJECT_URI_MEMORYTIMING);
@@ -935,10 +919,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(PowerProtectionControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_POWER_PROTECTION,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_powerProtectionMgr = new PowerProtectionControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_powerProtectionMgr, EasyTuneEngineService.STR_OBJECT_URI_POWER_PROTECTION);
@@ -977,10 +957,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(FanControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_FAN_CONTROL,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_fanManager = new FanControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_fanManager, EasyTuneEngineService.STR_OBJECT_URI_FAN_CONTROL);
@@ -1017,10 +993,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(SmartGuardianFanControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_smartGuardianFanManager = new SmartGuardianFanControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_smartGuardianFanManager, EasyTuneEngineService.STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL);
@@ -1057,10 +1029,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(FanSwitchControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_FAN_SWITCH_CONTROL,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_fanSwitchMgr = new FanSwitchControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_fanSwitchMgr, EasyTuneEngineService.STR_OBJECT_URI_FAN_SWITCH_CONTROL);
@@ -1097,10 +1065,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(SmartFanEmbeddedControlSwitchWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_SMART_FAN_EMBEDDED_CONTROL_SWITCH,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_smartFanEmbeddedControlSwitch = new SmartFanEmbeddedControlSwitchWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_smartFanEmbeddedControlSwitch,
@@ -1138,10 +1102,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(HardwareMonitorControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_HARDWARE_MONITOR,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_hardwareMonitorMgr = new HardwareMonitorControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_hardwareMonitorMgr,
@@ -1181,10 +1141,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(SystemInfoControlWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_SYSTEM_INFO,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_systemInfoMgr = new SystemInfoControlWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_systemInfoMgr,
@@ -1222,10 +1178,6 @@ namespace EasyTuneEngineService
 
       try
       {
-        RemotingConfiguration.RegisterWellKnownServiceType(typeof(PowerSupplyManagementWrapper),
-                                                           EasyTuneEngineService.STR_OBJECT_URI_POWER_SUPPLY_MANAGEMENT,
-                                                           WellKnownObjectMode.Singleton);
-
         this.m_powerSupplyMgr = new PowerSupplyManagementWrapper();
 
         ObjRef objRef = RemotingServices.Marshal(this.m_powerSupplyMgr,
@@ -1482,7 +1434,7 @@ namespace EasyTuneEngineService
       Task.Factory.ContinueWhenAll(_tasks.ToArray(), result =>
       {
         _initWatch.Stop();
-        Norrano.Diagnostics.DebugConsole.WriteLine(string.Format("ContinueWhenAll = {0} ms",
+        Gigabyte.Diagnostics.DebugConsole.WriteLine(string.Format("ContinueWhenAll = {0} ms",
           _initWatch.Elapsed.TotalMilliseconds), EventLogEntryType.Information);
       }).Wait();
     }
@@ -1502,7 +1454,7 @@ namespace EasyTuneEngineService
       List<uint> _processorDefaultRatioList = new List<uint>();
       this.RetrieveProcessorDefaultRatio(_processorVendor, ref _processorDefaultRatioList);
 
-      Norrano.ComputerSystemHardware.Mainboard.Motherboard _motherboard = new Norrano.ComputerSystemHardware.Mainboard.Motherboard();
+      Gigabyte.ComputerSystemHardware.Mainboard.Motherboard _motherboard = new Gigabyte.ComputerSystemHardware.Mainboard.Motherboard();
 
       HardwareAid _hardwareAid = new HardwareAid();
       if (!_hardwareAid.IsExist())
@@ -1557,7 +1509,7 @@ namespace EasyTuneEngineService
 
       try
       {
-        Norrano.ComputerSystemHardware.Processor.GenericCPU _processor = new Norrano.ComputerSystemHardware.Processor.GenericCPU();
+        Gigabyte.ComputerSystemHardware.Processor.GenericCPU _processor = new Gigabyte.ComputerSystemHardware.Processor.GenericCPU();
         pProcessorVendor = _processor.Vendor.ToString();
         pProcessorSignature = _processor.ProcessorSignature;
       }
