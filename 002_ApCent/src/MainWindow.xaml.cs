@@ -95,6 +95,7 @@ namespace ApCent
             }
             else if (ChkIsFirstRun() && App.UpdSchedule == 0 || ChkNdFstUpd() && App.UpdSchedule != (int)UpdateSchedule.US_Disable)
             {
+                LastUpdTime = DateTime.Now;
                 new Thread(UpdApCentThd) { IsBackground = true }.Start();
                 new Thread(LaunchGcupd) { IsBackground = true }.Start();
             }

@@ -59,6 +59,7 @@ namespace ApCent.myUserCtrl {
 			this.m_itemName = this.txb_DisplayName.Text = ui.name;
 			this.txb_DL_state.Text = App.strInfo153;
 			this.ufIdx = ui.ListIdx;
+			this.SetFormState();
 
 			// AP items take their icon from the resource assembly by ApNum; drivers use a numbered
 			// driver icon; a third-party item gets an icon only when its lower-cased name matches
