@@ -645,7 +645,7 @@ namespace EasyTuneEngineService
           this.RetrieveProgramFilesx86(out _programFilesDirPath);
           if (string.IsNullOrEmpty(_programFilesDirPath) || string.IsNullOrWhiteSpace(_programFilesDirPath)) { return; }
 
-          _appPath = Path.Combine(_programFilesDirPath, "NORRANO", "EasyTune", "etocfile.exe");
+          _appPath = Path.Combine(_programFilesDirPath, "GIGABYTE", "EasyTune", "etocfile.exe");
           AppProcess _procMgr = new AppProcess(_appPath);
           if (!_procMgr.Exists) { return; }
 
@@ -665,7 +665,7 @@ namespace EasyTuneEngineService
           this.RetrieveProgramFilesx86(out _programFilesDirPath);
           if (string.IsNullOrEmpty(_programFilesDirPath) || string.IsNullOrWhiteSpace(_programFilesDirPath)) { return; }
 
-          _appPath = Path.Combine(_programFilesDirPath, "NORRANO", "SIV", "thermald.exe");
+          _appPath = Path.Combine(_programFilesDirPath, "GIGABYTE", "SIV", "thermald.exe");
           AppProcess _procMgr = new AppProcess(_appPath);
           if (!_procMgr.Exists) { return; }
           if (_procMgr.IsProcessExist()) { return; }

@@ -1,26 +1,20 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace Tests.SetupETEng
 {
-    /// <summary>Runs SetupETEng.exe in a folder laid out as its build lays it, with the installer stand-ins under files\.</summary>
+    /// <summary>Runs SetupETEng.exe in a copy of its build output, with the installer stand-ins the build lays under files\.</summary>
     public class SetupETEngTests
     {
-        static string[] Run(string command)
+        static string[] Run(string command, [CallerFilePath] string source = "")
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            // This file is tests/SetupETEng/SetupETEngTests.cs in the repository.
+            string output = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "007_SetupETEng", "bin", "Debug", "net48"));
             string folder = Sandbox.NewFolder();
-            foreach (string file in Directory.GetFiles(bin, "System.*.dll")) { File.Copy(file, Path.Combine(folder, Path.GetFileName(file))); }
-            File.Copy(Path.Combine(bin, "SetupETEng.exe"), Path.Combine(folder, "SetupETEng.exe"));
-            Directory.CreateDirectory(Path.Combine(folder, "files"));
-            foreach (string name in new[] { "UpdPack.exe", "Setup.exe" })
-            {
-                // Mono maps '\\' to '/' when it writes, so the names that hold a backslash are made by cp.
-                File.Copy(Path.Combine(bin, "Installer.exe"), Path.Combine(folder, "files", name));
-                Process.Start("cp", string.Format("\"{0}\" \"{1}/files\\{2}\"", Path.Combine(bin, "Installer.exe"), folder, name)).WaitForExit();
-            }
+            Process.Start("cp", string.Format("-a \"{0}/.\" \"{1}\"", output, folder)).WaitForExit();
             var start = new ProcessStartInfo("timeout", "60 " + command) { WorkingDirectory = folder, UseShellExecute = false };
             using (Process process = Process.Start(start))
             {
