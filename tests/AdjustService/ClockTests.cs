@@ -10,14 +10,14 @@ namespace Tests.AdjustService
 {
     public class ClockTests
     {
-        [Fact]
-        public void ClockThatIsOffIsSetFromTheTimeServer()
+        // One clock tick, the NTP server's reply starting with this byte; returns what SetLocalTime.txt got, or null.
+        static string Tick(byte header, out DateTime server)
         {
             // This machine answers for the web probe and, one hour ahead, for the NTP server.
             var web = new TcpListener(IPAddress.Loopback, 0);
             web.Start();
             var ntp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 123));
-            DateTime server = DateTime.UtcNow.AddHours(1);
+            DateTime ahead = server = DateTime.UtcNow.AddHours(1);
             Task.Run(() =>
             {
                 using (var client = web.AcceptTcpClient())
@@ -32,10 +32,10 @@ namespace Tests.AdjustService
             {
                 var peer = new IPEndPoint(IPAddress.Any, 0);
                 byte[] request = ntp.Receive(ref peer), reply = new byte[48];
-                reply[0] = 0x24; // version 4, server
+                reply[0] = header;
                 reply[1] = 1;    // stratum
                 Array.Copy(request, 40, reply, 24, 8);
-                byte[] seconds = BitConverter.GetBytes((uint)(server - new DateTime(1900, 1, 1)).TotalSeconds);
+                byte[] seconds = BitConverter.GetBytes((uint)(ahead - new DateTime(1900, 1, 1)).TotalSeconds);
                 Array.Reverse(seconds);
                 Array.Copy(seconds, 0, reply, 32, 4);
                 ntp.Send(reply, 48, peer);
@@ -53,7 +53,7 @@ namespace Tests.AdjustService
             try
             {
                 Sandbox.Call(typeof(global::AdjustService.Service1), new global::AdjustService.Service1(), "Timer1_Handler", null, null);
-                Assert.Equal(server.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"), File.ReadAllText("SetLocalTime.txt").Trim());
+                return File.Exists("SetLocalTime.txt") ? File.ReadAllText("SetLocalTime.txt").Trim() : null;
             }
             finally
             {
@@ -61,6 +61,21 @@ namespace Tests.AdjustService
                 web.Stop();
                 ntp.Close();
             }
+        }
+
+        [Fact]
+        public void ClockThatIsOffIsSetFromTheTimeServer()
+        {
+            DateTime server;
+            string set = Tick(0x24, out server); // version 4, server
+            Assert.Equal(server.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"), set);
+        }
+
+        [Fact]
+        public void ReplyThatIsNotFromAServerSetsNoClock()
+        {
+            DateTime server;
+            Assert.Null(Tick(0x23, out server)); // version 4, client mode
         }
     }
 }

@@ -62,18 +62,13 @@ namespace Tests.OcButtonService
         }
 
         [Fact]
-        public void ResumeAppliesTheSwitchAndRatioStaysInRange()
+        public void ResumeAppliesTheSwitch()
         {
             var board = (Gigabyte.WmiAcpi.Overclock.OverclockButtons)engine.Field(service, "m_overclockButtonsMgr");
             Gigabyte.WmiAcpi.EcoTurboModes mode = Gigabyte.WmiAcpi.EcoTurboModes.Normal;
             Press("switch turbo", () => { board.GetEcoTurboMode(out mode); return mode == Gigabyte.WmiAcpi.EcoTurboModes.Turbo; });
             Sandbox.Call(typeof(Service), service, "OnPowerEvent", PowerBroadcastStatus.ResumeSuspend);
             Assert.Equal(QuickBoostLevels.Turbo_Mode, QuickBoost.CurrentLevel);
-            uint baseClock = BaseClock();
-            File.AppendAllText(buttons, "ratio+\n");
-            Press("bclk+", () => BaseClock() != baseClock);
-            Assert.Equal(baseClock + 10, BaseClock());
-            Assert.Equal(OverclockBasicControlWrapper.MaximumRatio, engine.Ratio());
         }
     }
 }

@@ -20,7 +20,9 @@ namespace Tests.SetupETEng
             {
                 process.WaitForExit();
             }
+            // The window starts the main installer without waiting for it.
             string log = Path.Combine(folder, "installers.log");
+            for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllLines(log).Length == 2); i++) System.Threading.Thread.Sleep(100);
             return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
         }
 

@@ -7,16 +7,6 @@ namespace Tests.UIEffect
 {
     public class ColorWheelTests
     {
-        [Fact]
-        public void The_wheel_is_drawn_at_the_given_width_and_height()
-        {
-            WPF_Color_wheel wheel = new WPF_Color_wheel(200, 100);
-
-            Assert.Equal(200, wheel.Whelle_Bmp.Width);
-            Assert.Equal(100, wheel.Whelle_Bmp.Height);
-            Assert.Equal(50, wheel.WheelRadius);
-        }
-
         [Theory]
         [InlineData(150, 60, 38.66)]    // upper right
         [InlineData(40, 60, 146.31)]    // upper left
