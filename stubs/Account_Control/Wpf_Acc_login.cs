@@ -1,6 +1,7 @@
 // Stand-in for the outside Home Cloud sign-in control Account_Control.Wpf_Acc_login, which 003_CldStnSrv
 // shows on its Home Cloud page. The account service it signs in to is not rebuilt: this control only says
-// so, and follows the panel's skin colour and language from the same registry values the panel reads.
+// so, takes the panel's skin colour, and switches to right-to-left for Arabic and Persian, from the same
+// registry values the panel reads.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -1,7 +1,8 @@
 // Stand-in for the outside WiFi HotSpot control SWAP_Control.UserControl1, which 003_CldStnSrv shows on its
 // HotSpot page. Sharing the Internet connection over a WiFi hosted network is a device service and is not
-// rebuilt: this control reports support when the machine has a WiFi adapter, says what it found, and follows
-// the panel's skin colour and language from the same registry values the panel reads.
+// rebuilt: this control reports support when the machine has a WiFi adapter, says what it found, takes the
+// panel's skin colour, and switches to right-to-left for Arabic and Persian, from the same registry values the
+// panel reads.
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Windows;

@@ -70,6 +70,10 @@ namespace FenroZo.usercontrol
                 default:
                     return;
             }
+            // An entry flagged for install starts ticked, so closing without a change writes its
+            // flag back as it was.
+            if (ui.bUpdate)
+                uc.IsSelected = true;
             uc.NotifySelectEvent += this.NotifyItemSelected;
             this.sp_content.Children.Add(uc);
         }

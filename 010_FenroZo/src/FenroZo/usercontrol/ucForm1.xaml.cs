@@ -4,6 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
+using HTTP_LIB;
+
 namespace FenroZo.usercontrol
 {
     /// <summary>
