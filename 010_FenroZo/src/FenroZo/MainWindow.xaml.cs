@@ -118,7 +118,7 @@ namespace FenroZo
             }
             try
             {
-                http_obj3 = new HTTP_DL_LIB(DL_UI_Callback3, DL_UI_Completed_Callback3);
+                http_obj3 = new HTTP_DL_LIB(null, Dl_status => m_AutoEvent.Set());
                 App.eLog.wrLog("Download dl_server_addr3 is " + http_obj3.Get_DL_Server_Addr(), true);
             }
             catch (Exception ex)
@@ -170,6 +170,7 @@ namespace FenroZo
                     App.eLog.wrLog("[ex381]: Delete fList.xml fail, " + e.Message, true);
                 }
             }
+            // Started off the UI thread, so the completion that ends the wait is not queued behind it.
             Task.Factory.StartNew(() => { http_obj3.DL_File("", "fList.xml", App.tempFolder); });
             m_AutoEvent.WaitOne();
             if (!File.Exists(App.XmlApList))
@@ -291,15 +292,6 @@ namespace FenroZo
             {
                 return DateTime.MinValue;
             }
-        }
-
-        private void DL_UI_Completed_Callback3(HTTP_DL_LIB.DL_Status_str Dl_status)
-        {
-            m_AutoEvent.Set();
-        }
-
-        private void DL_UI_Callback3(HTTP_DL_LIB.DL_Status_str Dl_status)
-        {
         }
 
         /// <summary>
