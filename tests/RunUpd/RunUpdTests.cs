@@ -62,10 +62,12 @@ namespace Tests.RunUpd
             Assert.Equal(new[] { "ApCent", "B24.0115.1" }, Run("B24.0301.2", 1));
         }
 
-        [Fact]
-        public void PackThatIsNotNewerStartsApCentInstead()
+        [Theory]
+        [InlineData("B24.0115.1")]
+        [InlineData("B23.1231.5")] // an older build date with a higher minor
+        public void PackThatIsNotNewerStartsApCentInstead(string packVersion)
         {
-            Assert.Equal(new[] { "ApCent", "B24.0115.1" }, Run("B24.0115.1", 0));
+            Assert.Equal(new[] { "ApCent", "B24.0115.1" }, Run(packVersion, 0));
         }
     }
 }

@@ -280,7 +280,7 @@ namespace RunUpd
             int n = DateTime.Compare(vi_Loc.dt, vi_Srv.dt);
             if (n < 0) //srv date > loc date
                 return true;
-            if (vi_Loc.minor < vi_Srv.minor)
+            if (n == 0 && vi_Loc.minor < vi_Srv.minor)
                 return true;
             return false;
         }
