@@ -325,15 +325,17 @@ namespace Driver_Lib
             if (StatusKey != null)
             {
                 Ret_Str = (string)StatusKey.GetValue(Desp, "0");
+                StatusKey.Close();
             }
+            hklm.Close();
 
             return Ret_Str;
 
         }
 
         /// <summary>
-        /// Uses the registry version when the key exists; otherwise falls back to an ordinal string
-        /// compare of the native versions, where "10.0" sorts before "9.0".
+        /// Uses the registry version when the key exists; otherwise compares the native versions
+        /// with Check_Version.
         /// </summary>
         bool Check_Need_Install(string Installed_Ver, string Web_Ver, string Desp)
 
@@ -355,11 +357,9 @@ namespace Driver_Lib
             }
             else
             {
-                if (Installed_Ver.CompareTo(Web_Ver) < 0)
-                {
-                    ret = true;
-                }
+                ret = Check_Version(Web_Ver, Installed_Ver);
             }
+            hklm.Close();
 
             return ret;
 

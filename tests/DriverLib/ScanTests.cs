@@ -17,7 +17,7 @@ namespace Tests.DriverLib
         // Status|Desp|Tip|Path|ExeFile|CurrentVer|InstalledVer|DriverNum|DriverItem (see stubs/native/BDR_info.c)
         const string Devices =
             "1|Chipset Driver|Chipset driver|Chipset|Setup.exe|10.1.2|10.1.1|100|1\n" +
-            "1|LAN Driver|Network driver|LAN|Setup.exe|10.2.0|10.1.0|101|2\n" +
+            "1|LAN Driver|Network driver|LAN|Setup.exe|10.2.0|9.0.0|101|2\n" +
             "1|Audio Driver|Audio driver|Audio|Setup.exe|6.0.9|6.0.9|102|3\n" +
             "1|Card Reader|Reader driver|Reader|Setup.exe|1.1|1.0|103|4\n" +
             "2|EasyTune|Tuning utility|||1.0|0|0|1005\n" +
@@ -65,7 +65,8 @@ namespace Tests.DriverLib
             }
 
             Assert.Equal(6, count);
-            // Audio is not newer than installed; the card reader's package is not on the server.
+            // LAN 10.2.0 is newer than 9.0.0 (compared by number, not as text); audio is not newer
+            // than installed; the card reader's package is not on the server.
             Assert.Equal(new[] { "Chipset Driver", "LAN Driver" }, Listed(files[0]));
             var lan = XDocument.Load(files[0]).Root.Elements().ElementAt(1);
             Assert.Equal("1", (string)lan.Attribute("ind"));
