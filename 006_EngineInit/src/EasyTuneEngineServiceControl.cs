@@ -57,13 +57,14 @@ namespace EngineInit
 			try
 			{
 				m_serviceMgr.Start();
-				// Waits at most 3 seconds; a timeout or start failure is swallowed by the empty
-				// catch.
+				// Waits at most 3 seconds; a timeout or start failure is written to the console.
 				m_serviceMgr.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(VAL_TIMEOUT_WAIT_FOR_STATUS));
 				Console.WriteLine("The {0} service status is now set to {1}.", ServiceName, m_serviceMgr.Status.ToString());
 			}
-			catch
-			{}
+			catch (Exception ex)
+			{
+				Console.WriteLine(string.Format("  Error: {0}", ex.Message));
+			}
 		}
 
 		public void Stop()
@@ -86,8 +87,10 @@ namespace EngineInit
 				m_serviceMgr.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(VAL_TIMEOUT_WAIT_FOR_STATUS));
 				Console.WriteLine("The {0} service status is now set to {1}.", ServiceName, m_serviceMgr.Status.ToString());
 			}
-			catch
-			{}
+			catch (Exception ex)
+			{
+				Console.WriteLine(string.Format("  Error: {0}", ex.Message));
+			}
 		}
 
 		public void Continue()
@@ -97,15 +100,16 @@ namespace EngineInit
 				return;
 			}
 
-			// Continue and Pause have no timeout and no catch, so they can throw or loop as long
-			// as the status does not change.
+			// Continue and Pause have no catch, so they can throw; each waits at most 3 seconds
+			// for the status to change.
 			if (m_serviceMgr.CanPauseAndContinue == false)
 			{
 				return;
 			}
 
 			m_serviceMgr.Continue();
-			while (m_serviceMgr.Status == ServiceControllerStatus.Paused)
+			int wait = 0;
+			while (m_serviceMgr.Status == ServiceControllerStatus.Paused && wait++ < VAL_TIMEOUT_WAIT_FOR_STATUS)
 			{
 				Thread.Sleep(1000);
 				m_serviceMgr.Refresh();
@@ -126,7 +130,8 @@ namespace EngineInit
 			}
 
 			m_serviceMgr.Pause();
-			while (m_serviceMgr.Status != ServiceControllerStatus.Paused)
+			int wait = 0;
+			while (m_serviceMgr.Status != ServiceControllerStatus.Paused && wait++ < VAL_TIMEOUT_WAIT_FOR_STATUS)
 			{
 				Thread.Sleep(1000);
 				m_serviceMgr.Refresh();
