@@ -120,6 +120,7 @@ namespace SetupETEng
             }
             catch (Exception)
             {                
+                nRe = 1;
                 MessageBox.Show("Launch " + Exe + " fail.", "SetupETEng", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             // Close frees only this handle; an installer started without waiting keeps running.
