@@ -62,6 +62,8 @@ namespace AdjustService
         protected override void OnStop()
         {
             Timer1.Stop();
+            Timer2.Stop();
+            Timer3.Stop();
             EventLog.WriteEntry(this.ServiceName + " Service stopped.", EventLogEntryType.Information);
         }
 
@@ -349,15 +351,18 @@ namespace AdjustService
                     return DateTime.MinValue;
                 }
                 IPEndPoint ipEndPoint = new IPEndPoint(ntpHost[0], 123);
-                UdpClient udpClient = new UdpClient();
-                // A send or receive that exceeds 10 s throws and ends in the catch below, which
-                // returns MinValue.
-                udpClient.Client.SendTimeout = 10000;
-                udpClient.Client.ReceiveTimeout = 10000;
-                udpClient.Connect(ipEndPoint);
-                udpClient.Send(ntpData, ntpData.Length);
-                byte[] reply = udpClient.Receive(ref ipEndPoint);
-                udpClient.Close();
+                byte[] reply;
+                using (UdpClient udpClient = new UdpClient())
+                {
+                    // A send or receive that exceeds 10 s throws and ends in the catch below, which
+                    // returns MinValue; the socket is closed either way.
+                    udpClient.Client.SendTimeout = 10000;
+                    udpClient.Client.ReceiveTimeout = 10000;
+                    udpClient.Connect(ipEndPoint);
+                    udpClient.Send(ntpData, ntpData.Length);
+                    reply = udpClient.Receive(ref ipEndPoint);
+                    udpClient.Close();
+                }
                 if (!IsValidNtpReply(reply, requestStamp))
                 {
                     LogFile.wrLog("NTP server reply is invalid.");
