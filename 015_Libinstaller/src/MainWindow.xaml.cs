@@ -115,6 +115,7 @@ namespace Libinstaller
                 // This waits at most one minute. A setup still running after that is left running,
                 // and the next one starts alongside it.
                 p.WaitForExit(1000*60);
+                p.Close();
             }
             catch
             {
@@ -156,9 +157,10 @@ namespace Libinstaller
         private List<Install_Info> Load_Xml()
         {
             List<Install_Info> Install_Info_list = new List<Install_Info>();
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(Xml_File_path, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(Xml_File_path, FileMode.Open, FileAccess.Read);
 
                 //XMLDocument
                 XmlTextReader reader = new XmlTextReader(fs);
@@ -189,6 +191,10 @@ namespace Libinstaller
             catch
             {
 
+            }
+            finally
+            {
+                if (fs != null) fs.Close();
             }
             return Install_Info_list;
         }
@@ -279,6 +285,7 @@ namespace Libinstaller
                             Color = Color_To_Int(Colors.Red);  //Red
                             break;
                     }
+                    myKey.Close();
                 }
             }
             catch
