@@ -323,7 +323,7 @@ namespace FenroZo
             {
                 // This swaps the id in place, e.g. "...\Lang\eng\data.xml" with lang "cht" becomes
                 // "...\Lang\cht\data.xml".
-                multiLangXml = multiLangXml.Replace(curl, lang);
+                multiLangXml = multiLangXml.Remove(idx + 5, 3).Insert(idx + 5, lang);
             }
 
             // If the localized file is missing, the English file read at startup is used, so

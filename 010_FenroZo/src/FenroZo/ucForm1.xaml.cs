@@ -151,6 +151,8 @@ namespace FenroZo
         private void Img_CheckBox_MouseLeave(object sender, MouseEventArgs e)
         {
             this.Cursor = Cursors.Arrow;
+            // A press that leaves the box no longer counts towards a click.
+            bLBDown = false;
         }
 
 

@@ -222,6 +222,8 @@ namespace FenroZo
         private void Img_CheckBox_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             this.Cursor = System.Windows.Input.Cursors.Arrow;
+            // A press that leaves the box no longer counts towards a click.
+            bLBDown = false;
         }
         
     } //end class

@@ -118,14 +118,14 @@ namespace FenroZo.usercontrol
                                 App.NumOfUpd++;
                                 if (this.Name == "expander_Ap")
                                     App.selectAp++;
-                                // The XML entry is located by both description and panel position
-                                // i, so the file's child order must match the order items were
-                                // added.
-                                if (this.Name == "expander_Drv")
-                                    modifyXml(App.XmlDrvUpdInfo, ui.name, (uf.IsSelected) ? "1" : "0", i);
-                                if (this.Name == "expander_Third")
-                                    modifyXml(App.XmlThirdUpdInfo, ui.name, (uf.IsSelected) ? "1" : "0", i);
                             }
+                            // The XML entry is located by both description and panel position
+                            // i, so the file's child order must match the order items were
+                            // added. Ticked and unticked entries are both written back.
+                            if (this.Name == "expander_Drv")
+                                modifyXml(App.XmlDrvUpdInfo, ui.name, (uf.IsSelected) ? "1" : "0", i);
+                            if (this.Name == "expander_Third")
+                                modifyXml(App.XmlThirdUpdInfo, ui.name, (uf.IsSelected) ? "1" : "0", i);
                             // bUpdate is written back only when it changed; the entry is copied
                             // out and stored again so the change lands in the list.
                             if (ui.bUpdate == uf.IsSelected)
