@@ -288,7 +288,7 @@ namespace UPD
                 Ap_list_array = new AP_emun[Ret_Value];
                 int i = 0;
 
-                for (i = 0; i < Ap_list_array.Length-1; i++)
+                for (i = 0; i < Ap_list_array.Length; i++)
                 {
                     Ap_list_array[i].AP_name = AX_OBJ.GetAP(0, i);
                     Ap_list_array[i].Num = int.Parse(AX_OBJ.GetAP(5, i));
