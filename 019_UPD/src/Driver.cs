@@ -970,34 +970,33 @@ namespace UPD
         private bool Compare_Ver(string Ver, string I_Ver)
         {
             bool Ret_Value = true;
-            List<int> Web_Ver = new List<int>();
-            List<int> Installed_Ver = new List<int>();
+            List<long> Web_Ver = new List<long>();
+            List<long> Installed_Ver = new List<long>();
             int i = 0;
             long temp_web, temp_drv;
-            String Web_Str = "", Inst_str = "";
-            for (i = 0; i < Ver.Length; i++)
+            bool Numeric = true;
+            foreach (string Seg in Ver.Split('.'))
             {
-                if (Ver[i] != '.')
-                {
-                    Web_Str += Ver[i];
-                }
+                Numeric &= long.TryParse(Seg, out temp_web);
+                Web_Ver.Add(temp_web);
             }
-            for (i = 0; i < I_Ver.Length; i++)
+            foreach (string Seg in I_Ver.Split('.'))
             {
-                if (I_Ver[i] != '.')
-                {
-                    Inst_str += I_Ver[i];
-                }
+                Numeric &= long.TryParse(Seg, out temp_drv);
+                Installed_Ver.Add(temp_drv);
             }
-            if (long.TryParse(Web_Str, out temp_web) == true && long.TryParse(Inst_str, out temp_drv) == true)
+            if (Numeric == true)
             {
-                if (temp_drv >= temp_web)
+                Ret_Value = false;
+                for (i = 0; i < Web_Ver.Count || i < Installed_Ver.Count; i++)
                 {
-                    Ret_Value = false;
-                }
-                else
-                {
-                    Ret_Value = true;
+                    temp_web = i < Web_Ver.Count ? Web_Ver[i] : 0;
+                    temp_drv = i < Installed_Ver.Count ? Installed_Ver[i] : 0;
+                    if (temp_drv != temp_web)
+                    {
+                        Ret_Value = temp_drv < temp_web;
+                        break;
+                    }
                 }
             }
             else
