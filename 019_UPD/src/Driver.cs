@@ -250,7 +250,7 @@ namespace UPD
                 {
                     System.Threading.Thread.Sleep(1000);
                 }
-                return true;
+                return P.ExitCode == 0;
             }
             catch (System.Exception ex)
             {
@@ -915,8 +915,10 @@ namespace UPD
                     }
                     Ret_Msg.Dl_name = "3," + Temp_Str._1_Driver_desp;
                     Send_msg_obj.Send(Ret_Msg.Dl_name);
-                    Exec_Run(Loc_file, "");
-                    Set_installed(Temp_Str._1_Driver_desp, Temp_Str._10_Current_Ver);
+                    if (Exec_Run(Loc_file, "") == true)
+                    {
+                        Set_installed(Temp_Str._1_Driver_desp, Temp_Str._10_Current_Ver);
+                    }
                     Ret_Msg.Dl_name = "2,0" + Temp_Str._1_Driver_desp;
                     Send_msg_obj.Send(Ret_Msg.Dl_name);
                     try
