@@ -195,13 +195,17 @@ namespace HCLIB
                         rk.SetValue("SFolder", Environment.CurrentDirectory + "\\ShareFolder");
                         HomeCloud_path = Environment.CurrentDirectory+"\\ShareFolder";
                     }
+                    rk.Close();
                 }
+                rkey.Close();
                 Write_to_Log("Set Share Folder to " + HomeCloud_path);
             }
             catch (Exception ex)
             {
 
                 Write_to_Log("Exception:" + ex.Message);
+                // Without the registry the default share folder is used, as when SFolder is unset.
+                HomeCloud_path = Environment.CurrentDirectory + "\\ShareFolder";
             }
             return HomeCloud_path;
         }
@@ -241,6 +245,7 @@ namespace HCLIB
                     Event_log_Data.Add(log_O);
                 }
             }
+            oEL.Close();
             if (Temp.Count < Event_log_Data.Count)
             {
                 Is_new = true;
