@@ -222,6 +222,7 @@ namespace HW_OBJ
                 {
                     sc.WaitForStatus(ServiceControllerStatus.Running, timespan);
                 }
+                sc.Close();
 
 
                 // The engine's own status is checked again after the wait, so setup runs only when
@@ -533,9 +534,9 @@ namespace HW_OBJ
                 m_systemInfoMgr.GetMotherboardInfo(ref MB_info);
                 m_systemInfoMgr.GetMemoryInfos(ref Ms_Coll);  
             }
-            catch (Exception )
+            catch
             {
-                 
+                throw;
             }
         }
 
@@ -926,6 +927,10 @@ namespace HW_OBJ
                         }
                         else
                         {
+                            if (k >= Set_Vol_Value)
+                            {
+                                return Return_Value;
+                            }
                             Return_Value++; 
                             // If Increment does not divide the range exactly, k jumps past
                             // MaximumValue and the loop ends without counting the maximum as a
@@ -981,7 +986,7 @@ namespace HW_OBJ
 
               
 
-                m_tcdConverter.ToSaveTunningConfigData(ref m_voltageConfigs, ref m_ctrlDeviceControlConfigs, ref saveConfigs);
+                m_tcdConverter.ToSaveTunningConfigData(ref m_deviceControlConfigs, ref m_ctrlDeviceControlConfigs, ref saveConfigs);
 
 
                 if (saveConfigs.Count == 0)
