@@ -59,6 +59,7 @@ namespace CldStnSrv
             if (!bCreateNew)   // 已经存在MyProgram. exe, 退出
             {
                 Current.Shutdown(0);
+                return;
             }
 
             // 加载硬件类库
@@ -213,14 +214,14 @@ namespace CldStnSrv
             int i = -1;
             string str = "";
 
-            i = multiLangXml.IndexOf("Lang");
+            i = multiLangXml.LastIndexOf("Lang");
             if (i == -1)
                 return;
 
             str = multiLangXml.Substring(i + 5, 3);
 
             if (str != lang)
-                multiLangXml = multiLangXml.Replace(str, lang);
+                multiLangXml = multiLangXml.Substring(0, i + 5) + lang + multiLangXml.Substring(i + 8);
 
             // 没有语言档案则用英文档案
             if (File.Exists(multiLangXml) == false)
