@@ -692,13 +692,13 @@ namespace CldStnSrv
             try
             {
                 Key2 = Key.OpenSubKey(ROOT_KEY_PATH);
-                // A missing key gives a null Key2 and a NullReferenceException, which the outer
-                // catch logs, so startup goes on with an empty list instead of the message below.
-                String[] names = Key2.GetSubKeyNames();		//Get sub key name
-                Key2.Close();
+                // A missing key counts as one without sub keys, so it gets the message below.
+                String[] names = (Key2 != null) ? Key2.GetSubKeyNames() : new String[0];		//Get sub key name
+                if (Key2 != null)
+                    Key2.Close();
 
-                // A key with no sub keys has no services to manage, so the program shows an error
-                // and exits.
+                // A missing key or one with no sub keys has no services to manage, so the program
+                // shows an error and exits.
                 if (names.Length < 1)
                 {
                     MessageBox.Show(App.GetMultiLangStr(2, strInfo2),
@@ -910,11 +910,20 @@ namespace CldStnSrv
                             iWinExec = App.expFunc.ShellRun(fpath, arg, false, false);
 
                             // ShellRun returning non-zero means a failed start; the status stays
-                            // off.
+                            // off and the ticked box is cleared to match, its Unchecked swallowed.
                             if (iWinExec != 0)
                             {
                                 CusMsgBox(App.GetMultiLangStr(3, strInfo3),
                                     IconType.ERR, BtnType.BTN_OK);
+
+                                CheckBox chkbx = (iApType == (int)APType.HomeCloud) ? chkbx_hc_en
+                                    : (iApType == (int)APType.RC) ? chkbx_rc_en
+                                    : (iApType == (int)APType.RO) ? chkbx_ro_en : null;
+                                if ((chkbx != null) && (chkbx.IsChecked == true))
+                                {
+                                    bSetIsChecked = true;
+                                    chkbx.IsChecked = false;
+                                }
                             }
                             else
                             {
