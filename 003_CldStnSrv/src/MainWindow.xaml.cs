@@ -101,7 +101,7 @@ namespace CldStnSrv
                 string uirs = "";
                 // The icon is taken from the folder for the current skin colour; a missing file is
                 // logged and the old icon stays.
-                uirs = string.Format("pack://application:,,/Images/color{0}/icon.ico", App.skin_color);
+                uirs = string.Format("pack://application:,,,/Images/color{0}/icon.ico", App.skin_color);
                 Icon = new BitmapImage(new Uri(uirs));
             }
             catch (Exception ex)
@@ -479,22 +479,22 @@ namespace CldStnSrv
                 case ACTPage.P_HC:
                     // The image path depends on skin_color, so this is run again after a colour
                     // change.
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,/Images/color{0}/bHC.png", App.skin_color)));
+                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bHC.png", App.skin_color)));
                     btnHC.MouseOnState(true);
                     break;
 
                 case ACTPage.P_HS:
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,/Images/color{0}/bHS.png", App.skin_color)));
+                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bHS.png", App.skin_color)));
                     btnHS.MouseOnState(true);
                     break;
 
                 case ACTPage.P_RC:
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,/Images/color{0}/bRC.png", App.skin_color)));
+                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bRC.png", App.skin_color)));
                     btnRC.MouseOnState(true);
                     break;
 
                 case ACTPage.P_RO:
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,/Images/color{0}/bRO.png", App.skin_color)));
+                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bRO.png", App.skin_color)));
                     btnRO.MouseOnState(true);
                     break;
             }
@@ -1319,12 +1319,12 @@ namespace CldStnSrv
             {
                 case "img_Close":
                     this.Cursor = Cursors.Hand;
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/close_on.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/close_on.png"));
                     break;
 
                 case "img_Min":
                     this.Cursor = Cursors.Hand;
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/min_on.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/min_on.png"));
                     break;
 
                 default:
@@ -1346,11 +1346,11 @@ namespace CldStnSrv
             switch (img.Name)
             {
                 case "img_Close":
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/close_nor.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/close_nor.png"));
                     break;
 
                 case "img_Min":
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/min_nor.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/min_nor.png"));
                     break;
 
                 default:
@@ -1371,12 +1371,12 @@ namespace CldStnSrv
             switch (img.Name)
             {
                 case "img_Close":
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/close_dwn.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/close_dwn.png"));
                     bClosePressed = true;
                     break;
 
                 case "img_Min":
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/min_dwn.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/min_dwn.png"));
                     bMinPressed = true;
                     break;
 
@@ -1423,7 +1423,7 @@ namespace CldStnSrv
 
                 case "img_Min":
 
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Images/min_on.png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/min_on.png"));
 
                     if (bMinPressed == true)
                     {

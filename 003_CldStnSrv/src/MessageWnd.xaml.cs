@@ -29,15 +29,15 @@ namespace CldStnSrv
             switch (icon_type)
             {
                 case IconType.ERR:       //错误画面
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Error.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Error.png"));
                     break;
 
                 case IconType.WARNING:   // 警告画面
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Alert.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Alert.png"));
                     break;
 
                 default:
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Info.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Info.png"));
                     break;
             }
 

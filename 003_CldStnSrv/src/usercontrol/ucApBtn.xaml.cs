@@ -84,7 +84,7 @@ namespace CldStnSrv.usercontrol
             if (!reside)
                 return;
 
-            p = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/rsPoint.png", App.skin_color)));  
+            p = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rsPoint.png", App.skin_color)));  
             if (p != null)
             {
                 img_Point.Source = p;
@@ -147,23 +147,23 @@ namespace CldStnSrv.usercontrol
             switch (ApType)
             {
                 case ACTPage.P_AG:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/ag_on.png", App.skin_color)));
+                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/ag_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_HC:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/hc_on.png", App.skin_color)));
+                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/hc_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_HS:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/hs_on.png", App.skin_color)));
+                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/hs_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_RC:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/rc_on.png", App.skin_color)));
+                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rc_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_RO:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/ro_on.png", App.skin_color)));
+                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/ro_on.png", App.skin_color)));
                     break;
             }
 
@@ -171,7 +171,7 @@ namespace CldStnSrv.usercontrol
                 bm_Hover = bm2;
 
             // 停留在前台运行的红点按钮图档
-            rsPointPic = GetPic(new Uri(string.Format("pack://application:,,/Images/color{0}/rsPoint.png", App.skin_color)));
+            rsPointPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rsPoint.png", App.skin_color)));
             if (rsPointPic != null)
             {
                 img_Point.Source = rsPointPic;
@@ -188,23 +188,23 @@ namespace CldStnSrv.usercontrol
             switch (ApType)
             {
                 case ACTPage.P_AG:
-                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,/Images/ag_nor.png"));
+                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,,/Images/ag_nor.png"));
                     break;
 
                 case ACTPage.P_HC:
-                    bm_Nor = GetPic(new Uri("pack://application:,,/Images/hc_nor.png"));
+                    bm_Nor = GetPic(new Uri("pack://application:,,,/Images/hc_nor.png"));
                     break;
 
                 case ACTPage.P_HS:
-                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,/Images/hs_nor.png"));
+                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,,/Images/hs_nor.png"));
                     break;
 
                 case ACTPage.P_RC:
-                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,/Images/rc_nor.png"));
+                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,,/Images/rc_nor.png"));
                     break;
 
                 case ACTPage.P_RO:
-                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,/Images/ro_nor.png"));
+                    img_Ap.Source = bm_Nor = GetPic(new Uri("pack://application:,,,/Images/ro_nor.png"));
                     break;
             }
         }
