@@ -105,7 +105,7 @@ namespace ApCent
                 string relPath = "";
 
                 //設定視窗標題列的圖示
-                relPath = $"pack://application:,,/Images/color{App.skin_color}/ApIco.ico";
+                relPath = $"pack://application:,,,/Images/color{App.skin_color}/ApIco.ico";
 
                 Icon = new BitmapImage(new Uri(relPath));
 
@@ -116,7 +116,7 @@ namespace ApCent
                 m_contextMenu.Items.Add(item_pref);
 
                 //設定工作列圖示
-                relPath = $"pack://application:,,/Images/color{App.skin_color}/icon.ico";
+                relPath = $"pack://application:,,,/Images/color{App.skin_color}/icon.ico";
                 StreamResourceInfo info = Application.GetResourceStream(new Uri(relPath));
                 Bitmap bmp = new Bitmap(info.Stream);
                 IntPtr ptr = bmp.GetHicon();
@@ -128,9 +128,9 @@ namespace ApCent
 
                 //設定Logo
                 if (App.bSeltevia)
-                    img_logo.Source = new BitmapImage(new Uri("pack://application:,,/Images/SELTEVIA.png"));
+                    img_logo.Source = new BitmapImage(new Uri("pack://application:,,,/Images/SELTEVIA.png"));
                 else
-                    img_logo.Source = new BitmapImage(new Uri("pack://application:,,/Images/IXTELIO.png"));
+                    img_logo.Source = new BitmapImage(new Uri("pack://application:,,,/Images/IXTELIO.png"));
 
                 UpdIxtelioLogoColor();
 
@@ -865,10 +865,10 @@ namespace ApCent
             {
                 if (!App.bUD_Model)
                 {
-                    string relPath = $"pack://application:,,/Images/color{App.skin_color}/AppC.png";
+                    string relPath = $"pack://application:,,,/Images/color{App.skin_color}/AppC.png";
                     img_apc.Source = new BitmapImage(new Uri(relPath));
 
-                    relPath = $"pack://application:,,/Images/color{App.skin_color}/bg.png";
+                    relPath = $"pack://application:,,,/Images/color{App.skin_color}/bg.png";
                     ImageBrush imgBrush = new ImageBrush(new BitmapImage(new Uri(relPath)));
 
                     root_grid.Background = imgBrush;
@@ -1166,7 +1166,7 @@ namespace ApCent
 
                     try
                     {
-                        strRelPath = $"pack://application:,,/Images/color{App.skin_color}/ApIco.ico";
+                        strRelPath = $"pack://application:,,,/Images/color{App.skin_color}/ApIco.ico";
                         Icon = new BitmapImage(new Uri(strRelPath));
                     }
                     catch (Exception )
@@ -1380,11 +1380,11 @@ namespace ApCent
 
             if (bHaveUpdate)
             {
-                relPath = $"pack://application:,,/Images/color{App.skin_color}/icon_n.ico";
+                relPath = $"pack://application:,,,/Images/color{App.skin_color}/icon_n.ico";
             }
             else
             {
-                relPath = $"pack://application:,,/Images/color{App.skin_color}/icon.ico";
+                relPath = $"pack://application:,,,/Images/color{App.skin_color}/icon.ico";
             }
 
             var resCalmIco = Application.GetResourceStream(new Uri(relPath));
@@ -1425,7 +1425,7 @@ namespace ApCent
                     else
                     {
                         var resCalmIco = Application.GetResourceStream(
-                            new Uri($"pack://application:,,/Images/color{App.skin_color}/icon.ico"));
+                            new Uri($"pack://application:,,,/Images/color{App.skin_color}/icon.ico"));
 
                         Bitmap b = new Bitmap(resCalmIco.Stream);
                         IntPtr h = b.GetHicon();

@@ -25,19 +25,19 @@ namespace ApCent
         {
             this.InitializeComponent();
             string strB = "";
-            strB = string.Format("pack://application:,,/Images/color{0}/ApIco.ico", App.skin_color);
+            strB = string.Format("pack://application:,,,/Images/color{0}/ApIco.ico", App.skin_color);
             base.Icon = new BitmapImage(new Uri(strB));
             base.Background = GetBackgroundColor();
             switch (icon_type)
             {
                 case IconType.ERR:
-                    img_Icon.Source = LoadImg(new System.Uri("pack://application:,,/Images/icon_Error.png"));
+                    img_Icon.Source = LoadImg(new System.Uri("pack://application:,,,/Images/icon_Error.png"));
                     break;
                 case IconType.WARNING:
-                    img_Icon.Source = LoadImg(new System.Uri("pack://application:,,/Images/icon_Alert.png"));
+                    img_Icon.Source = LoadImg(new System.Uri("pack://application:,,,/Images/icon_Alert.png"));
                     break;
                 default:
-                    img_Icon.Source = LoadImg(new System.Uri("pack://application:,,/Images/icon_Info.png"));
+                    img_Icon.Source = LoadImg(new System.Uri("pack://application:,,,/Images/icon_Info.png"));
                     break;
             }
             lab_Msg.Content = Msg;

@@ -45,7 +45,7 @@ namespace ApCent.myConverter
             catch (Exception ex)
             {
                 App.eLog.wrLog("[ex239]: LoadImg() fail, " + ex.Message, false);
-                src = new BitmapImage(new Uri("pack://application:,,/Images/icon_Error.png"));
+                src = new BitmapImage(new Uri("pack://application:,,,/Images/icon_Error.png"));
             }
 
             return src;

@@ -132,7 +132,7 @@ namespace ApCent.myUserCtrl
                 App.eLog.wrLog("[ex114]: " + ex.Message, false);
                 // On any load failure the tile shows the packed error icon and bInitOk turns false
                 // for the rest of its life; nothing resets it.
-                png = new BitmapImage(new Uri(@"pack://application:,,/Images/icon_Error.png"));
+                png = new BitmapImage(new Uri(@"pack://application:,,,/Images/icon_Error.png"));
                 this.init_ok = false;
             }
             return png;

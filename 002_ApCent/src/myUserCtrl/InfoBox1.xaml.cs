@@ -76,7 +76,7 @@ namespace ApCent.myUserCtrl
             catch (Exception ex)
             {
                 App.eLog.wrLog("[ex233]: LoadImg() fail, " + ex.Message, false);
-                xBmp = new BitmapImage(new System.Uri("pack://application:,,/Images/icon_Error.png"));
+                xBmp = new BitmapImage(new System.Uri("pack://application:,,,/Images/icon_Error.png"));
             }
             return xBmp;
         }

@@ -606,7 +606,7 @@ namespace ApCent.myUserCtrl
                 }
                 if (flag)
                 {
-                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/nis.png"));
+                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/nis.png"));
                     ThrPartData item2 = default(ThrPartData);
                     item2.bOpenFolder = false;
                     item2.Name = "Norton Security";
@@ -629,7 +629,7 @@ namespace ApCent.myUserCtrl
                 text += "\\Application\\chrome.exe";
                 if (File.Exists(text))
                 {
-                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/gchrome.png"));
+                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/gchrome.png"));
                     ThrPartData item = default(ThrPartData);
                     item.bOpenFolder = false;
                     item.Name = "Google Chrome";
@@ -649,7 +649,7 @@ namespace ApCent.myUserCtrl
                 text += "\\googledrivesync.exe";
                 if (File.Exists(text))
                 {
-                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/gdrive.png"));
+                    ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/gdrive.png"));
                     ThrPartData item = default(ThrPartData);
                     item.bOpenFolder = true;
                     item.Name = "Google Drive";
@@ -666,7 +666,7 @@ namespace ApCent.myUserCtrl
             text = text.Insert(0, PrgfilesX86);
             if (File.Exists(text))
             {
-                ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/xtu.png"));
+                ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/xtu.png"));
                 ThrPartData item = default(ThrPartData);
                 item.bOpenFolder = false;
                 item.Name = "Intel(R) Extreme Tuning Utility";
@@ -682,7 +682,7 @@ namespace ApCent.myUserCtrl
             text = text.Insert(0, PrgfilesX86);
             if (File.Exists(text))
             {
-                ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,/Images/third_party/xsplit.png"));
+                ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/xsplit.png"));
                 ThrPartData item = default(ThrPartData);
                 item.bOpenFolder = false;
                 item.Name = "XSplit";

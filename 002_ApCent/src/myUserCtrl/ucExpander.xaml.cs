@@ -95,25 +95,25 @@ namespace ApCent.myUserCtrl
                             switch (ui.name.ToLower())
                             {
                                 case "google chrome (r) a faster way to browse the web":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/gchrome.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/gchrome.png"));
                                     break;
                                 case "google drive":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/gdrive.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/gdrive.png"));
                                     break;
                                 case "norton internet security(nis)":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/nis.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/nis.png"));
                                     break;
                                 case "xtu":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/xtu.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/xtu.png"));
                                     break;
                                 case "xsplit broadcaster":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/xsplit.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/xsplit.png"));
                                     break;
                                 case "cpuz":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/cpuz.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/cpuz.png"));
                                     break;
                                 case "wtfast(r) gamers private network":
-                                    ucForm1.SetIcon(new Uri("pack://application:,,/Images/third_party/wtfast.png"));
+                                    ucForm1.SetIcon(new Uri("pack://application:,,,/Images/third_party/wtfast.png"));
                                     break;
                             }
                             ucForm1.SetText(ui.name, ui.new_ver, ui.getDesc(), ui.readable_size);

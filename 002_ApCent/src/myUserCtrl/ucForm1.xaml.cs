@@ -135,7 +135,7 @@ namespace ApCent.myUserCtrl
             }
             catch (Exception)
             {
-                this.Img_app_ico.Source = new BitmapImage(new Uri("pack://application:,,/Images/dt12.png"));
+                this.Img_app_ico.Source = new BitmapImage(new Uri("pack://application:,,,/Images/dt12.png"));
             }
         }
 
@@ -168,7 +168,7 @@ namespace ApCent.myUserCtrl
                 }
                 catch (Exception)
                 {
-                    this.Img_app_ico.Source = new BitmapImage(new Uri("pack://application:,,/Images/dt12.png"));
+                    this.Img_app_ico.Source = new BitmapImage(new Uri("pack://application:,,,/Images/dt12.png"));
                 }
             }
         }

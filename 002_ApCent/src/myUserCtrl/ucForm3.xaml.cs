@@ -80,19 +80,19 @@ namespace ApCent.myUserCtrl {
 					switch (ui.name.ToLower())
 					{
 						case "google chrome (r) a faster way to browse the web":
-							this.SetIcon(new Uri("pack://application:,,/Images/third_party/gchrome.png"));
+							this.SetIcon(new Uri("pack://application:,,,/Images/third_party/gchrome.png"));
 							break;
 
 						case "google drive":
-							this.SetIcon(new Uri("pack://application:,,/Images/third_party/gdrive.png"));
+							this.SetIcon(new Uri("pack://application:,,,/Images/third_party/gdrive.png"));
 							break;
 
 						case "norton internet security (nis)": 
-							this.SetIcon(new Uri("pack://application:,,/Images/third_party/nis.png"));
+							this.SetIcon(new Uri("pack://application:,,,/Images/third_party/nis.png"));
 							break;
 
 						case "intel(r) extreme tuning utility": 
-							this.SetIcon(new Uri("pack://application:,,/Images/third_party/xtu.png"));
+							this.SetIcon(new Uri("pack://application:,,,/Images/third_party/xtu.png"));
 							break;
 					}
 					break;
@@ -109,7 +109,7 @@ namespace ApCent.myUserCtrl {
             }
 			catch (Exception)
 			{
-				this.Img_app_ico.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/Images/dt12.png"));
+				this.Img_app_ico.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/dt12.png"));
 			}
         }
 
@@ -143,7 +143,7 @@ namespace ApCent.myUserCtrl {
 				}
 				catch (Exception)
 				{
-					this.Img_app_ico.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/Images/dt12.png"));
+					this.Img_app_ico.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/dt12.png"));
 				}
 			}
         }

@@ -36,7 +36,7 @@ namespace ApCent.myUserCtrl {
 			this.engName = name;
 			this.Lid = lid;
             this.ToolTipText = App.GetMultiLangStr(lid, name);
-            this.img_wsApp.Source = this.LoadImg(new Uri("pack://application:,,/Images/wnd_setting/" + png));
+            this.img_wsApp.Source = this.LoadImg(new Uri("pack://application:,,,/Images/wnd_setting/" + png));
 			this.Cmd = cmd;
 			if (use_rundll == "1")
 			{
@@ -115,7 +115,7 @@ namespace ApCent.myUserCtrl {
 			catch (Exception excp)
             {
 				App.eLog.wrLog("[ex212]: LoadImg() fail, " + excp.Message);
-				bi = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/Images/icon_Error.png"));
+				bi = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/icon_Error.png"));
             }
 			return bi;
         }
