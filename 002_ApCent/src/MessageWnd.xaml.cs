@@ -41,6 +41,10 @@ namespace ApCent
                     break;
             }
             lab_Msg.Content = Msg;
+            if (bnType != BtnType.BTN_OK_CANCEL)
+            {
+                btn_Cancel.Visibility = Visibility.Collapsed;
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

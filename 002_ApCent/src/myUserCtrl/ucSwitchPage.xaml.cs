@@ -56,6 +56,7 @@ namespace ApCent.myUserCtrl {
                 {
 					this.CurPage = this.CurPage - 1;
 					args.iPage = -1;
+					this.btnRight.Visibility = Visibility.Visible;
 					this.OnPageSwitchNotify(args);
 				}
 				// At the first page, left is hidden and right is shown. For example, with
@@ -75,6 +76,7 @@ namespace ApCent.myUserCtrl {
 				{
 					this.CurPage = this.CurPage + 1;
 					args.iPage = 1;
+					this.btnLeft.Visibility = Visibility.Visible;
 					this.OnPageSwitchNotify(args);
 				}
 				// At the last page, right is hidden and left is shown. With PageCount 1, both
