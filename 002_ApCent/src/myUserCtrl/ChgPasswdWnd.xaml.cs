@@ -35,7 +35,10 @@ namespace ApCent.myUserCtrl
         [System.Runtime.InteropServices.DllImport("advapi32.dll")]
         private static extern bool LogonUser(String lpszUsername,
                String lpszDomain, String lpszPassword,
-               int dwLogonType, int dwLogonProvider, out int phToken);
+               int dwLogonType, int dwLogonProvider, out IntPtr phToken);
+
+        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
 
         private string NetExe = @"\net.exe";
         private string Cmdstr = "user";
@@ -146,7 +149,7 @@ namespace ApCent.myUserCtrl
                             }
                             else
                             {
-                                int phToken = 0;
+                                IntPtr phToken = IntPtr.Zero;
                                 // Logon type 3 is a network logon and provider 0 the default.
                                 // Domain is the machine name, so the old password is checked
                                 // against the local account.
@@ -157,6 +160,7 @@ namespace ApCent.myUserCtrl
                                     pwbx_confmNewPassW.Password = "";
                                     return;
                                 }
+                                CloseHandle(phToken);
                                 // Cmdstr already ends in a space, giving `user "name" "newpass"`.
                                 string strX = Cmdstr + QuoteArg(pwbx_InpNewPassW.Password);
                                 if (LaunchApp2(NetExe, strX, true) != 0)

@@ -111,7 +111,9 @@ namespace ApCent.myUserCtrl
         public static System.Windows.Media.ImageSource ToImageSource(Icon icon)
         {
             // GetHbitmap creates a GDI bitmap that this method must delete itself.
-            IntPtr handle = icon.ToBitmap().GetHbitmap();
+            Bitmap bmp = icon.ToBitmap();
+            IntPtr handle = bmp.GetHbitmap();
+            bmp.Dispose();
             System.Windows.Media.ImageSource ico = Imaging.CreateBitmapSourceFromHBitmap(
                 handle,
                 IntPtr.Zero,

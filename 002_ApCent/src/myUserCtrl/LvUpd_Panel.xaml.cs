@@ -650,21 +650,31 @@ namespace ApCent.myUserCtrl
             {
                 lstAvaApInfo.Clear();
             }
-            while (reader.Read())
+            try
             {
-                if (reader.NodeType == XmlNodeType.Element && reader.Name.ToLower() == "ap")
+                while (reader.Read())
                 {
-                    string m_num_str = reader.GetAttribute("num");
-                    string m_name_str = reader.GetAttribute("Desp");
-                    int m_num = -1;
-                    if(int.TryParse(m_num_str, out m_num))
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name.ToLower() == "ap")
                     {
-                        AvaApInfo av_info = new AvaApInfo(m_name_str, m_num);
-                        lstAvaApInfo.Add(av_info);
+                        string m_num_str = reader.GetAttribute("num");
+                        string m_name_str = reader.GetAttribute("Desp");
+                        int m_num = -1;
+                        if(int.TryParse(m_num_str, out m_num))
+                        {
+                            AvaApInfo av_info = new AvaApInfo(m_name_str, m_num);
+                            lstAvaApInfo.Add(av_info);
+                        }
                     }
                 }
             }
-            reader.Close();
+            catch (Exception e)
+            {
+                App.eLog.wrLog("[ex644]: Read ApUpdate.xml fail, " + e.Message, false);
+            }
+            finally
+            {
+                reader.Close();
+            }
             return lstAvaApInfo.Count;
         }
 
@@ -1115,6 +1125,7 @@ namespace ApCent.myUserCtrl
         private void StartUpdate()
         {
             bUpdDriver = false;
+            bUpdFail = false;
             int idx = 0;
             App.NumOfUpd = 0;
             updateFlag = 0;
@@ -2232,8 +2243,14 @@ namespace ApCent.myUserCtrl
 
             try
             {
-                File.Copy(App.XmlApList, fListXml_copy2, true);
-                App.bfListXml_InUse = false;
+                try
+                {
+                    File.Copy(App.XmlApList, fListXml_copy2, true);
+                }
+                finally
+                {
+                    App.bfListXml_InUse = false;
+                }
                 App.eLog.wrLog("[msg_922]: Release fListXml.xml token", false);
 
                 doc = new System.Xml.XmlDocument();

@@ -883,8 +883,14 @@ namespace ApCent.myUserCtrl
             }
             try
             {
-                File.Copy(App.XmlApList, fListXml_copy1, overwrite: true);
-                App.bfListXml_InUse = false;
+                try
+                {
+                    File.Copy(App.XmlApList, fListXml_copy1, overwrite: true);
+                }
+                finally
+                {
+                    App.bfListXml_InUse = false;
+                }
                 App.eLog.wrLog("[msg_279]: Release fListXml.xml token");
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.Load(fListXml_copy1);
@@ -1581,7 +1587,10 @@ namespace ApCent.myUserCtrl
                     http_obj2.DL_File("", "IXTELIOSpecial.xml", App.tempFolder);
                 }
             });
-            dl_arEvent2.WaitOne();
+            if (bInitDLoad)
+            {
+                dl_arEvent2.WaitOne();
+            }
             if (File.Exists(App.specialXml))
             {
                 GetNotifyData2();
@@ -1631,9 +1640,9 @@ namespace ApCent.myUserCtrl
                 {
                     App.eLog.wrLog("Uninstall fail: " + text);
                 }
-                t6.Start();
-                bUninstalling = false;
             }
+            t6.Start();
+            bUninstalling = false;
         }
 
         private void delg_UpdApBtn(int iBtn)
@@ -1684,6 +1693,8 @@ namespace ApCent.myUserCtrl
                     if (apInfo2.ap_num == item2.ap_num)
                     {
                         flag = true;
+                        apInfo2.bHide = item2.bHide;
+                        list[j] = apInfo2;
                         break;
                     }
                 }
@@ -1699,8 +1710,11 @@ namespace ApCent.myUserCtrl
             {
                 iBtn = 1;
             }
-            App.lstApInfo.Clear();
-            App.lstApInfo.AddRange(list);
+            Dispatcher.Invoke(new Action(() =>
+            {
+                App.lstApInfo.Clear();
+                App.lstApInfo.AddRange(list);
+            }));
             Delg_UpdApBtn method = delg_UpdApBtn;
             Dispatcher.Invoke(method, iBtn);
         }

@@ -320,7 +320,7 @@ namespace ApCent.myUserCtrl {
 			}
 			System.Windows.Media.VisualBrush vb = new System.Windows.Media.VisualBrush();
 
-			if (b.Name == "CancelDLBtnBorder")
+			if (b.Name == "CancelDLBtnBorder" && bCancelDLBtnDown)
 			{
 				// The cancel request is raised before the button is swapped, so handlers see the
 				// event while the cancel button is still showing.
