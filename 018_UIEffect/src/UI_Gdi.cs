@@ -301,7 +301,7 @@ namespace UIEffect
                 case 120:
                     // Only these five DPI values are mapped. Any other DPI keeps Scale at 1, so
                     // the size is returned unscaled. For example, 100x50 at 144 DPI gives 150x75.
-                    Scale = (float)1.3;
+                    Scale = (float)1.25;
                     break;
                 case 144:
                     Scale = (float)1.5;
@@ -310,15 +310,15 @@ namespace UIEffect
                     Scale = (float)2;
                     break;
                 case 240:
-                    Scale = (float)2.6;
+                    Scale = (float)2.5;
                     break;
 
             }
             Size_Width = Size_Width * Scale;
             Size_Height = Size_Height * Scale;
 
-            // The cast truncates toward zero, so fractional results such as 33 * 1.3 = 42.9 become
-            // 42.
+            // The cast truncates toward zero, so fractional results such as 33 * 1.25 = 41.25
+            // become 41.
             return new System.Drawing.Size((int)Size_Width, (int)Size_Height);
 
         }
@@ -337,8 +337,8 @@ namespace UIEffect
                     break;
                 case 120:
                     // This uses the same table as Get_Copy_Size, so a size and a point scaled with
-                    // one DPI stay consistent. For example, (10, 20) at 120 DPI gives (13, 26).
-                    Scale = (float)1.3;
+                    // one DPI stay consistent. For example, (10, 20) at 120 DPI gives (12, 25).
+                    Scale = (float)1.25;
                     break;
                 case 144:
                     Scale = (float)1.5;
@@ -347,7 +347,7 @@ namespace UIEffect
                     Scale = (float)2;
                     break;
                 case 240:
-                    Scale = (float)2.6;
+                    Scale = (float)2.5;
                     break;
 
             }
