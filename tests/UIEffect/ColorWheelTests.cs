@@ -8,17 +8,21 @@ namespace Tests.UIEffect
     public class ColorWheelTests
     {
         [Theory]
-        [InlineData(150, 60, 38.66)]    // upper right
-        [InlineData(40, 60, 146.31)]    // upper left
-        [InlineData(40, 140, 213.69)]   // lower left
-        [InlineData(150, 160, 309.81)]  // lower right
-        public void A_picked_point_gives_its_hue_and_maps_back_to_the_same_point(double x, double y, double hue)
+        [InlineData(200, 200, 150, 60, 38.66)]    // upper right
+        [InlineData(200, 200, 40, 60, 146.31)]    // upper left
+        [InlineData(200, 200, 40, 140, 213.69)]   // lower left
+        [InlineData(200, 200, 150, 160, 309.81)]  // lower right
+        [InlineData(200, 100, 130, 30, 33.69)]    // wider than high
+        public void A_picked_point_gives_its_hue_and_maps_back_to_the_same_point(int width, int height, double x, double y, double hue)
         {
-            WPF_Color_wheel wheel = new WPF_Color_wheel(200, 200);
+            WPF_Color_wheel wheel = new WPF_Color_wheel(width, height);
 
-            Assert.True(wheel.Get_Sel_Color(new Point(x, y), 200, 200));
+            // The wheel is drawn for the area it is picked in, and the point lies on it.
+            Assert.Equal(new System.Drawing.Size(width, height), wheel.Whelle_Bmp.Size);
+            Assert.NotEqual(0, wheel.Whelle_Bmp.GetPixel((int)x, (int)y).A);
+            Assert.True(wheel.Get_Sel_Color(new Point(x, y), width, height));
             Assert.Equal(hue, wheel.Selected_Color.Hue, 2);
-            Point back = wheel.Get_Color_Point(wheel.Selected_Color, 200, 200);
+            Point back = wheel.Get_Color_Point(wheel.Selected_Color, width, height);
             Assert.InRange(back.X, x - 1, x + 1);
             Assert.InRange(back.Y, y - 1, y + 1);
         }
