@@ -148,6 +148,7 @@ namespace UIEffect
             // This copies from screen origin (0,0), so the bitmap holds whatever is visible on
             // screen there, including other windows, not only the desktop window.
             BrushGPH.CopyFromScreen(0, 0, 0, 0, new System.Drawing.Size(rect.Right, rect.Bottom));
+            BrushGPH.Dispose();
 
             return BackGroundBMP;
         }
@@ -204,6 +205,7 @@ namespace UIEffect
             // Only Source_Rectangle is read from the large image. Dest_Rectangle supplies just the
             // size of the result, and the crop is always drawn at (0,0).
             canvas.DrawImage(Window_BMP, 0, 0, Source_Rectangle, GraphicsUnit.Pixel);
+            canvas.Dispose();
 
             return result;
         }

@@ -99,23 +99,26 @@ namespace UIEffect
         /// </summary>
         void DrawColorWheel(int Width, int Height)
         {
+            System.Drawing.Graphics g = null;
+            System.Drawing.Drawing2D.PathGradientBrush PathGB = null;
             try
             {
                 Whelle_Bmp = new System.Drawing.Bitmap(Width, Height);
-                System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(Whelle_Bmp);
+                g = System.Drawing.Graphics.FromImage(Whelle_Bmp);
                 WheelRectangle = new Rectangle(0, 0, Whelle_Bmp.Width, Whelle_Bmp.Height);
                 PathGradientBrush_Args_Struct PathGradientBrush_Args = RecalcWheelPoints(WheelRectangle, 0.5);
                 WheelCenter = Get_RectCenter(WheelRectangle);
                 WheelRadius = Get_Radius(WheelRectangle);
-                System.Drawing.Drawing2D.PathGradientBrush PathGB = new System.Drawing.Drawing2D.PathGradientBrush(PathGradientBrush_Args.path.ToArray(), System.Drawing.Drawing2D.WrapMode.Clamp);
+                PathGB = new System.Drawing.Drawing2D.PathGradientBrush(PathGradientBrush_Args.path.ToArray(), System.Drawing.Drawing2D.WrapMode.Clamp);
                 PathGB.CenterPoint = WheelCenter;
                 PathGB.CenterColor = System.Drawing.Color.White;
                 PathGB.SurroundColors = PathGradientBrush_Args.colors.ToArray();
                 g.FillPie(PathGB, WheelRectangle, 0, 360);
-                g.Dispose();
             }
-            catch (Exception)
+            finally
             {
+                if (PathGB != null) PathGB.Dispose();
+                if (g != null) g.Dispose();
             }
         }
 
