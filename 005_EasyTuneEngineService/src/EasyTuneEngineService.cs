@@ -441,7 +441,6 @@ namespace EasyTuneEngineService
         return;
       }
 
-      bool bSuccess = false;
       Stopwatch initWatch = Stopwatch.StartNew();
 
       List<Task> tasks = new List<Task>();
@@ -466,7 +465,7 @@ namespace EasyTuneEngineService
             Stopwatch _initWatch = Stopwatch.StartNew();
             Stopwatch _initInWatch = Stopwatch.StartNew();
 
-            bSuccess = this.InitOverlockAdvancedModule();
+            bool bSuccess = this.InitOverlockAdvancedModule();
             if (!bSuccess)
             {
               dbgTxtEA += "Failed to initial variables Overclock Advanced module\n";
@@ -506,7 +505,7 @@ namespace EasyTuneEngineService
           {
             Stopwatch _initWatch = Stopwatch.StartNew();
 
-            bSuccess = this.InitMemoryTimingModule();
+            bool bSuccess = this.InitMemoryTimingModule();
             if (!bSuccess)
             {
               dbgTxtEB += "Failed to initial variables MemoryTiming module\n";
@@ -529,7 +528,7 @@ namespace EasyTuneEngineService
           Stopwatch _initWatch = Stopwatch.StartNew();
           Stopwatch _initInWatch = Stopwatch.StartNew();
 
-          bSuccess = this.InitSystemInfoModule();
+          bool bSuccess = this.InitSystemInfoModule();
           if (!bSuccess)
           {
             dbgTxtSA += "Failed to initial variables SystemInfo module\n";
@@ -647,10 +646,11 @@ namespace EasyTuneEngineService
 
           _appPath = Path.Combine(_programFilesDirPath, "GIGABYTE", "EasyTune", "etocfile.exe");
           AppProcess _procMgr = new AppProcess(_appPath);
-          if (!_procMgr.Exists) { return; }
-
-          _procMgr.Arguments = "--ResumeSuspend";
-          _procMgr.Start(true);
+          if (_procMgr.Exists)
+          {
+            _procMgr.Arguments = "--ResumeSuspend";
+            _procMgr.Start(true);
+          }
         }
       }
       catch (Exception _ex)
@@ -1631,7 +1631,7 @@ namespace EasyTuneEngineService
         BinaryClientFormatterSinkProvider clientSinkProvider = new BinaryClientFormatterSinkProvider();
 
         IDictionary properties = new Dictionary<string, string>();
-        SecurityIdentifier account = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+        SecurityIdentifier account = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
 
         NTAccount nt = account.Translate(typeof(NTAccount)) as NTAccount;
         properties.Add("authorizedGroup", nt.Value);
@@ -1647,8 +1647,9 @@ namespace EasyTuneEngineService
 
         isValid = true;
       }
-      catch
+      catch (Exception _ex)
       {
+        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Error);
         isValid = false;
       }
 
