@@ -7,9 +7,9 @@ namespace Tests.RunUpd
 {
     public class RunUpdTests
     {
-        // Runs RunUpd with an update pack of this version and size claim in a temp folder, with ApCent.exe
-        // and UpdPack.exe as scripts that leave a mark; returns the mark left and the registry Version.
-        static string[] Run(string packVersion, int sizeOffset)
+        // Runs RunUpd with an update pack of this version and size claim (or this PackSize line) in a temp folder,
+        // with ApCent.exe and UpdPack.exe as scripts that leave a mark; returns the mark left and the registry Version.
+        static string[] Run(string packVersion, int sizeOffset, string packSizeLine = null)
         {
             string folder = Directory.GetCurrentDirectory(), dir = Sandbox.NewFolder();
             Directory.SetCurrentDirectory(dir);
@@ -19,8 +19,8 @@ namespace Tests.RunUpd
                 File.WriteAllText("ApCent.exe", "#!/bin/sh\ntouch " + dir + "/ApCent\n");
                 File.WriteAllText("AppCenter/UpdPack.exe", "#!/bin/sh\ntouch " + dir + "/UpdPack\n");
                 System.Diagnostics.Process.Start("chmod", "+x ApCent.exe AppCenter/UpdPack.exe").WaitForExit();
-                File.WriteAllText("AppCenter/verInfo.ini", "[Info]\nVer=" + packVersion + "\nPackSize="
-                    + (new FileInfo("AppCenter/UpdPack.exe").Length + sizeOffset) + "\n");
+                File.WriteAllText("AppCenter/verInfo.ini", "[Info]\nVer=" + packVersion + "\n" + (packSizeLine
+                    ?? "PackSize=" + (new FileInfo("AppCenter/UpdPack.exe").Length + sizeOffset) + "\n"));
                 Sandbox.UseRegistry();
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Gigabyte\AppCenter", "Version", "B24.0115.1");
 
@@ -56,10 +56,13 @@ namespace Tests.RunUpd
             Assert.Equal(new[] { "UpdPack", "B24.0301.2" }, Run("B24.0301.2", 0));
         }
 
-        [Fact]
-        public void PackOfTheWrongSizeStartsApCentInstead()
+        [Theory]
+        [InlineData(1, null)]
+        [InlineData(0, "")] // no PackSize
+        [InlineData(0, "PackSize=0\n")]
+        public void PackOfTheWrongSizeStartsApCentInstead(int sizeOffset, string packSizeLine)
         {
-            Assert.Equal(new[] { "ApCent", "B24.0115.1" }, Run("B24.0301.2", 1));
+            Assert.Equal(new[] { "ApCent", "B24.0115.1" }, Run("B24.0301.2", sizeOffset, packSizeLine));
         }
 
         [Theory]

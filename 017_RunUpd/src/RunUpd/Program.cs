@@ -90,6 +90,7 @@ namespace RunUpd
                 fgat = Int32.TryParse(temp.ToString(), out n);
                 if ((!fgat) || (n == 0))
                 {
+                    fgat = false;
                     logfile.wrLog("UpdPack.exe size incorrect, skip launch.", true);
                 }
                 else
