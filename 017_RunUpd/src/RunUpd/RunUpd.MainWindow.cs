@@ -459,11 +459,11 @@ namespace RunUpd {
         private int Download(string filePath, string folder, string fileName, ref bool bSuccess) {
             string url = ftpsite.Address + folder + "/" + fileName;
             System.Net.FtpWebRequest reqObj;
-            System.Net.FtpWebResponse respObj;
+            System.Net.FtpWebResponse respObj = null;
             System.IO.Stream stream;
             int iFileSize, iFileBytesLength, iTotalBytes, dlLength = 0;
 
-            System.IO.FileStream outputStream;
+            System.IO.FileStream outputStream = null;
             try {
                 if (!System.IO.Directory.Exists(filePath + folder)) {
                     System.IO.Directory.CreateDirectory(filePath + folder);
@@ -471,7 +471,9 @@ namespace RunUpd {
                 reqObj = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(new Uri(url));
                 reqObj.Method = "SIZE";
                 reqObj.Credentials = new System.Net.NetworkCredential(ftpsite.Username, ftpsite.Password);
-                iFileSize = (int)reqObj.GetResponse().ContentLength;
+                using (System.Net.WebResponse sizeResp = reqObj.GetResponse()) {
+                    iFileSize = (int)sizeResp.ContentLength;
+                }
 
                 reqObj = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(new Uri(url));
                 reqObj.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
@@ -510,6 +512,11 @@ namespace RunUpd {
 
             } catch (System.Net.WebException ex) {
                 App.logfile.wrLog("ftp download fail " + filePath + folder + "\\" + fileName, true);
+            } finally {
+                if (outputStream != null)
+                    outputStream.Close();
+                if (respObj != null)
+                    respObj.Close();
             }
             return dlLength;
         }

@@ -39,13 +39,13 @@ namespace RunUpd {
 
             switch (icon_type) {
                 case IconType.ERR:
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Error.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Error.png"));
                     break;
                 case IconType.WARNING:
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Alert.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Alert.png"));
                     break;
                 default:
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Info.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Info.png"));
                     break;
             }
             SetMsgLang();
