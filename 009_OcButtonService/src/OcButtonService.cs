@@ -706,7 +706,14 @@ namespace OcButtonService
                 if (fValueTurbo <= fValueNormal)
                 {
 
-                    m_quickBoostControlMgr.SetLevel_RealTime(Gigabyte.EasyTune.Common.Overclock.QuickBoost.QuickBoostLevels.Normal_Mode);
+                    if (m_quickBoostControlMgr.RealTimeOverclock)
+                    {
+                        m_quickBoostControlMgr.SetLevel_RealTime(Gigabyte.EasyTune.Common.Overclock.QuickBoost.QuickBoostLevels.Normal_Mode);
+                    }
+                    else
+                    {
+                        m_quickBoostControlMgr.SetLevel(Gigabyte.EasyTune.Common.Overclock.QuickBoost.QuickBoostLevels.Normal_Mode);
+                    }
                     return;
                 }
 
@@ -714,6 +721,11 @@ namespace OcButtonService
                 {
                     //Overclocking will be applied on real tmie.
                     m_quickBoostControlMgr.SetLevel_RealTime(Gigabyte.EasyTune.Common.Overclock.QuickBoost.QuickBoostLevels.Turbo_Mode);
+                }
+                else
+                {
+                    // Applying overclocking seeting need to restart PC.
+                    m_quickBoostControlMgr.SetLevel(Gigabyte.EasyTune.Common.Overclock.QuickBoost.QuickBoostLevels.Turbo_Mode);
                 }
             }
             catch (Exception exc)

@@ -84,7 +84,8 @@ namespace Gigabyte.EasyTune.Remoting.Overclock
 
   /// <summary>
   /// The boost level. Applied in real time, ECO_Mode sets the lowest ratio, Normal_Mode the
-  /// default one and Turbo_Mode the highest; other levels keep the ratio.
+  /// default one and Turbo_Mode the highest; other levels keep the ratio. ENGINE_REALTIME=0
+  /// stands for a board without real-time overclocking.
   /// </summary>
   public class QuickBoostControlWrapper : RemotingWrapper, IQuickBoostControlWrapper
   {
@@ -99,7 +100,7 @@ namespace Gigabyte.EasyTune.Remoting.Overclock
     }
 
     public bool IsSupported { get { return m_basic != null; } }
-    public bool RealTimeOverclock { get { return m_basic != null; } }
+    public bool RealTimeOverclock { get { return m_basic != null && Environment.GetEnvironmentVariable("ENGINE_REALTIME") != "0"; } }
     public QuickBoostLevels CurrentLevel { get { return m_level; } }
 
     public event QuickBoostLevelChangedEventHandler LevelChanged;

@@ -62,6 +62,24 @@ namespace Tests.OcButtonService
         }
 
         [Fact]
+        public void TurboWithoutRealTimeOverclockSetsTheLevel()
+        {
+            QuickBoost.SetLevel(QuickBoostLevels.Normal_Mode);
+            uint ratio = engine.Ratio();
+            Environment.SetEnvironmentVariable("ENGINE_REALTIME", "0");
+            try
+            {
+                Press("turbo", () => QuickBoost.CurrentLevel == QuickBoostLevels.Turbo_Mode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ENGINE_REALTIME", null);
+            }
+            Assert.Equal(QuickBoostLevels.Turbo_Mode, QuickBoost.CurrentLevel);
+            Assert.Equal(ratio, engine.Ratio());
+        }
+
+        [Fact]
         public void ResumeAppliesTheSwitch()
         {
             var board = (Gigabyte.WmiAcpi.Overclock.OverclockButtons)engine.Field(service, "m_overclockButtonsMgr");
