@@ -149,6 +149,16 @@ namespace OcButtonService
             {
                 m_overclockButtonsMgr.Dispose();
             }
+
+            // Free the engine modules and stop following the engine service; OnStart creates
+            // both again.
+            this.FreeEngineObjects();
+            if(m_easyTuneEngineMgr != null)
+            {
+                m_easyTuneEngineMgr.Running -= new EventHandler(this.EasyTuneEngineService_Running);
+                m_easyTuneEngineMgr.Stopped -= new EventHandler(this.EasyTuneEngineService_Stopped);
+                m_easyTuneEngineMgr = null;
+            }
         }
 
         // When implemented in a derived class, executes when the Service Control
