@@ -139,9 +139,12 @@ namespace OcButtonService.Processor
                     _sManufacturer = _objCpu.Properties["Manufacturer"].Value.ToString();
                     _sCore = _objCpu.Properties["NumberOfCores"].Value.ToString();
                     _sLogicProcs = _objCpu.Properties["NumberOfLogicalProcessors"].Value.ToString();
+                    _objCpu.Dispose();
 
                     break;
                 }
+                processonObjects.Dispose();
+                w_Processor.Dispose();
 
                 // Characters 8 to 15 of the 16-digit ProcessorId are parsed as hex, e.g.
                 // "BFEBFBFF000506E3" gives 0x000506E3. With no instances the id stays empty and
