@@ -377,7 +377,7 @@ namespace Driver_Lib
                 String[] N_VERSION = NVERSION.Split('.');
                 String[] C_VERSION = CVERSION.Split('.');
 
-                int Current_Num1 = 0, Current_Num2 = 0, Current_Num3 = 0, Current_Num4 = 0;
+                int Web_Num1 = 0, Web_Num2 = 0, Web_Num3 = 0, Web_Num4 = 0;
                 int Installed_Num1 = 0, Installed_Num2 = 0, Installed_Num3 = 0, Installed_Num4 = 0;
 
                 if ((CVERSION.CompareTo("N/A") == 0) || (CVERSION.CompareTo("0") == 0))
@@ -399,33 +399,33 @@ namespace Driver_Lib
                     switch (item)
                     {
                         case 0:
-                            Current_Num1 = n_num;
-                            Current_Num2 = c_num;
+                            Web_Num1 = n_num;
+                            Installed_Num1 = c_num;
                             break;
 
                         case 1:
-                            Installed_Num1 = n_num;
+                            Web_Num2 = n_num;
                             Installed_Num2 = c_num;
                             break;
 
                         case 2:
-                            Current_Num3 = n_num;
+                            Web_Num3 = n_num;
                             Installed_Num3 = c_num;
                             break;
 
                         case 3:
-                            Current_Num4 = n_num;
+                            Web_Num4 = n_num;
                             Installed_Num4 = c_num;
                             break;
                     }
 
                 }
 
-                Version Current_Ver = new Version(Current_Num1, Installed_Num1, Current_Num3, Current_Num4);
+                Version Web_Ver = new Version(Web_Num1, Web_Num2, Web_Num3, Web_Num4);
 
-                Version Installed_Ver = new Version(Current_Num2, Installed_Num2, Installed_Num3, Installed_Num4);
+                Version Installed_Ver = new Version(Installed_Num1, Installed_Num2, Installed_Num3, Installed_Num4);
 
-                if (Current_Ver.CompareTo(Installed_Ver) > 0)
+                if (Web_Ver.CompareTo(Installed_Ver) > 0)
                 {
                     return true;
                 }
