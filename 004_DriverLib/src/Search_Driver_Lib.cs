@@ -32,18 +32,15 @@ namespace Driver_Lib
                 // its own buffer.
                 IntPtr Scan_Info_Ptr = InvokeBDRinfo.BDR_Fun(FunSel, Write_addr, Byte_Size);
 
-                InvokeBDRinfo._Scan_Info tmp_Driver_Info = new InvokeBDRinfo._Scan_Info();
+                InvokeBDRinfo._Scan_Info Scan_Info = (InvokeBDRinfo._Scan_Info)Marshal.PtrToStructure(Scan_Info_Ptr, typeof(InvokeBDRinfo._Scan_Info));
 
-                tmp_Driver_Info = (InvokeBDRinfo._Scan_Info)Marshal.PtrToStructure(Scan_Info_Ptr, typeof(InvokeBDRinfo._Scan_Info));
-
-                for (int i = 0; i < tmp_Driver_Info.Driver_Counter; i++)
+                for (int i = 0; i < Scan_Info.Driver_Counter; i++)
                 {
-                    InvokeBDRinfo._Driver_Info tmp = new InvokeBDRinfo._Driver_Info();
                     // Entries are contiguous, so entry i starts at i times the managed struct
                     // size; for example, if the size is 96, entry 3 is at offset 288.
                     int SubnodeOffset = Marshal.SizeOf(typeof(InvokeBDRinfo._Driver_Info)) * i;
-                    tmp = (InvokeBDRinfo._Driver_Info)Marshal.PtrToStructure(tmp_Driver_Info.Driver_Table_Ptr + SubnodeOffset, typeof(InvokeBDRinfo._Driver_Info));
-                    Software_array.Add(tmp);
+                    InvokeBDRinfo._Driver_Info Driver_Info = (InvokeBDRinfo._Driver_Info)Marshal.PtrToStructure(Scan_Info.Driver_Table_Ptr + SubnodeOffset, typeof(InvokeBDRinfo._Driver_Info));
+                    Software_array.Add(Driver_Info);
                 }
 
                 ret = this.Software_array.Count;
