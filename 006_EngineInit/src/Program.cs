@@ -28,10 +28,10 @@ namespace EngineInit
 			var stopWatch = new Stopwatch();
 			try
 			{
-				var test = new EasyTuneEngineServiceControl();
+				var serviceControl = new EasyTuneEngineServiceControl();
 				// Nothing further runs unless the service is installed; a constructor failure also
 				// exits quietly.
-				if (test.IsInstall() == false)
+				if (serviceControl.IsInstall() == false)
 				{
 					return;
 				}
