@@ -87,7 +87,7 @@ namespace SetupETEng
         public static int LaunchApp(string Exe, string strCmd, bool bShow, bool bWait = false) 
         {
             int nRe = 0;
-            bool boolean = true;
+            bool bStarted = true;
             Process Launch_Process = new Process();                        
             ProcessStartInfo psi = new ProcessStartInfo();
             psi.FileName = Exe;
@@ -107,7 +107,7 @@ namespace SetupETEng
             Launch_Process.StartInfo = psi;
             try
             {                
-                boolean = Launch_Process.Start();
+                bStarted = Launch_Process.Start();
                 if (bWait)
                 {
                     Launch_Process.WaitForExit();
@@ -115,7 +115,7 @@ namespace SetupETEng
                 }
                 else
                 {
-                    nRe = ((boolean) ? 0 : 1);
+                    nRe = ((bStarted) ? 0 : 1);
                 }
             }
             catch (Exception)
