@@ -27,21 +27,21 @@ namespace brataTec
 		{
 			if (bWrTime)
             {
-                string SourceX = this.m_Name;
-                string LogNameX = "Application";
+                string sourceName = this.m_Name;
+                string logName = "Application";
                 // Creating an event source needs administrator rights, so a first run without them
                 // can fail here.
-                if (!EventLog.SourceExists(SourceX))
+                if (!EventLog.SourceExists(sourceName))
                 {
-                    EventLog.CreateEventSource(SourceX, LogNameX);
+                    EventLog.CreateEventSource(sourceName, logName);
                 }
                 try
                 {
-                    EventLog.WriteEntry(SourceX, log, EventLogEntryType.Information);
+                    EventLog.WriteEntry(sourceName, log, EventLogEntryType.Information);
                 }
                 catch (Exception ex)
                 {
-                    EventLog.WriteEntry(SourceX, "Write eventlog fail - " + ex.Message, EventLogEntryType.Information);
+                    EventLog.WriteEntry(sourceName, "Write eventlog fail - " + ex.Message, EventLogEntryType.Information);
                 }
             }
 			
