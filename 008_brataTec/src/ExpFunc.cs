@@ -134,10 +134,10 @@ namespace brataTec
         /// <summary>
         /// Byte count as text with a unit, e.g. "12.3 MB".
         /// </summary>
-        public string GetSizeReadable(long i)
+        public string GetSizeReadable(long size)
         {
             string[] units = { "Bytes", "KB", "MB", "GB", "TB" };
-            double len = i;
+            double len = size;
             int order = 0;
 
             while (len >= 1024 && order < units.Length - 1)
