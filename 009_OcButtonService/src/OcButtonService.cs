@@ -573,7 +573,7 @@ namespace OcButtonService
                 }
 
                 // Set up the gear step value.
-                valueGearStep = e.GearPressed ? 1 : (float)0.1;
+                valueGearStep = e.GearPressed ? 1 : 0.1F;
                 
 
                 // Convert the base value, maximum value, and sent value.
@@ -586,7 +586,7 @@ namespace OcButtonService
                 valueCurrent = Gigabyte.Maths.BasicMath.Division(data.CurrentValue, data.ValueRanges[0].Precision);
                 // A zero current value or bound is treated as an invalid reading, and nothing is
                 // set.
-                if(valueCurrent == (float)0)
+                if(valueCurrent == 0)
                 {
                     return;
                 }
@@ -596,7 +596,7 @@ namespace OcButtonService
                     return;
                 }
                 valueUpperBound = Gigabyte.Maths.BasicMath.Division(data.ValueRanges[0].MaximumValue, data.ValueRanges[0].Precision);
-                if (valueUpperBound == (float)0)
+                if (valueUpperBound == 0)
                 {
                     return;
                 }
