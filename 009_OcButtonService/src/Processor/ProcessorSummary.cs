@@ -83,8 +83,6 @@ namespace OcButtonService.Processor
 
             StringBuilder szPort = new StringBuilder(VAL_MAX_BUFFER_SIZE);
             StringBuilder szVendor = new StringBuilder(VAL_MAX_BUFFER_SIZE);
-            IntPtr ptr = IntPtr.Zero;
-            string str = string.Empty;
 
             // The port comes back in the second buffer, not the one named for it.
             NativeMethods.GBFunc2(-1, 0, szPort, szVendor);
