@@ -259,11 +259,7 @@ namespace gcupd
                     {
                         foreach (var localItem in lstLocUpdInfo)
                         {
-                            string _localItem = localItem.Name.ToLower();
-                            string _srvItem = item.Name.ToLower();
-
-                            // Matching is by ApNum alone; the lowercased names above take no part
-                            // in it.
+                            // Matching is by ApNum alone; the names take no part in it.
                             if (item.ApNum == localItem.ApNum)
                             {
                                 newfound = false;
@@ -765,9 +761,8 @@ namespace gcupd
                     return false;
 
                 App.GetPrivateProfileString("Info", "Size", "0", sb, 512, infopath);
-                string str = sb.ToString();
                 // A missing or non-numeric size leaves size at 0.
-                long.TryParse(str, out _verInfo.size);
+                long.TryParse(sb.ToString(), out _verInfo.size);
 
                 // A version in another layout still adds the entry, with DateTime.MinValue as its
                 // date.
