@@ -51,11 +51,11 @@ namespace HCLIB
                 int.TryParse(new MUT().Get_Web_Port(@"SOFTWARE\NORRANO\AppCenter\ApInfo\Cloudstation_Server\HOMECLOUD", "Web_Port", "0"), out port_no);
                 if (port_no == 0)
                 {
-                    Random obj1 = new Random();
+                    Random random = new Random();
                     // Next's upper bound is exclusive, so the port is 8000 to 8999. It is saved so
                     // later reads of Web_Port, including Set_MAP2 on the NAT thread, get the same
                     // port.
-                    port_no=obj1.Next(8000, 9000);
+                    port_no=random.Next(8000, 9000);
                     new MUT().Set_Web_Port(@"SOFTWARE\NORRANO\AppCenter\ApInfo\Cloudstation_Server\HOMECLOUD", "Web_Port", port_no.ToString());
                 }
                 
