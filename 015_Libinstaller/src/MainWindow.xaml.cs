@@ -362,9 +362,9 @@ namespace Libinstaller
             {
                 try
                 {
-                    foreach (ManagementObject Searcher in searcher_BaseBoard.Get())
+                    foreach (ManagementObject BaseBoard in searcher_BaseBoard.Get())
                     {
-                        return Searcher["Manufacturer"].ToString();
+                        return BaseBoard["Manufacturer"].ToString();
                     }
                     return "";
                 }
@@ -380,9 +380,9 @@ namespace Libinstaller
             {
                 try
                 {
-                    foreach (ManagementObject Searcher in searcher_BaseBoard.Get())
+                    foreach (ManagementObject BaseBoard in searcher_BaseBoard.Get())
                     {
-                        return Searcher["Product"].ToString();
+                        return BaseBoard["Product"].ToString();
                     }
                     return "";
                 }
