@@ -42,11 +42,11 @@ namespace RunUpd
         static void Main()
         {   
             int n;  
-            bool gat,fgat = false;
-            System.Text.StringBuilder temp = new System.Text.StringBuilder(256);
+            bool bCreatedNew,bSizeOk = false;
+            System.Text.StringBuilder strPackSize = new System.Text.StringBuilder(256);
             
-            mutex = new Mutex(true, "mutex_RunUpd", out gat);
-            if (!gat)
+            mutex = new Mutex(true, "mutex_RunUpd", out bCreatedNew);
+            if (!bCreatedNew)
                 Environment.Exit(0);
             
             if (ChkProcExist("ApCent") == true)
@@ -68,8 +68,7 @@ namespace RunUpd
          
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
             CurrentPath = asm.Location;
-            int a = CurrentPath.LastIndexOf('\\');
-            CurrentPath = CurrentPath.Substring(0, a+1);
+            CurrentPath = CurrentPath.Substring(0, CurrentPath.LastIndexOf('\\')+1);
             UpdPackPath = tempFolder + "AppCenter";
             string updPackFile = UpdPackPath + "\\UpdPack.exe";
             string updInfFile = UpdPackPath + "\\verInfo.ini";
@@ -86,17 +85,17 @@ namespace RunUpd
 
             if (File.Exists(updPackFile))
             {
-                GetPrivateProfileString("Info", "PackSize", "0", temp, temp.Capacity, updInfFile);
-                fgat = Int32.TryParse(temp.ToString(), out n);
-                if ((!fgat) || (n == 0))
+                GetPrivateProfileString("Info", "PackSize", "0", strPackSize, strPackSize.Capacity, updInfFile);
+                bSizeOk = Int32.TryParse(strPackSize.ToString(), out n);
+                if ((!bSizeOk) || (n == 0))
                 {
-                    fgat = false;
+                    bSizeOk = false;
                     logfile.wrLog("UpdPack.exe size incorrect, skip launch.", true);
                 }
                 else
                 {
                     FileInfo fi = new FileInfo(updPackFile);
-                    fgat = (fi.Length == n);
+                    bSizeOk = (fi.Length == n);
                 }
             }
             else
@@ -116,7 +115,7 @@ namespace RunUpd
 
             if (File.Exists(updPackFile) && bUpdate)
             {
-                if (fgat)
+                if (bSizeOk)
                 {
                     n = ShellRun(updPackFile, "", false);
                     if (n != 0)
@@ -219,14 +218,14 @@ namespace RunUpd
 
         private static bool GetSrvVer()
         {
-            System.Text.StringBuilder temp = new System.Text.StringBuilder(64);
+            System.Text.StringBuilder strVer = new System.Text.StringBuilder(64);
             if (!File.Exists(verInfo))
             {
                 logfile.wrLog("GetSrvVer(): miss verInfo.ini", true);
                 return false;
             }
-            RunUpd.Program.GetPrivateProfileString("Info", "Ver", "none", temp, 64, verInfo);
-            vi_Srv.ver = temp.ToString();
+            RunUpd.Program.GetPrivateProfileString("Info", "Ver", "none", strVer, 64, verInfo);
+            vi_Srv.ver = strVer.ToString();
             if ((vi_Srv.ver == "none")||(vi_Srv.ver == null))
             {
                 logfile.wrLog("GetSrvVer(): read Ver key fail", true);
