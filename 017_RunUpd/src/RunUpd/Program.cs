@@ -287,22 +287,22 @@ namespace RunUpd
 
         private static DateTime GetBuildDate(string strDate,ref int minor)
         {
-            string a;
+            string part;
             int year = 0;
             int month = 0;
             int day = 0;
             DateTime dt = new DateTime();
             try
             {
-                a = strDate.Substring(1, 2); //year
-                year = Int32.Parse(a);
+                part = strDate.Substring(1, 2); //year
+                year = Int32.Parse(part);
                 year += 2000;
-                a = strDate.Substring(4, 2); //month
-                month = Int32.Parse(a);
-                a = strDate.Substring(6, 2); //date
-                day = Int32.Parse(a);
-                a = strDate.Substring(9);  //min version
-                minor = Int32.Parse(a);
+                part = strDate.Substring(4, 2); //month
+                month = Int32.Parse(part);
+                part = strDate.Substring(6, 2); //date
+                day = Int32.Parse(part);
+                part = strDate.Substring(9);  //min version
+                minor = Int32.Parse(part);
                 dt = new DateTime(year, month, day);
             }
             catch (Exception ex)
