@@ -493,7 +493,7 @@ namespace RunUpd {
                         outputStream.Write(buffer, 0, iFileBytesLength);
                         if ((iTotalBytes + iFileBytesLength) <= iFileSize) {
                             iTotalBytes += iFileBytesLength;
-                            double p = ((double)(iTotalBytes) / (double)(iFileSize)) * 100;
+                            double p = ((double)(iTotalBytes) / iFileSize) * 100;
                             Delg_ShowPercentage dPer = new Delg_ShowPercentage(delg_ShowPercentage);
                             this.Dispatcher.Invoke(dPer, (int)p);
                         }
@@ -535,15 +535,15 @@ namespace RunUpd {
         }
 
         private void DL_Thread() {
-            bool Chk1 = true;
+            bool bDownloaded = true;
             bool bRes = true; //check size
             int pSize = 0; // 下載檔案大小
             string tmpverInfo = tempFolder + "AppCenter\\verInfo.ini";
             System.Text.StringBuilder strPackSize = new System.Text.StringBuilder(256);
             Delg_Close _clsWindow = new Delg_Close(delg_Close);
-            Download(tempFolder, "AppCenter", "UpdPack.exe", ref Chk1);
+            Download(tempFolder, "AppCenter", "UpdPack.exe", ref bDownloaded);
             //檢查檔案結果
-            if (Chk1 && File.Exists(UpdPack)) {
+            if (bDownloaded && File.Exists(UpdPack)) {
                 App.GetPrivateProfileString("Info", "PackSize", "0", strPackSize, strPackSize.Capacity, tmpverInfo);
                 bRes = int.TryParse(strPackSize.ToString(), out pSize);
                 if (!bRes || pSize == 0) {
@@ -573,9 +573,7 @@ namespace RunUpd {
         private delegate void Delg_ShowPercentage(int iPercentage);
 
         private void delg_ShowPercentage(int iPercentage) {
-            string strmsg = "";
-            strmsg = string.Format("{0}%", iPercentage);
-            lab_Percentage.Content = strmsg;
+            lab_Percentage.Content = string.Format("{0}%", iPercentage);
         }
 
         private delegate void Delg_Close();
