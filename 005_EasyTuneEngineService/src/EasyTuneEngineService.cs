@@ -108,7 +108,7 @@ namespace EasyTuneEngineService
     AppProcess m_graphicsCardEngineProcMgr = null;
 
     private System.ComponentModel.IContainer components = null;
-    private System.Diagnostics.EventLog ｅasyTuneEngineServiceＥventLog;
+    private System.Diagnostics.EventLog easyTuneEngineServiceEventLog;
 
     public EasyTuneEngineService() : base()
     {
@@ -125,15 +125,15 @@ namespace EasyTuneEngineService
         EventLog.Delete(_logName);
       }
 
-      this.ｅasyTuneEngineServiceＥventLog = new System.Diagnostics.EventLog();
+      this.easyTuneEngineServiceEventLog = new System.Diagnostics.EventLog();
 
       if (!EventLog.SourceExists(EasyTuneEngineService.STR_EVENT_SOURCE))
       {
         EventLog.CreateEventSource(EasyTuneEngineService.STR_EVENT_SOURCE, EasyTuneEngineService.STR_EVENT_SOURCE_LOGNAME);
       }
 
-      this.ｅasyTuneEngineServiceＥventLog.Source = EasyTuneEngineService.STR_EVENT_SOURCE;
-      this.ｅasyTuneEngineServiceＥventLog.Log = EasyTuneEngineService.STR_EVENT_SOURCE_LOGNAME;
+      this.easyTuneEngineServiceEventLog.Source = EasyTuneEngineService.STR_EVENT_SOURCE;
+      this.easyTuneEngineServiceEventLog.Log = EasyTuneEngineService.STR_EVENT_SOURCE_LOGNAME;
     }
 
     /// <summary>
@@ -172,17 +172,17 @@ namespace EasyTuneEngineService
         _profileControl.UpdateSmiDataFile();
         _watchIn.Stop();
         _dbgTxtIn = string.Format("UpdateSmiDataFile() - {0}ms\n", _watchIn.ElapsedMilliseconds);
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_dbgTxtIn);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_dbgTxtIn);
 
         _watchIn.Restart();
         this.RefreshHardwareVerificationInfo();
         _watchIn.Stop();
         _dbgTxtIn = string.Format("RefreshHardwareVerificationInfo() - {0}ms\n", _watchIn.ElapsedMilliseconds);
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_dbgTxtIn);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_dbgTxtIn);
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Error);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Error);
       }
       #endregion
 
@@ -195,12 +195,12 @@ namespace EasyTuneEngineService
 
       _watch.Stop();
       _dbgTxt = string.Format("OnStart - {0}ms\n", _watch.ElapsedMilliseconds);
-      this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_dbgTxt);
+      this.easyTuneEngineServiceEventLog.WriteEntry(_dbgTxt);
     }
 
     protected override void OnStop()
     {
-      this.ｅasyTuneEngineServiceＥventLog.WriteEntry("In OnStop");
+      this.easyTuneEngineServiceEventLog.WriteEntry("In OnStop");
 
       #region 2. Unregister all remoting components of engine to IPC server
       this.UnregisterIPCServer();
@@ -406,7 +406,7 @@ namespace EasyTuneEngineService
           initWatch.Stop();
           dbgTxtResult = string.Format("{0}{1}{2}EasyTuneEngineService.HandleAsyncOnStartEx5 = {3}ms", dbgTxtEA, dbgTxtEB, dbgTxtSA, initWatch.Elapsed.TotalMilliseconds);
 
-          this.ｅasyTuneEngineServiceＥventLog.WriteEntry(dbgTxtResult);
+          this.easyTuneEngineServiceEventLog.WriteEntry(dbgTxtResult);
 
           this.InitSmartBoostSyncOperation();
           this.InitSmartFanSyncOperation();
@@ -414,7 +414,7 @@ namespace EasyTuneEngineService
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
       }
     }
 
@@ -590,7 +590,7 @@ namespace EasyTuneEngineService
           initWatch.Stop();
           dbgTxtResult = string.Format("{0}{1}{2}EasyTuneEngineService.HandleAsyncOnStartEx6 = {3}ms", dbgTxtEA, dbgTxtEB, dbgTxtSA, initWatch.Elapsed.TotalMilliseconds);
 
-          this.ｅasyTuneEngineServiceＥventLog.WriteEntry(dbgTxtResult);
+          this.easyTuneEngineServiceEventLog.WriteEntry(dbgTxtResult);
 
           this.InitSmartBoostSyncOperation();
           this.InitSmartFanSyncOperation();
@@ -598,7 +598,7 @@ namespace EasyTuneEngineService
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
       }
     }
 
@@ -655,7 +655,7 @@ namespace EasyTuneEngineService
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
       }
 
       try
@@ -674,7 +674,7 @@ namespace EasyTuneEngineService
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
       }
     }
 
@@ -1351,7 +1351,7 @@ namespace EasyTuneEngineService
         }
         catch (Exception _ex)
         {
-          this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+          this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
         }
       });
       _tasks.Add(_task1);
@@ -1367,7 +1367,7 @@ namespace EasyTuneEngineService
         }
         catch (Exception _ex)
         {
-          this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+          this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
         }
       });
       _tasks.Add(_task2);
@@ -1383,7 +1383,7 @@ namespace EasyTuneEngineService
         }
         catch (Exception _ex)
         {
-          this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+          this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
         }
       });
       _tasks.Add(_task3);
@@ -1426,7 +1426,7 @@ namespace EasyTuneEngineService
         }
         catch (Exception _ex)
         {
-          this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
+          this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Warning);
         }
       });
       _tasks.Add(_task4);
@@ -1649,7 +1649,7 @@ namespace EasyTuneEngineService
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Error);
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString(), EventLogEntryType.Error);
         isValid = false;
       }
 
@@ -1684,7 +1684,7 @@ namespace EasyTuneEngineService
       }
       catch (Exception _ex)
       {
-        this.ｅasyTuneEngineServiceＥventLog.WriteEntry(_ex.ToString());
+        this.easyTuneEngineServiceEventLog.WriteEntry(_ex.ToString());
       }
     }
 
@@ -1699,10 +1699,10 @@ namespace EasyTuneEngineService
 
     private void InitializeComponent()
     {
-      this.ｅasyTuneEngineServiceＥventLog = new System.Diagnostics.EventLog();
-      ((System.ComponentModel.ISupportInitialize)(this.ｅasyTuneEngineServiceＥventLog)).BeginInit();
+      this.easyTuneEngineServiceEventLog = new System.Diagnostics.EventLog();
+      ((System.ComponentModel.ISupportInitialize)(this.easyTuneEngineServiceEventLog)).BeginInit();
       this.ServiceName = "EasyTuneEngineService";
-      ((System.ComponentModel.ISupportInitialize)(this.ｅasyTuneEngineServiceＥventLog)).EndInit();
+      ((System.ComponentModel.ISupportInitialize)(this.easyTuneEngineServiceEventLog)).EndInit();
     }
   }
 }
