@@ -706,11 +706,9 @@ namespace EasyTuneEngineService
     {
       bool isValid = false;
 
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_OVERCLOCK_ADVANCED;
-
       if (this.m_overclockAdvancedMgr != null)
       {
-        isValid = true; ;
+        isValid = true;
         return isValid;
       }
 
@@ -741,8 +739,6 @@ namespace EasyTuneEngineService
     private bool InitOverlockBasicModule()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_OVERCLOCK_BASIC;
 
       if (this.m_overclockBasicMgr != null)
       {
@@ -777,8 +773,6 @@ namespace EasyTuneEngineService
     private bool InitQuickBoostModule()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_QUICKBOOST;
 
       if (this.m_quickBoostMgr != null)
       {
@@ -819,8 +813,6 @@ namespace EasyTuneEngineService
     private bool InitQuickBoostModuleEx()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_QUICKBOOST;
 
       if (this.m_quickBoostMgr != null)
       {
@@ -868,8 +860,6 @@ namespace EasyTuneEngineService
     {
       bool isValid = false;
 
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_MEMORYTIMING;
-
       if (this.m_memoryTimingMgr != null)
       {
         isValid = true;
@@ -903,8 +893,6 @@ namespace EasyTuneEngineService
     private bool InitPowerProtectionModule()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_POWER_PROTECTION;
 
       if (this.m_powerProtectionMgr != null)
       {
@@ -942,8 +930,6 @@ namespace EasyTuneEngineService
     {
       bool isValid = false;
 
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_FAN_CONTROL;
-
       if (this.m_fanManager != null)
       {
         isValid = true;
@@ -977,8 +963,6 @@ namespace EasyTuneEngineService
     private bool InitSmartGuardianFanControlModule()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL;
 
       if (this.m_smartGuardianFanManager != null)
       {
@@ -1014,8 +998,6 @@ namespace EasyTuneEngineService
     {
       bool isValid = false;
 
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_FAN_SWITCH_CONTROL;
-
       if (this.m_fanSwitchMgr != null)
       {
         isValid = true;
@@ -1049,8 +1031,6 @@ namespace EasyTuneEngineService
     private bool InitSmartFanEmbeddedControlSwitchModule()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_SMART_FAN_EMBEDDED_CONTROL_SWITCH;
 
       if (this.m_smartFanEmbeddedControlSwitch != null)
       {
@@ -1086,8 +1066,6 @@ namespace EasyTuneEngineService
     private bool InitHardwareMonitorModule()
     {
       bool isValid = false;
-
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_HARDWARE_MONITOR;
 
       if (this.m_hardwareMonitorMgr != null)
       {
@@ -1126,8 +1104,6 @@ namespace EasyTuneEngineService
     {
       bool isValid = false;
 
-      string strURI_W = EasyTuneEngineService.STR_OBJECT_URI_SYSTEM_INFO;
-
       if (this.m_systemInfoMgr != null)
       {
         isValid = true;
@@ -1162,8 +1138,6 @@ namespace EasyTuneEngineService
     private bool InitPowerSupplyManagementModule()
     {
       bool isValid = false;
-
-      string strURI = EasyTuneEngineService.STR_OBJECT_URI_POWER_SUPPLY_MANAGEMENT;
 
       if (this.m_powerSupplyMgr != null)
       {
