@@ -617,9 +617,8 @@ namespace EasyTuneEngineService
       try
       {
         ProcessorInterpretor.GetProcessorManufacturerByPreparation(out _processorVendorTag, out _processorSignature);
-        var processorVendorTag = _processorVendorTag;
 
-        if (processorVendorTag == ProcessorVendors.Unknown && this.m_fanSwitchMgr.HealthNumber == (uint)FanSwitchControl.OperationResults.Success)
+        if (_processorVendorTag == ProcessorVendors.Unknown && this.m_fanSwitchMgr.HealthNumber == (uint)FanSwitchControl.OperationResults.Success)
         {
           isInitialize = false;
         }
@@ -1641,16 +1640,15 @@ namespace EasyTuneEngineService
 
     private void HandleThread4SpdDump()
     {
-      AppProcess _modVolumeOpRun = null;
-      string _filePath = string.Empty;
+      AppProcess _spdDumpProcMgr = null;
       string _workingDirPath = string.Empty;
       string _spdDumpPath = string.Empty;
 
       try
       {
-        _modVolumeOpRun = new AppProcess("spddump.exe");
+        _spdDumpProcMgr = new AppProcess("spddump.exe");
 
-        if (!_modVolumeOpRun.Exists) { return; }
+        if (!_spdDumpProcMgr.Exists) { return; }
 
         _workingDirPath = WorkingDirectory.GetCurrentDirectory(true);
         _spdDumpPath = Path.Combine(_workingDirPath, "SPD_Dump.XML");
