@@ -197,16 +197,16 @@ namespace UPD
             {
                 try
                 {
-                    System.IO.StreamReader srFile_words = new System.IO.StreamReader(Cur_Dir + "Dl_Obj\\ver.ini");
-                    string DATAwords = srFile_words.ReadLine();
-                    string[] split = DATAwords.Split(new Char[] { ',' });
-                    int Old_File_len = 0;
-                    srFile_words.Close();
+                    System.IO.StreamReader Ver_reader = new System.IO.StreamReader(Cur_Dir + "Dl_Obj\\ver.ini");
+                    string Ver_line = Ver_reader.ReadLine();
+                    string[] split = Ver_line.Split(new Char[] { ',' });
+                    int Ini_File_len = 0;
+                    Ver_reader.Close();
                     if (split[0] != null && Check_Version(split[0]) == true && split[1] != null)
                     {
-                        Old_File_len = int.Parse(split[1]);
+                        Ini_File_len = int.Parse(split[1]);
                         int DL_FIle_len = DL_Obj.Get_File_size_VIA_HTTP("New/", "DLLs.exe", Cur_Dir + "Dl_Obj\\");
-                        if (DL_FIle_len == Old_File_len)
+                        if (DL_FIle_len == Ini_File_len)
                         {
                             Result = DL_Obj.DL_Update_Obj("New/", "DLLs.exe", Cur_Dir + "Dl_Obj\\");
                             if (Result == true)
@@ -664,10 +664,10 @@ namespace UPD
                 XmlNodeList NodeList;
                 NodeList = xmlDoc.SelectNodes("root/Driver_desp");
                 Lang_desp.Clear();
-                foreach (XmlNode Attr in NodeList)
+                foreach (XmlNode Node in NodeList)
                 {
-                    Temp_Stru.Num = int.Parse(Attr.Attributes["num"].Value);
-                    Temp_Stru.Desp = Attr.InnerText;
+                    Temp_Stru.Num = int.Parse(Node.Attributes["num"].Value);
+                    Temp_Stru.Desp = Node.InnerText;
                     Lang_desp.Add(Temp_Stru);
                 }
             }
@@ -725,21 +725,21 @@ namespace UPD
         public int Scarch_Upd_path(int Num)
         {
             int Ret_Value = -1;
-            for (int Org = 0; Org < Drv_list_array.Length; Org++)
+            for (int i = 0; i < Drv_list_array.Length; i++)
             {
-                if (Drv_list_array[Org].Num == Num)
+                if (Drv_list_array[i].Num == Num)
                 {
                     Ret_Msg.DL_Per = 0;
-                    Ret_Msg.Dl_name = Drv_list_array[Org]._1_Driver_desp;
+                    Ret_Msg.Dl_name = Drv_list_array[i]._1_Driver_desp;
                     string Temp ="1,"+ Ret_Msg.Dl_name;
                     Send_msg_obj.Send(Temp);
-                    Loc_Path = @"DriverUpd\"+ Drv_list_array[Org]._2_Driver_Path;
-                    Ftp_Path = Drv_list_array[Org]._2_Driver_Path.Replace("\\", "/");
+                    Loc_Path = @"DriverUpd\"+ Drv_list_array[i]._2_Driver_Path;
+                    Ftp_Path = Drv_list_array[i]._2_Driver_Path.Replace("\\", "/");
                     Loc_Path = get_temp_path() + Loc_Path;
-                    if (Dl_File(Loc_Path, Drv_list_array[Org]._3_Driver_Exe_File, Drv_list_array[Org].File_Size) == true)
+                    if (Dl_File(Loc_Path, Drv_list_array[i]._3_Driver_Exe_File, Drv_list_array[i].File_Size) == true)
                     {
-                        Drv_list_array[Org].DL_OK = true;
-                        return Org;
+                        Drv_list_array[i].DL_OK = true;
+                        return i;
                     }
                     else
                     {
@@ -1157,11 +1157,11 @@ namespace UPD
             if (File.Exists(Get_file_path) == true)
             {
                 Http_Check_array.Clear();
-                System.IO.StreamReader File = new System.IO.StreamReader(Get_file_path);
-                string str;
-                while ((str = File.ReadLine()) != null)
+                System.IO.StreamReader Reader = new System.IO.StreamReader(Get_file_path);
+                string Row;
+                while ((Row = Reader.ReadLine()) != null)
                 {
-                    Get_URL(str);
+                    Get_URL(Row);
 
                 }
                 return 1;
