@@ -842,35 +842,35 @@ namespace UPD
                 FTP_DRivers.ChangeDir(Ftp_Path);
                 FTP_DRivers.OpenDownload(File_name, true);
                 int per;
-                DateTime date1;
-                DateTime date2;
-                date1 = System.DateTime.Now;
-                date2 = date1;
-                long downbyte, assume;
+                DateTime Start_time;
+                DateTime Now_time;
+                Start_time = System.DateTime.Now;
+                Now_time = Start_time;
+                long Elapsed_ticks, Rate;
                 while (FTP_DRivers.DoDownload() > 0)
                 {
                     Ret_Msg.Dl_status = 1;
                     per = (int)(FTP_DRivers.BytesTotal * 100 / FTP_DRivers.FileSize);
                     Ret_Msg.DL_Per = per;
-                    date2 = System.DateTime.Now;
-                    downbyte = date2.Ticks - date1.Ticks;
-                    TimeSpan datetime = new TimeSpan(downbyte);
+                    Now_time = System.DateTime.Now;
+                    Elapsed_ticks = Now_time.Ticks - Start_time.Ticks;
+                    TimeSpan Elapsed = new TimeSpan(Elapsed_ticks);
                     try
                     {
-                        assume = FTP_DRivers.BytesTotal / (long)datetime.TotalSeconds;
-                        if (assume > 1048576)
+                        Rate = FTP_DRivers.BytesTotal / (long)Elapsed.TotalSeconds;
+                        if (Rate > 1048576)
                         {
-                            assume = assume / 1048576;
-                            Ret_Msg.Speed = assume.ToString() + "MB/s";
+                            Rate = Rate / 1048576;
+                            Ret_Msg.Speed = Rate.ToString() + "MB/s";
                         }
-                        else if (assume > 1024)
+                        else if (Rate > 1024)
                         {
-                            assume = assume / 1024;
-                            Ret_Msg.Speed = assume.ToString() + "KB/s";
+                            Rate = Rate / 1024;
+                            Ret_Msg.Speed = Rate.ToString() + "KB/s";
                         }
                         else
                         {
-                            Ret_Msg.Speed = assume.ToString() + "Bytes/s";
+                            Ret_Msg.Speed = Rate.ToString() + "Bytes/s";
                         }
 
                     }
