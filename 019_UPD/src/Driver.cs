@@ -146,9 +146,8 @@ namespace UPD
         private void Set_Versio(string Web_Veriosn)
         {
             RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey rkRun = rk;
             string KeyName = @"SOFTWARE\Gigabyte\AppCenter";
-            rkRun = rkRun.OpenSubKey(KeyName, RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.FullControl);
+            RegistryKey rkRun = rk.OpenSubKey(KeyName, RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.FullControl);
             if (rkRun != null)
             {
                 rkRun.SetValue("UpdVersion", Web_Veriosn);
@@ -158,9 +157,8 @@ namespace UPD
         {
             string Reg_Ver = "";
             RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey rkRun = rk;
             string KeyName = @"SOFTWARE\Gigabyte\AppCenter";
-            rkRun = rkRun.OpenSubKey(KeyName);
+            RegistryKey rkRun = rk.OpenSubKey(KeyName);
             if (rkRun != null)
             {
                 Reg_Ver=(string)rkRun.GetValue("UpdVersion");
@@ -229,10 +227,7 @@ namespace UPD
         private bool Reg_Ocx()
         {
             Dl_new_Data();            
-            string Temp;
-            Temp= Cur_Dir;
-            Temp += @"DLLS\Run.exe";
-                Exec_Run(Temp,"");
+            Exec_Run(Cur_Dir + @"DLLS\Run.exe", "");
             return true;
         }
         private bool Exec_Run(string Exe_file,string Arg)
@@ -354,8 +349,7 @@ namespace UPD
         }
         private string Fix_str(string Desp)
         {
-            string Temp = Desp.Replace("&sbquo;", ",");
-            return Temp;    
+            return Desp.Replace("&sbquo;", ",");
         }
         private string Fix_str(string Desp,int Num,string Lang)
         {
@@ -689,8 +683,7 @@ namespace UPD
                 Ser_Addr = Server_Addr;
                 while (xml.Read())
                 {
-                    XmlNodeType Temp_Type = xml.NodeType;
-                    if (Temp_Type == XmlNodeType.Element && xml.Name.IndexOf("Driver") != -1)
+                    if (xml.NodeType == XmlNodeType.Element && xml.Name.IndexOf("Driver") != -1)
                     {
                         Temp.Install = int.Parse(xml.GetAttribute("Install"));
                         Temp.num = int.Parse(xml.GetAttribute("num"));
@@ -731,8 +724,7 @@ namespace UPD
                 {
                     Ret_Msg.DL_Per = 0;
                     Ret_Msg.Dl_name = Drv_list_array[i]._1_Driver_desp;
-                    string Temp ="1,"+ Ret_Msg.Dl_name;
-                    Send_msg_obj.Send(Temp);
+                    Send_msg_obj.Send("1," + Ret_Msg.Dl_name);
                     Loc_Path = @"DriverUpd\"+ Drv_list_array[i]._2_Driver_Path;
                     Ftp_Path = Drv_list_array[i]._2_Driver_Path.Replace("\\", "/");
                     Loc_Path = get_temp_path() + Loc_Path;
@@ -1097,8 +1089,6 @@ namespace UPD
             string Reg_ver = "";
             string Sub_Key_Name = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
 
-            RegistryHive HKEY = RegistryHive.LocalMachine;
-            RegistryView View = RegistryView.Registry32;
             string Install_name = "DisplayVersion";
             switch (Num)
             {
@@ -1134,7 +1124,7 @@ namespace UPD
             }
             if (Sub_Key_Name.Length != 0)
             {
-                RegistryKey rk = RegistryKey.OpenBaseKey(HKEY, View);
+                RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 RegistryKey RegKey;
                 RegKey = rk.OpenSubKey(Sub_Key_Name, RegistryKeyPermissionCheck.ReadSubTree); //这个是选择访问哪一个项
                 if (RegKey != null)
