@@ -805,7 +805,7 @@ namespace UPD
         }
         private void DL_UI_Completed_Callback(HTTP_DL_LIB.DL_Status_str Dl_status)
         {
-            if (Dl_status.DL_Status == 1)
+            if (Dl_status.DL_Status == HTTP_DL_LIB.DL_OK)
             {
                 Ret_Msg.Dl_status = 5;
             }
