@@ -48,7 +48,7 @@ namespace FenroZo
                 lab_Cancel.Visibility = Visibility.Hidden;
             }
         }
-        private Brush brush1;
+        private Brush skinBrush;
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // "X" prints the value without leading zeros, e.g. 0xFF2B579A gives "#FF2B579A" and
@@ -56,13 +56,13 @@ namespace FenroZo
             // digits, so the value must print to one of those lengths.
             string colorStr = string.Format("#{0}", App.iColor[App.skin_color].ToString("X"));
             BrushConverter bc = new BrushConverter();
-            // brush1 is set only here; the hover handlers reuse it to highlight and restore the
+            // skinBrush is set only here; the hover handlers reuse it to highlight and restore the
             // buttons.
-            brush1 = (Brush)bc.ConvertFrom(colorStr);
+            skinBrush = (Brush)bc.ConvertFrom(colorStr);
 
-            lab_Msg.Foreground = brush1;
-            lab_OK.Foreground = brush1;
-            lab_Cancel.Foreground = brush1;
+            lab_Msg.Foreground = skinBrush;
+            lab_OK.Foreground = skinBrush;
+            lab_Cancel.Foreground = skinBrush;
         }
         public System.Windows.Media.Imaging.BitmapImage LoadImg(Uri uri)
         {
@@ -80,11 +80,11 @@ namespace FenroZo
             {
                 case "lab_OK":
                     lab_OK.Foreground = new SolidColorBrush(Color.FromRgb(0xff, 0xff, 0xff));
-                    lab_OK.Background = brush1;
+                    lab_OK.Background = skinBrush;
                     break;
                 case "lab_Cancel":
                     lab_Cancel.Foreground = new SolidColorBrush(Color.FromRgb(0xff, 0xff, 0xff));
-                    lab_Cancel.Background = brush1;
+                    lab_Cancel.Background = skinBrush;
                     break;
             }
         }
@@ -95,12 +95,12 @@ namespace FenroZo
             switch (lab.Name)
             {
                 case "lab_OK":
-                    lab_OK.Foreground = brush1;
+                    lab_OK.Foreground = skinBrush;
                     // A fully transparent background undoes the hover fill.
                     lab_OK.Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
                     break;
                 case "lab_Cancel":
-                    lab_Cancel.Foreground = brush1;
+                    lab_Cancel.Foreground = skinBrush;
                     lab_Cancel.Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
                     break;
             }

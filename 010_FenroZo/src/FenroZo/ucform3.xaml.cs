@@ -33,9 +33,9 @@ namespace FenroZo
         private bool bLBDown = false; //左键是否按下，用于判断鼠标指针是否拖动
         /// <summary>
         /// Label shown before the version. SetText refreshes it on every call through
-        /// App.GetMultiLangStr(75, ref str0).
+        /// App.GetMultiLangStr(75, ref strVersion).
         /// </summary>
-        private string str0 = "Version";  //多语言字符缓冲区
+        private string strVersion = "Version";  //多语言字符缓冲区
         
 
         public ucForm3()
@@ -98,12 +98,12 @@ namespace FenroZo
         {
             // A null or empty name, version or description is shown as "Unknown". Size is not
             // checked, so a null size shows "Size: ".
-            string str_unkml = "Unknown";
-            App.GetMultiLangStr(75, ref str0);
+            string strUnknown = "Unknown";
+            App.GetMultiLangStr(75, ref strVersion);
 
             if ((item_name == null) || item_name == "")
             {
-                m_itemName = str_unkml;
+                m_itemName = strUnknown;
             }
             else
             {
@@ -113,7 +113,7 @@ namespace FenroZo
             //显示版本
             if ((new_ver == null) || new_ver == "")
             {
-                m_newVer = str_unkml;
+                m_newVer = strUnknown;
             }
             else
             {
@@ -122,7 +122,7 @@ namespace FenroZo
 
             if ((description == null) || description == "")
             {
-                txb_ItemDesc.Text = str_unkml;
+                txb_ItemDesc.Text = strUnknown;
             }
             else
             {
@@ -140,9 +140,9 @@ namespace FenroZo
             //设置Display字符
             txb_DisplayName.Text = m_itemName;
 
-            // Example: str0 "Version" and new_ver "2.1" give "Version: 2.1". A size of "12 MB"
+            // Example: strVersion "Version" and new_ver "2.1" give "Version: 2.1". A size of "12 MB"
             // gives "Size: 12 MB".
-            txb_ItmVer.Text = string.Format("{0}: {1}", str0, m_newVer);
+            txb_ItmVer.Text = string.Format("{0}: {1}", strVersion, m_newVer);
             txb_ItmSize.Text = "Size: " + size;
         }//SetText() end
 

@@ -16,7 +16,7 @@ namespace FenroZo.usercontrol
         /// <summary>
         /// Fallback label. SetText passes it by ref to App.GetMultiLangStr(75, ...) on every call.
         /// </summary>
-        string str0 = "Version";
+        string strVersion = "Version";
         private string m_itemName = "";
         private string m_newVer = "";
 
@@ -64,7 +64,7 @@ namespace FenroZo.usercontrol
 
         public void SetText(string item_name, string new_ver, string description, string size)
         {
-            App.GetMultiLangStr(75, ref str0);
+            App.GetMultiLangStr(75, ref strVersion);
             // Null or empty name, version and description all show App.strInfo78 instead.
             if (item_name == null || item_name == "")
             {
@@ -101,7 +101,7 @@ namespace FenroZo.usercontrol
             }
 
             txb_DisplayName.Text = m_itemName;
-            txb_ItmVer.Text = string.Format("{0}: {1}", str0, m_newVer);
+            txb_ItmVer.Text = string.Format("{0}: {1}", strVersion, m_newVer);
             // size is shown as given, with no empty check.
             txb_ItmSize.Text = App.strInfo79 + ": " + size;
         }
