@@ -169,12 +169,12 @@ namespace FenroZo
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            bool ret;
+            bool bCreatedNew;
             string[] cmdLine = Environment.GetCommandLineArgs();
-            // The process owns the named mutex from the start. ret is false when another process
+            // The process owns the named mutex from the start. bCreatedNew is false when another process
             // already holds it. Keeping it in a field holds the reference for the app's lifetime.
-            mutex = new Mutex(true, "mutex_ZalvaVel", out ret);         //To prevent multiple execution.
-            if (!ret)
+            mutex = new Mutex(true, "mutex_ZalvaVel", out bCreatedNew);         //To prevent multiple execution.
+            if (!bCreatedNew)
             {
                 Environment.Exit(0);
             }
@@ -244,8 +244,8 @@ namespace FenroZo
             {
                 if ((reader.NodeType == XmlNodeType.Element) && (reader.Name.ToLower() == "txt"))
                 {
-                    string s = reader.GetAttribute("id");
-                    if (s == id.ToString())
+                    string strId = reader.GetAttribute("id");
+                    if (strId == id.ToString())
                     {
                         desp = reader.GetAttribute("desp");
                         desp = desp.Replace("\\n", Environment.NewLine);
@@ -311,15 +311,15 @@ namespace FenroZo
         public static void GetMultiLangXmlFile(string lang)
         {
             int idx = -1;
-            string curl = "";
+            string curLang = "";
             idx = multiLangXml.IndexOf("Lang");
             if (idx == -1)
                 return;
 
             // The language id is the three characters after "Lang" plus one separator, e.g.
             // "...\Lang\eng\data.xml" gives "eng".
-            curl = multiLangXml.Substring(idx + 5, 3);
-            if (curl != lang)
+            curLang = multiLangXml.Substring(idx + 5, 3);
+            if (curLang != lang)
             {
                 // This swaps the id in place, e.g. "...\Lang\eng\data.xml" with lang "cht" becomes
                 // "...\Lang\cht\data.xml".

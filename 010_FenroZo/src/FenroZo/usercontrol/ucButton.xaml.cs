@@ -147,10 +147,10 @@ namespace FenroZo.usercontrol
         /// </summary>
         private Brush GetColorBrush(UInt32 iColor)
         {
-            string _str = iColor.ToString("x");
-            BrushConverter odru = new BrushConverter();
-            _str = _str.Insert(0, "#");
-            return (Brush)odru.ConvertFrom(_str);
+            string strColor = iColor.ToString("x");
+            BrushConverter bc = new BrushConverter();
+            strColor = strColor.Insert(0, "#");
+            return (Brush)bc.ConvertFrom(strColor);
         }
 
         private void ChangeColor()

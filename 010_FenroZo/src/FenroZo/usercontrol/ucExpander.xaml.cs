@@ -34,7 +34,7 @@ namespace FenroZo.usercontrol
 
         public void AddItem(int idx, UpdInfo ui)
         {
-            string sCnt;
+            string sSize;
             // BIOS entries use ucForm2 and return early, so the BIOS case in the switch below is
             // never reached.
             if (ui.UpdType == UPDTYPE.BIOS)
@@ -53,8 +53,8 @@ namespace FenroZo.usercontrol
                     // The prefix and idx give each child a distinct Name within the panel.
                     uc.Name = string.Format("app_{0}", idx);
                     uc.SetIcon2(ui);
-                    sCnt = App.expFunc.GetSizeReadable(ui.size);
-                    uc.SetText(ui.name, ui.new_ver, ui.getDesc(), sCnt);
+                    sSize = App.expFunc.GetSizeReadable(ui.size);
+                    uc.SetText(ui.name, ui.new_ver, ui.getDesc(), sSize);
                     break;
                 case UPDTYPE.DRIVER:
                     uc.Name = string.Format("drv_{0}", idx);

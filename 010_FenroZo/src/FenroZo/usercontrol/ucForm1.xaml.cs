@@ -124,7 +124,7 @@ namespace FenroZo.usercontrol
         /// </summary>
         public void SetIcon2(UpdInfo ui)
         {
-            bool _b = true;
+            bool bApIcon = true;
             try
             {
                 string str = string.Format("pack://application:,,,/resc;component/Images/apico/apico{0}.png",ui.ApNum);
@@ -132,9 +132,9 @@ namespace FenroZo.usercontrol
             }
             catch (Exception)
             {
-                _b = false;
+                bApIcon = false;
             }
-            if(!_b)
+            if(!bApIcon)
             {
                 try
                 {
