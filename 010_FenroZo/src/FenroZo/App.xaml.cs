@@ -389,7 +389,7 @@ namespace FenroZo
                     Get_Flash_InfoEx(strBuilder, ref iFlsSz);     
                     // 0x100000 is 1,048,576 bytes, so the size is in whole MB with the fraction
                     // dropped: 16,777,216 gives "16 MB" and 8,912,896 gives "8 MB".
-                    iFlsSz = (UInt32)(iFlsSz / 0x100000);
+                    iFlsSz = iFlsSz / 0x100000;
                     FlashSize = String.Format("{0} MB", iFlsSz);
                 }
                 catch (Exception ex)
@@ -405,7 +405,6 @@ namespace FenroZo
         /// </summary>
         public static bool IsQ87()
         {
-            bool bRet = false;             
             string strRet = null;         
             try
             {
@@ -415,8 +414,7 @@ namespace FenroZo
             {
                 eLog.wrLog("[ex324]: IsQ87() thrown a exception, " + ex.Message, true);
             }
-            bRet = (strRet == "1" ? true : false);
-            return bRet;
+            return (strRet == "1");
         }
         #endregion StaticFunc
 

@@ -43,8 +43,7 @@ namespace FenroZo.usercontrol
             }
             set
             {
-                bool _chk = chkbx_select.IsChecked.Value;
-                if (value != _chk)
+                if (value != chkbx_select.IsChecked.Value)
                 {
                     chkbx_select.IsChecked = value;
                 }

@@ -17,8 +17,7 @@ namespace FenroZo.usercontrol
             }
             set
             {
-                bool _chk = chkbx_bios_select.IsChecked.Value;
-                if (value != _chk)
+                if (value != chkbx_bios_select.IsChecked.Value)
                 {
                     chkbx_bios_select.IsChecked = value;
                 }
