@@ -589,11 +589,11 @@ namespace HW_OBJ
         {
 
             Int32  Return_Value = -1;
-            float QQ;
+            float Parsed_Value;
 
-            if (float.TryParse(Org_str, out QQ))
+            if (float.TryParse(Org_str, out Parsed_Value))
             {
-                Return_Value = ((Int32)(QQ * Par));
+                Return_Value = ((Int32)(Parsed_Value * Par));
                     
             }
             return Return_Value;
@@ -608,7 +608,7 @@ namespace HW_OBJ
         /// </summary>
         public bool Set_Fre_Table_EFI(ref HWmonitorObj.Fre_Class[] Fre_Table)
         {
-            Int32 CC = -1;
+            Int32 Step_Value = -1;
 
 
             Int32 j_index = 0;
@@ -661,11 +661,11 @@ namespace HW_OBJ
                     {
                         Fre_Table[j_index].Step_Value_Table[len].Index = len;
 
-                        CC = Conv_Value(m_ctrlMemConfig.Parameters[len].ToString(), ((Int32)m_memoryConfig.ValueRanges.First().Precision));
+                        Step_Value = Conv_Value(m_ctrlMemConfig.Parameters[len].ToString(), ((Int32)m_memoryConfig.ValueRanges.First().Precision));
 
-                        if (CC != -1)
+                        if (Step_Value != -1)
                         {
-                            Fre_Table[j_index].Step_Value_Table[len].Index_Value = CC;
+                            Fre_Table[j_index].Step_Value_Table[len].Index_Value = Step_Value;
                         }
                         else
                         {
@@ -815,35 +815,35 @@ namespace HW_OBJ
         /// </summary>
         public bool Set_Bclk(float Value)
         {
-            bool n_Flag = false;
+            bool blReturn = false;
 
             try
             {
-                m_overclockBasicMgr.SetProcessorBaseClock(Value, ref n_Flag);
+                m_overclockBasicMgr.SetProcessorBaseClock(Value, ref blReturn);
             }
             catch (Exception )
             {
                 
                            
             }
-            return n_Flag;
+            return blReturn;
 
         }
 
         public bool Set_Ratio(uint Value)
         {
-            bool n_Flag = false;
+            bool blReturn = false;
 
             try
             {
-                m_overclockBasicMgr.SetProcessorRatio(Value, ref n_Flag);
+                m_overclockBasicMgr.SetProcessorRatio(Value, ref blReturn);
             }
             catch (Exception )
             {
 
                 
             }
-            return n_Flag;
+            return blReturn;
         }
 
         /// <summary>
@@ -903,21 +903,21 @@ namespace HW_OBJ
         private int Get_Vol_index(int Vol_Index_Num, int Set_Vol_Value)
         {
  
-            Int32 EC = 0;
+            Int32 Range_Index = 0;
             Int32 Return_Value = 0;
-            uint k = 0;
+            uint Step_Vol = 0;
 
             // Indexes m_voltageConfigs, the list loaded at startup. This must stay in step with
             // the list that PrepareData4Group loads freshly in Set_Vol.
-            for(EC=0;EC < m_voltageConfigs[Vol_Index_Num].ValueRanges.Count ; EC ++)
+            for(Range_Index=0;Range_Index < m_voltageConfigs[Vol_Index_Num].ValueRanges.Count ; Range_Index ++)
             {
-                    k =  m_voltageConfigs[Vol_Index_Num].ValueRanges[EC].BaseValue;
+                    Step_Vol =  m_voltageConfigs[Vol_Index_Num].ValueRanges[Range_Index].BaseValue;
 
-                    while (k <= m_voltageConfigs[Vol_Index_Num].ValueRanges[EC].MaximumValue)
+                    while (Step_Vol <= m_voltageConfigs[Vol_Index_Num].ValueRanges[Range_Index].MaximumValue)
                     {
-                        if (k == m_voltageConfigs[Vol_Index_Num].ValueRanges[EC].MaximumValue)
+                        if (Step_Vol == m_voltageConfigs[Vol_Index_Num].ValueRanges[Range_Index].MaximumValue)
                         {
-                            if (k >= Set_Vol_Value)
+                            if (Step_Vol >= Set_Vol_Value)
                             {
 
                                 return Return_Value;
@@ -927,16 +927,16 @@ namespace HW_OBJ
                         }
                         else
                         {
-                            if (k >= Set_Vol_Value)
+                            if (Step_Vol >= Set_Vol_Value)
                             {
                                 return Return_Value;
                             }
                             Return_Value++; 
-                            // If Increment does not divide the range exactly, k jumps past
+                            // If Increment does not divide the range exactly, Step_Vol jumps past
                             // MaximumValue and the loop ends without counting the maximum as a
                             // step. An Increment of 0 would loop forever.
-                            k = k + m_voltageConfigs[Vol_Index_Num].ValueRanges[EC].Increment;
-                            if (k >= Set_Vol_Value)
+                            Step_Vol = Step_Vol + m_voltageConfigs[Vol_Index_Num].ValueRanges[Range_Index].Increment;
+                            if (Step_Vol >= Set_Vol_Value)
                             {
 
                                 return Return_Value;
