@@ -728,11 +728,7 @@ namespace HW_OBJ
         /// </summary>
         public int Set_Table_EFI(ref HWmonitorObj.EVDT_Class EVDT_Table)
         {
-            Int32 Num_Length = 0;
-
-            Num_Length = m_voltageConfigs.Count;
-
-            EVDT_Table.Length = Num_Length;
+            EVDT_Table.Length = m_voltageConfigs.Count;
             EVDT_Table.Vol_Device_Num = EVDT_Table.Length;
             EVDT_Table.Vol_Device_Array = new HWmonitorObj.Vol_Device_Class[EVDT_Table.Length];
             for (Int32 i = 0; i < EVDT_Table.Vol_Device_Num; i++)
@@ -862,7 +858,7 @@ namespace HW_OBJ
             {
 
                 deviceConfigs.Add(m_memoryConfig);
-                m_ctrlMemConfig.CurrentIndex = (Int32)Index;
+                m_ctrlMemConfig.CurrentIndex = Index;
 
                 ctrlDeviceConfigs.Add(m_ctrlMemConfig);
                 m_tcdConverter.ToSaveTunningConfigData(ref deviceConfigs, ref ctrlDeviceConfigs, ref memoryRatioConfigs);
