@@ -14,9 +14,9 @@ using Microsoft.Win32;
 namespace AdjustService
 {
     /// <summary>
-    /// Timer1 corrects the clock every 60 s, Timer2 sets the firmware language once 3 s after
-    /// start, and Timer3 checks the RunOnce entry every 5 s. System.Timers.Timer raises Elapsed on
-    /// thread-pool threads and repeats until it is stopped.
+    /// TimeCorrectionTimer corrects the clock every 60 s, SetBiosLangTimer sets the firmware
+    /// language once 3 s after start, and AutoRunTimer checks the RunOnce entry every 5 s.
+    /// System.Timers.Timer raises Elapsed on thread-pool threads and repeats until it is stopped.
     /// </summary>
     public class Service1 : ServiceBase
     {
@@ -25,9 +25,9 @@ namespace AdjustService
 
         private System.ComponentModel.IContainer components = null;
 
-        System.Timers.Timer Timer1 = new System.Timers.Timer();
-        System.Timers.Timer Timer2 = new System.Timers.Timer();
-        System.Timers.Timer Timer3 = new System.Timers.Timer();
+        System.Timers.Timer TimeCorrectionTimer = new System.Timers.Timer();
+        System.Timers.Timer SetBiosLangTimer = new System.Timers.Timer();
+        System.Timers.Timer AutoRunTimer = new System.Timers.Timer();
 
         private bool bMsgShowed = false;
         /// <summary>
@@ -44,26 +44,26 @@ namespace AdjustService
 
         protected override void OnStart(string[] args)
         {
-            Timer1.Elapsed += new ElapsedEventHandler(Timer1_Handler);
-            Timer1.Interval = 60000;
-            Timer1.Start();
+            TimeCorrectionTimer.Elapsed += new ElapsedEventHandler(TimeCorrectionTimer_Handler);
+            TimeCorrectionTimer.Interval = 60000;
+            TimeCorrectionTimer.Start();
 
-            Timer2.Elapsed += new ElapsedEventHandler(Timer2_Handler);
-            Timer2.Interval = 3000;
-            Timer2.Start();
+            SetBiosLangTimer.Elapsed += new ElapsedEventHandler(SetBiosLangTimer_Handler);
+            SetBiosLangTimer.Interval = 3000;
+            SetBiosLangTimer.Start();
 
-            Timer3.Elapsed += new ElapsedEventHandler(Timer3_Handler);
-            Timer3.Interval = 5000;
-            Timer3.Start();
+            AutoRunTimer.Elapsed += new ElapsedEventHandler(AutoRunTimer_Handler);
+            AutoRunTimer.Interval = 5000;
+            AutoRunTimer.Start();
 
             EventLog.WriteEntry(this.ServiceName + " Service started.", EventLogEntryType.Information);
         }
 
         protected override void OnStop()
         {
-            Timer1.Stop();
-            Timer2.Stop();
-            Timer3.Stop();
+            TimeCorrectionTimer.Stop();
+            SetBiosLangTimer.Stop();
+            AutoRunTimer.Stop();
             EventLog.WriteEntry(this.ServiceName + " Service stopped.", EventLogEntryType.Information);
         }
 
@@ -109,7 +109,7 @@ namespace AdjustService
         /// <summary>
         /// The flag is reread on every tick, so a registry change takes effect without a restart.
         /// </summary>
-        private void Timer1_Handler(object sender, ElapsedEventArgs e)
+        private void TimeCorrectionTimer_Handler(object sender, ElapsedEventArgs e)
         {
             if (GetTimeCorrectionFlag() == false)
             {
@@ -156,10 +156,10 @@ namespace AdjustService
 
         }
 
-        private void Timer2_Handler(object sender, ElapsedEventArgs e)
+        private void SetBiosLangTimer_Handler(object sender, ElapsedEventArgs e)
         {
             // The timer is stopped first so the language step runs only once per service start.
-            Timer2.Stop();
+            SetBiosLangTimer.Stop();
             SetBiosLangThread();
         }
 
@@ -167,7 +167,7 @@ namespace AdjustService
         /// While autorun is 1, the PreRun value is added whenever it is absent. Windows removes a
         /// RunOnce value when it runs it, so the entry is written again on a later tick.
         /// </summary>
-        private void Timer3_Handler(object sender, ElapsedEventArgs e)
+        private void AutoRunTimer_Handler(object sender, ElapsedEventArgs e)
         {
             if (ChkAutoRunFlag() == 1)
             {

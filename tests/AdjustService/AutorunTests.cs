@@ -16,7 +16,7 @@ namespace Tests.AdjustService
                 key.SetValue("autorun", autorun, RegistryValueKind.DWord);
             typeof(global::AdjustService.Service1).Assembly.GetType("AdjustService.Program").GetField("PreRun").SetValue(null, @"C:\Svc\PreRun.exe");
             var service = new global::AdjustService.Service1();
-            Sandbox.Call(typeof(global::AdjustService.Service1), service, "Timer3_Handler", null, null);
+            Sandbox.Call(typeof(global::AdjustService.Service1), service, "AutoRunTimer_Handler", null, null);
             using (var key = Registry.LocalMachine.OpenSubKey(RunOnce))
                 return key.GetValue("PreRun");
         }

@@ -22,7 +22,7 @@ namespace Tests.AdjustService
             {
                 File.WriteAllText("SetBiosLang.txt", variables);
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
-                Sandbox.Call(typeof(global::AdjustService.Service1), new global::AdjustService.Service1(), "Timer2_Handler", null, null);
+                Sandbox.Call(typeof(global::AdjustService.Service1), new global::AdjustService.Service1(), "SetBiosLangTimer_Handler", null, null);
                 return File.ReadAllLines("SetBiosLang.txt");
             }
             finally

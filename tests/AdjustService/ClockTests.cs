@@ -52,7 +52,7 @@ namespace Tests.AdjustService
             Directory.SetCurrentDirectory(Sandbox.NewFolder());
             try
             {
-                Sandbox.Call(typeof(global::AdjustService.Service1), new global::AdjustService.Service1(), "Timer1_Handler", null, null);
+                Sandbox.Call(typeof(global::AdjustService.Service1), new global::AdjustService.Service1(), "TimeCorrectionTimer_Handler", null, null);
                 return File.Exists("SetLocalTime.txt") ? File.ReadAllText("SetLocalTime.txt").Trim() : null;
             }
             finally
