@@ -49,8 +49,7 @@ namespace AdjustService
 
         static void Main(string[] args)
         {
-            var currentDir = System.Reflection.Assembly.GetExecutingAssembly();
-            CurrentPath = currentDir.Location;
+            CurrentPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             // Keeps the folder with its trailing backslash, so "C:\Svc\AdjustService.exe" gives
             // "C:\Svc\". The log, service and PreRun paths are built from it.
             int pos = CurrentPath.LastIndexOf('\\');
@@ -65,17 +64,15 @@ namespace AdjustService
             if (args.Length > 0)
             {
                 var transactedInstaller = new System.Configuration.Install.TransactedInstaller();
-                var myProcessInstaller = new MyInstaller();
+                var myInstaller = new MyInstaller();
 
-                transactedInstaller.Installers.Add(myProcessInstaller);
+                transactedInstaller.Installers.Add(myInstaller);
 
                 String path = String.Format("/assemblypath={0}", adjSrv);
 
                 String[] cmdline = { path };
 
-                System.Configuration.Install.InstallContext cs = new System.Configuration.Install.InstallContext("", cmdline);
-
-                transactedInstaller.Context = cs;
+                transactedInstaller.Context = new System.Configuration.Install.InstallContext("", cmdline);
 
                 // "/i" installs and "/u" uninstalls. Any other argument exits without doing
                 // anything, and no argument runs the service. TransactedInstaller rolls back a
