@@ -47,10 +47,9 @@ namespace AdjustService
                     FileStream fs = new FileStream(m_logfile, FileMode.Append, FileAccess.Write);
                     StreamWriter swt = new StreamWriter(fs);
 
-                    DateTime T = DateTime.Now;
                     // Each line is the source name, a tab, a 24-hour month/day/year timestamp and
                     // the message.
-                    string mystr = string.Format("{0}\t{1:MM/dd/yyyy HH:mm:ss} - {2}", m_Name, T, log);
+                    string mystr = string.Format("{0}\t{1:MM/dd/yyyy HH:mm:ss} - {2}", m_Name, DateTime.Now, log);
                     swt.WriteLine(mystr);
 
                     swt.Close();

@@ -83,7 +83,7 @@ namespace AdjustService
                 regkey = regkey.OpenSubKey(subkey);
                 if (regkey != null)
                 {
-                    iVal = (int)regkey.GetValue("TimeCorrection", (int)0);
+                    iVal = (int)regkey.GetValue("TimeCorrection", 0);
                     bResult = (iVal == 1) ? true : false;
                 }
                 else
@@ -374,7 +374,7 @@ namespace AdjustService
                 // after 1900. The fraction field is dropped.
                 byte[] intPart = new byte[] { ntpData[35], ntpData[34], ntpData[33], ntpData[32] };
                 uint seconds = BitConverter.ToUInt32(intPart, 0);
-                ntpTime = ((new DateTime(1900, 1, 1)).AddSeconds((double)seconds));
+                ntpTime = ((new DateTime(1900, 1, 1)).AddSeconds(seconds));
                 // The value has Kind Unspecified, which ToLocalTime treats as UTC.
                 ntpTime = ntpTime.ToLocalTime();
             }
@@ -731,7 +731,7 @@ namespace AdjustService
                 regkey = regkey.OpenSubKey(subkey);
                 if (regkey != null)
                 {
-                    iVal = (int)regkey.GetValue("SetBiosLang", (int)0);
+                    iVal = (int)regkey.GetValue("SetBiosLang", 0);
                     bResult = (iVal == 1) ? true : false;
                 }
                 else
