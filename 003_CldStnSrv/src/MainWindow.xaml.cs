@@ -27,7 +27,7 @@ namespace CldStnSrv
         private Brush gbrush;
         private string dwnBtn = "";
 
-        private DispatcherTimer Timer1 = new DispatcherTimer();
+        private DispatcherTimer ChkApTimer = new DispatcherTimer();
         
         //for i18n strinfo
         private string strInfo1 = "Always run on next reboot";
@@ -87,10 +87,10 @@ namespace CldStnSrv
             ucIntro.Introduction = App.GetMultiLangStr(54, strInfo54);
 
             //Set timer to run periodically
-            Timer1.Tick += new EventHandler(Timer1_handler);
+            ChkApTimer.Tick += new EventHandler(ChkApTimer_handler);
             // The service status is polled every 2 seconds.
-            Timer1.Interval = new TimeSpan(0, 0, 2);
-            Timer1.Start();
+            ChkApTimer.Interval = new TimeSpan(0, 0, 2);
+            ChkApTimer.Start();
 
         }
 
@@ -875,7 +875,7 @@ namespace CldStnSrv
 
             // The timer is paused so a poll cannot fire during a start, a kill or the modal error
             // box and change the status under this method.
-            Timer1.Stop();                                      // Pause Timer
+            ChkApTimer.Stop();                                 // Pause Timer
 
             for (int i = 0; i < App.lstAPS.Count; i++)
             {
@@ -950,7 +950,7 @@ namespace CldStnSrv
                                     IconType.ERR, BtnType.BTN_OK);
             }
 
-            Timer1.Start();                                        // Restart Timer
+            ChkApTimer.Start();                                   // Restart Timer
         }
         //]]
 
@@ -1047,7 +1047,7 @@ namespace CldStnSrv
         /// Runs every 2 seconds on the UI thread and brings the panel in line with services started
         /// or stopped outside it.
         /// </summary>
-        private void Timer1_handler(object sender, EventArgs e)
+        private void ChkApTimer_handler(object sender, EventArgs e)
         {
             for (int i = 0; i < App.lstAPS.Count; i++)
             {
@@ -1411,8 +1411,8 @@ namespace CldStnSrv
                         if (bClosePressed)
                         {
 
-                            if (Timer1.IsEnabled)
-                                Timer1.Stop();
+                            if (ChkApTimer.IsEnabled)
+                                ChkApTimer.Stop();
 
                             
                             Application.Current.Shutdown(0);
