@@ -382,11 +382,11 @@ namespace CldStnSrv
         {
             // A UInt32 in hex gives an 8-digit #AARRGGBB string; 0xff7d7d7d becomes "#ff7d7d7d",
             // opaque grey. Values with alpha below 0x10 give fewer digits.
-            string str = iColor.ToString("x");
+            string sColor = iColor.ToString("x");
             BrushConverter bc = new BrushConverter();
-            str = str.Insert(0, "#");
+            sColor = sColor.Insert(0, "#");
 
-            return (bc.ConvertFrom(str)) as Brush;
+            return (bc.ConvertFrom(sColor)) as Brush;
         }
         // End Function       
 
@@ -472,37 +472,37 @@ namespace CldStnSrv
         // 依使用者選擇的Color，改變Title bar之圖示
         private void GetTitlePic()
         {
-            BitmapImage uri_title = null;
+            BitmapImage titlePic = null;
 
             switch (App.actPage)
             {
                 case ACTPage.P_HC:
                     // The image path depends on skin_color, so this is run again after a colour
                     // change.
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bHC.png", App.skin_color)));
+                    titlePic = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bHC.png", App.skin_color)));
                     btnHC.MouseOnState(true);
                     break;
 
                 case ACTPage.P_HS:
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bHS.png", App.skin_color)));
+                    titlePic = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bHS.png", App.skin_color)));
                     btnHS.MouseOnState(true);
                     break;
 
                 case ACTPage.P_RC:
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bRC.png", App.skin_color)));
+                    titlePic = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bRC.png", App.skin_color)));
                     btnRC.MouseOnState(true);
                     break;
 
                 case ACTPage.P_RO:
-                    uri_title = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bRO.png", App.skin_color)));
+                    titlePic = LoadImg(new Uri(string.Format("pack://application:,,,/Images/color{0}/bRO.png", App.skin_color)));
                     btnRO.MouseOnState(true);
                     break;
             }
 
             // A failed load keeps the old title image instead of clearing it.
-            if (uri_title != null)
+            if (titlePic != null)
             {
-                img_Title.Source = uri_title;
+                img_Title.Source = titlePic;
             }
         }
         //]]
@@ -780,7 +780,7 @@ namespace CldStnSrv
         // End Function
 
         // Show one page, and hide the rest.
-        private void ShowPage(ACTPage p)
+        private void ShowPage(ACTPage page)
         {
 
             //Hide
@@ -814,7 +814,7 @@ namespace CldStnSrv
             }
 
             //Show
-            switch (p)
+            switch (page)
             {
                 case ACTPage.P_AG:
                     break;
@@ -849,7 +849,7 @@ namespace CldStnSrv
 
 
             // The current page is stored before GetTitlePic, which picks the title image from it.
-            App.actPage = p;
+            App.actPage = page;
 
             GetTitlePic();
 
