@@ -79,15 +79,15 @@ namespace CldStnSrv.usercontrol
         /// </summary>
         public void ReloadPointColor()
         {
-            BitmapImage p;
+            BitmapImage pointPic;
 
             if (!reside)
                 return;
 
-            p = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rsPoint.png", App.skin_color)));  
-            if (p != null)
+            pointPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rsPoint.png", App.skin_color)));  
+            if (pointPic != null)
             {
-                img_Point.Source = p;
+                img_Point.Source = pointPic;
             }           
         }
         /// <summary>
@@ -112,7 +112,7 @@ namespace CldStnSrv.usercontrol
         private Uri GetColorPic(string strPath)
         {
             int i = -1;
-            string str = "";
+            string colorDir = "";
 
             // The whole path is lowercased and null is returned when it has no "color".
             // Substring(i, 6) takes "color" plus one character, so the colour must be a single
@@ -127,11 +127,11 @@ namespace CldStnSrv.usercontrol
                 return null;
 
             // 取颜色值
-            str = strPath.Substring(i, 6);
+            colorDir = strPath.Substring(i, 6);
 
             //与皮肤水色不一致则修正
             if (strPath.Substring(i + 6, 1) != App.skin_color.ToString())
-                strPath = strPath.Replace(str, "color" + App.skin_color.ToString());
+                strPath = strPath.Replace(colorDir, "color" + App.skin_color.ToString());
 
 
             return new Uri(strPath);
@@ -142,33 +142,33 @@ namespace CldStnSrv.usercontrol
         {
             // Hover and marker images come from the Images/color{skin_color} folder. A failed
             // load, or an ApType not listed, leaves the previous bm_Hover in place.
-            BitmapImage bm2 = null, rsPointPic = null;
+            BitmapImage hoverPic = null, rsPointPic = null;
 
             switch (ApType)
             {
                 case ACTPage.P_AG:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/ag_on.png", App.skin_color)));
+                    hoverPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/ag_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_HC:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/hc_on.png", App.skin_color)));
+                    hoverPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/hc_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_HS:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/hs_on.png", App.skin_color)));
+                    hoverPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/hs_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_RC:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rc_on.png", App.skin_color)));
+                    hoverPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rc_on.png", App.skin_color)));
                     break;
 
                 case ACTPage.P_RO:
-                    bm2 = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/ro_on.png", App.skin_color)));
+                    hoverPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/ro_on.png", App.skin_color)));
                     break;
             }
 
-            if (bm2 != null)
-                bm_Hover = bm2;
+            if (hoverPic != null)
+                bm_Hover = hoverPic;
 
             // 停留在前台运行的红点按钮图档
             rsPointPic = GetPic(new Uri(string.Format("pack://application:,,,/Images/color{0}/rsPoint.png", App.skin_color)));
