@@ -156,7 +156,7 @@ namespace CldStnSrv
         public static string GetMultiLangStr(int id, string defStr)
         {
             XmlTextReader reader = new XmlTextReader(multiLangXml);
-            string tmpStr = null;
+            string sDesp = null;
 
             // With no resolver, external references in the file are not fetched.
             reader.XmlResolver = null;
@@ -178,13 +178,13 @@ namespace CldStnSrv
 
                                 if (sId == id.ToString())
                                 {
-                                    tmpStr = reader.GetAttribute("desp");
-                                    tmpStr = tmpStr.Replace(@"\n", Environment.NewLine);
+                                    sDesp = reader.GetAttribute("desp");
+                                    sDesp = sDesp.Replace(@"\n", Environment.NewLine);
                                 }
                             }
                             break;
                     }
-                    if (tmpStr != null)
+                    if (sDesp != null)
                         break;
                 }
             }
@@ -197,10 +197,10 @@ namespace CldStnSrv
                     reader.Close();
             }
 
-            if (tmpStr == null)
-                tmpStr = defStr;
+            if (sDesp == null)
+                sDesp = defStr;
 
-            return tmpStr;
+            return sDesp;
         }
 
 
@@ -212,15 +212,15 @@ namespace CldStnSrv
         public static void GetMultiLangXmlFile(string lang)
         {
             int i = -1;
-            string str = "";
+            string curLang = "";
 
             i = multiLangXml.LastIndexOf("Lang");
             if (i == -1)
                 return;
 
-            str = multiLangXml.Substring(i + 5, 3);
+            curLang = multiLangXml.Substring(i + 5, 3);
 
-            if (str != lang)
+            if (curLang != lang)
                 multiLangXml = multiLangXml.Substring(0, i + 5) + lang + multiLangXml.Substring(i + 8);
 
             // 没有语言档案则用英文档案
@@ -238,10 +238,10 @@ namespace CldStnSrv
         /// </summary>
         private string GetDefaultLangId()
         {
-            CultureInfo IC = System.Globalization.CultureInfo.CurrentCulture;
+            CultureInfo curCulture = System.Globalization.CultureInfo.CurrentCulture;
             int lCode = CultureInfo.CurrentUICulture.LCID;
 
-            string lName = IC.ThreeLetterISOLanguageName;
+            string lName = curCulture.ThreeLetterISOLanguageName;
 
             switch (lName)
             {
