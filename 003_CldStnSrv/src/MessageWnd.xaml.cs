@@ -85,12 +85,7 @@ namespace CldStnSrv
         /// </summary>
         public void SetMsgLang()
         {
-            string str_OK, str_Cancel;
-
             // 设置按键语言
-            str_OK = App.GetMultiLangStr((int)AppMainText_ID.OK, "OK");
-            str_Cancel = App.GetMultiLangStr((int)AppMainText_ID.Cancel, "Cancel");
-
             // 设置信息理性
             (Application.Current as App).tx_OK = App.GetMultiLangStr((int)AppMainText_ID.OK, "OK");
             (Application.Current as App).tx_Cancel = App.GetMultiLangStr((int)AppMainText_ID.Cancel, "Cancel");
