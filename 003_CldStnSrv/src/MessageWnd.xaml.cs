@@ -94,12 +94,12 @@ namespace CldStnSrv
         private Brush GetBackgroundColor()
         {
             BrushConverter conv = new BrushConverter();
-            uint[] crr = { 0xff1e1e32, 0xffffffff };
+            uint[] bgColors = { 0xff1e1e32, 0xffffffff };
             string sColor;
 
             // App.bg indexes the two-entry table and must be 0 or 1. For example, bg = 1 gives
             // "#FFFFFFFF" and bg = 0 gives "#FF1E1E32".
-            sColor = "#" + crr[App.bg].ToString("X");
+            sColor = "#" + bgColors[App.bg].ToString("X");
 
             return (Brush)conv.ConvertFrom(sColor);
         }
