@@ -1337,7 +1337,6 @@ namespace CldStnSrv
 
         private void img_MouseLeave(object sender, MouseEventArgs e)
         {
-            SolidColorBrush color = new SolidColorBrush(Color.FromArgb((byte)255, (byte)255, (byte)255, (byte)255));
             Image img = sender as Image;
             if (img == null)
                 return;
@@ -1394,9 +1393,6 @@ namespace CldStnSrv
         private void img_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 
         {
-            SolidColorBrush color = new SolidColorBrush(
-                Color.FromArgb((byte)255, (byte)255, (byte)255, (byte)255));
-
             Image img = sender as Image;
 
             if (img == null)
