@@ -208,7 +208,7 @@ namespace CldStnSrv
             // Walks single bits 1, 2, 4, 8 and 16 of the Service mask, where each bit is one
             // APType value. For example Service = 5 (bits 1 and 4) marks the two entries whose
             // iAPType is 1 or 4.
-            for (int i = 1; i <= 0x10; i *= 2)
+            for (int i = 1; i <= (int)APType.AutoGreen; i *= 2)
             {
                 if ((App.Service & i) != 0)
                 {
@@ -646,9 +646,9 @@ namespace CldStnSrv
                     App.Service = (int)Key.GetValue("Service", 0);
 
 
-                    // This loop stops at 8 (i < 0x10), so bit 16 is not read here, while
+                    // This loop stops at 8 (i < AutoGreen), so bit 16 is not read here, while
                     // GetRobStatus also covers 16.
-                    for (int i = 1; i < 0x10; i *= 2)
+                    for (int i = 1; i < (int)APType.AutoGreen; i *= 2)
                     {
                         if ((App.Service & i) != 0)
                         {
