@@ -686,16 +686,16 @@ namespace CldStnSrv
         private void ReadRegData()
         {
             Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine;
-            Microsoft.Win32.RegistryKey Key2 = null;
+            Microsoft.Win32.RegistryKey subKey = null;
             string ROOT_KEY_PATH = "SOFTWARE\\GIGABYTE\\AppCenter\\ApInfo\\CloudStation_Server";
 
             try
             {
-                Key2 = Key.OpenSubKey(ROOT_KEY_PATH);
+                subKey = Key.OpenSubKey(ROOT_KEY_PATH);
                 // A missing key counts as one without sub keys, so it gets the message below.
-                String[] names = (Key2 != null) ? Key2.GetSubKeyNames() : new String[0];		//Get sub key name
-                if (Key2 != null)
-                    Key2.Close();
+                String[] names = (subKey != null) ? subKey.GetSubKeyNames() : new String[0];		//Get sub key name
+                if (subKey != null)
+                    subKey.Close();
 
                 // A missing key or one with no sub keys has no services to manage, so the program
                 // shows an error and exits.
@@ -720,23 +720,23 @@ namespace CldStnSrv
                     // loading.
                     try
                     {
-                        Key2 = Key.OpenSubKey(subkeyName);
-                        if (Key2 == null)
+                        subKey = Key.OpenSubKey(subkeyName);
+                        if (subKey == null)
                             continue;
 
                         // Pro_name, Pro_Arg and SFolder may be absent and come back null. A
                         // missing APType reads as 0, and an APType value that is not a DWORD makes
                         // the cast throw, which the inner catch logs before going on with the next
                         // sub key.
-                        aps.ExeFullPath = (string)Key2.GetValue("Pro_name");
-                        aps.ExeArg = (string)Key2.GetValue("Pro_Arg");
-                        aps.iAPType = (int)Key2.GetValue("APType", 0);
+                        aps.ExeFullPath = (string)subKey.GetValue("Pro_name");
+                        aps.ExeArg = (string)subKey.GetValue("Pro_Arg");
+                        aps.iAPType = (int)subKey.GetValue("APType", 0);
                         aps.bRunOnNextReboot = false;
                         aps.bEnable = false;
 
                         if (name.ToLower() == "homecloud")
                         {
-                            HC_Sharefoler = (string)Key2.GetValue("SFolder");
+                            HC_Sharefoler = (string)subKey.GetValue("SFolder");
                         }
 
                         // Only entries with a path and a non-zero type are kept; all other code
@@ -753,10 +753,10 @@ namespace CldStnSrv
                     }
                     finally
                     {
-                        if (Key2 != null)
+                        if (subKey != null)
                         {
-                            Key2.Close();
-                            Key2 = null;
+                            subKey.Close();
+                            subKey = null;
                         }
                     }
 
@@ -769,10 +769,10 @@ namespace CldStnSrv
             }
             finally
             {
-                if (Key2 != null)
+                if (subKey != null)
                 {
-                    Key2.Close();
-                    Key2 = null;
+                    subKey.Close();
+                    subKey = null;
                 }
             }
 
