@@ -45,19 +45,19 @@ namespace UIEffect
         /// </summary>
         public void Animation_Opacity(UIElement element, int Duration, double From, double To, Visibility Comp_Vis, EventHandler Comp_Fun)
         {
-            DoubleAnimation AniArg = new DoubleAnimation();
+            DoubleAnimation OpacityAni = new DoubleAnimation();
             AniEventArges AniArgs = new AniEventArges();
-            AniArg.Duration = new Duration(new System.TimeSpan(0, 0, 0, 0, Duration));
-            AniArg.From = From;
-            AniArg.To = To;
-            AniArg.AutoReverse = false;
+            OpacityAni.Duration = new Duration(new System.TimeSpan(0, 0, 0, 0, Duration));
+            OpacityAni.From = From;
+            OpacityAni.To = To;
+            OpacityAni.AutoReverse = false;
             // Opacity is set to From first, so the element does not show its previous opacity
             // before the animation starts.
             element.Opacity = From;
             if (Comp_Fun != null)
             {
                 AniArgs.Vis = Comp_Vis;
-                AniArg.Completed += ((s, e) =>
+                OpacityAni.Completed += ((s, e) =>
                 {
                     Comp_Fun(element, AniArgs);
                 });
@@ -71,19 +71,19 @@ namespace UIEffect
                     element.Visibility = Visibility.Visible;
                 }
             }
-            element.BeginAnimation(UIElement.OpacityProperty, AniArg);
+            element.BeginAnimation(UIElement.OpacityProperty, OpacityAni);
         }
 
         /// <summary>
         /// Right rotation is done as reverse, left-rotate, reverse. Example: {A,B,C,D} by 1 becomes
         /// {D,C,B,A}, then {C,B,A,D}, then {D,A,B,C}. The copy leaves the caller's array untouched.
         /// </summary>
-        private UInt32[] RightRotate_Array(UInt32[] Org_Array, int Left_Rotate_size)
+        private UInt32[] RightRotate_Array(UInt32[] Org_Array, int Right_Rotate_size)
         {
             UInt32[] New_Array = new UInt32[Org_Array.Length];
             Array.Copy(Org_Array, New_Array, Org_Array.Length);
             Array.Reverse(New_Array);
-            New_Array = LeftRotate_Array(New_Array, Left_Rotate_size);
+            New_Array = LeftRotate_Array(New_Array, Right_Rotate_size);
             Array.Reverse(New_Array);
             return New_Array;
         }
@@ -93,20 +93,20 @@ namespace UIEffect
         /// elements in order. Example: {A,B,C,D} by 2 gives {C,D,A,B}. A negative size indexes
         /// before the array and throws.
         /// </summary>
-        private UInt32[] LeftRotate_Array(UInt32[] Org_Array, int Right_Rotate_size)
+        private UInt32[] LeftRotate_Array(UInt32[] Org_Array, int Left_Rotate_size)
         {
-            int Org_Right_Rotate_size = 0;
+            int Wrap_Index = 0;
             UInt32[] New_Array = new UInt32[Org_Array.Length];
             for (int i = 0; i < Org_Array.Length; i++)
             {
-                if (i < Org_Array.Length - Right_Rotate_size)
+                if (i < Org_Array.Length - Left_Rotate_size)
                 {
-                    New_Array[i] = Org_Array[i + Right_Rotate_size];
+                    New_Array[i] = Org_Array[i + Left_Rotate_size];
                 }
                 else
                 {
-                    New_Array[i] = Org_Array[Org_Right_Rotate_size];
-                    Org_Right_Rotate_size++;
+                    New_Array[i] = Org_Array[Wrap_Index];
+                    Wrap_Index++;
                 }
             }
             return New_Array;
