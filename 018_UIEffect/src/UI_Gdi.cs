@@ -167,16 +167,16 @@ namespace UIEffect
             // zero size makes the Bitmap constructor throw.
             Bitmap bmp = new Bitmap(rect.Right, rect.Bottom);
 
-            Graphics screenG = Graphics.FromImage(bmp);
-            IntPtr dc3 = screenG.GetHdc();
+            Graphics bmpG = Graphics.FromImage(bmp);
+            IntPtr hdc = bmpG.GetHdc();
 
             // Flag 1 asks for the client area only, which matches the GetClientRect size used for
             // the bitmap.
-            PrintWindow(hwnd, dc3, 1);
+            PrintWindow(hwnd, hdc, 1);
             // The HDC must be released before the Graphics is disposed and before the bitmap is
             // read.
-            screenG.ReleaseHdc(dc3);
-            screenG.Dispose();
+            bmpG.ReleaseHdc(hdc);
+            bmpG.Dispose();
 
             return bmp;
         }
@@ -225,10 +225,8 @@ namespace UIEffect
                 // GetHbitmap creates a GDI object that this method owns and must free.
                 hBitmap = Source_BMP.GetHbitmap();
 
-                System.Windows.Media.Imaging.BitmapSource ImageSource_temp = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                hBitmap, new IntPtr(), new System.Windows.Int32Rect(0, 0, Source_BMP.Width, Source_BMP.Height), System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-
-                return ImageSource_temp;
             }
             catch (Exception)
             {
@@ -254,10 +252,10 @@ namespace UIEffect
         public static int Get_DIP()
         {
             // 1.取得桌面句柄
-            IntPtr desktopHdc = FindWindowEx(GetDesktopWindow(), IntPtr.Zero, "Progman", "Program Manager");
+            IntPtr desktopHwnd = FindWindowEx(GetDesktopWindow(), IntPtr.Zero, "Progman", "Program Manager");
 
             // 2.抓桌面
-            Graphics graphics = Graphics.FromHwnd(desktopHdc);
+            Graphics graphics = Graphics.FromHwnd(desktopHwnd);
 
             // 3.使用繪圖解析度判斷
             int DIP = (int)graphics.DpiX;
@@ -327,8 +325,8 @@ namespace UIEffect
 
         public static System.Drawing.Point Get_Copy_Point(System.Windows.Point Org_Point, int DIP)
         {
-            float Size_Width = (float)Org_Point.X;
-            float Size_Height = (float)Org_Point.Y;
+            float Point_X = (float)Org_Point.X;
+            float Point_Y = (float)Org_Point.Y;
 
             float Scale = 1;
 
@@ -353,11 +351,11 @@ namespace UIEffect
                     break;
 
             }
-            Size_Width = Size_Width * Scale;
-            Size_Height = Size_Height * Scale;
+            Point_X = Point_X * Scale;
+            Point_Y = Point_Y * Scale;
 
             // Each coordinate is truncated separately; negative values round toward zero.
-            return new System.Drawing.Point((int)Size_Width, (int)Size_Height);
+            return new System.Drawing.Point((int)Point_X, (int)Point_Y);
 
         }
     }
