@@ -136,7 +136,7 @@ namespace UIEffect
             // Stops are spaced evenly at k/n, starting at 0, so the last stop sits at (n-1)/n
             // rather than 1. Example: 4 colours give 0, 0.25, 0.5, 0.75. An empty array adds no
             // stops.
-            double Offset_Count = (double)(1.0f / (double)mColors.Length);
+            double Offset_Count = 1.0 / mColors.Length;
             System.Windows.Media.LinearGradientBrush LG = new System.Windows.Media.LinearGradientBrush();
             foreach (UInt32 mcolor in mColors)
             {

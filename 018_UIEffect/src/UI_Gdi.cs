@@ -301,16 +301,16 @@ namespace UIEffect
                 case 120:
                     // Only these five DPI values are mapped. Any other DPI keeps Scale at 1, so
                     // the size is returned unscaled. For example, 100x50 at 144 DPI gives 150x75.
-                    Scale = (float)1.25;
+                    Scale = 1.25f;
                     break;
                 case 144:
-                    Scale = (float)1.5;
+                    Scale = 1.5f;
                     break;
                 case 192:
-                    Scale = (float)2;
+                    Scale = 2;
                     break;
                 case 240:
-                    Scale = (float)2.5;
+                    Scale = 2.5f;
                     break;
 
             }
@@ -338,16 +338,16 @@ namespace UIEffect
                 case 120:
                     // This uses the same table as Get_Copy_Size, so a size and a point scaled with
                     // one DPI stay consistent. For example, (10, 20) at 120 DPI gives (12, 25).
-                    Scale = (float)1.25;
+                    Scale = 1.25f;
                     break;
                 case 144:
-                    Scale = (float)1.5;
+                    Scale = 1.5f;
                     break;
                 case 192:
-                    Scale = (float)2;
+                    Scale = 2;
                     break;
                 case 240:
-                    Scale = (float)2.5;
+                    Scale = 2.5f;
                     break;
 
             }

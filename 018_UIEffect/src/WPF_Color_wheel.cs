@@ -246,9 +246,9 @@ namespace UIEffect
 
             private void FromRGB(System.Drawing.Color cc)
             {
-                double red = (double)cc.R / 255.0f;
-                double green = (double)cc.G / 255.0f;
-                double blue = (double)cc.B / 255.0f;
+                double red = cc.R / 255.0;
+                double green = cc.G / 255.0;
+                double blue = cc.B / 255.0;
                 double min = Math.Min(Math.Min(red, green), blue);
                 double max = Math.Max(Math.Max(red, green), blue);
                 m_hue = 0;
@@ -287,7 +287,7 @@ namespace UIEffect
                     double g = m_lightness;
                     double b = m_lightness;
                     if (m_saturation == 0)
-                        return Color.FromArgb((int)255, (int)(r * 255.0f), (int)(g * 255f), (int)(b * 255));
+                        return Color.FromArgb(255, (int)(r * 255), (int)(g * 255), (int)(b * 255));
 
                     double temp2 = 0;
                     if (this.m_lightness < 0.5)
@@ -318,7 +318,7 @@ namespace UIEffect
                         clr[i] = clr[i] * 255;
                     }
 
-                    return Color.FromArgb((int)(255), (int)clr[0], (int)clr[1], (int)clr[2]);
+                    return Color.FromArgb(255, (int)clr[0], (int)clr[1], (int)clr[2]);
                 }
                 else
                 {
