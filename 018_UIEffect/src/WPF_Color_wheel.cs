@@ -147,23 +147,23 @@ namespace UIEffect
             PathGradientBrush_Args_Struct PathGB_Struct = new PathGradientBrush_Args_Struct(new List<System.Drawing.PointF>(), new List<Color>());
             PointF center = Get_RectCenter(ColorWheelRectangle);//获取Rentangle的中心位置
             float r = Get_Radius(ColorWheelRectangle);//获取Rentangle的半径
-            double n = 0d; //角度
+            double angle = 0d; //角度
             double m_theta = 360.0;
             // A 5-degree step gives 72 rim points, from 0 to 355. 360 is not repeated because it
             // coincides with 0.
             double m_stepSize = 5; //每5度一個色環位置
-            while (n < m_theta)
+            while (angle < m_theta)
             {
-                double rad = (n) * (Math.PI / 180); //轉換成圓形座標
+                double rad = (angle) * (Math.PI / 180); //轉換成圓形座標
                 double px = center.X + Math.Cos(rad) * r;
                 // Y is subtracted, matching Get_Color_Point, so hue runs counter-clockwise on
                 // screen.
                 double py = center.Y - Math.Sin(rad) * r;
                 PathGB_Struct.path.Add(new System.Drawing.PointF((float)px, (float)py));
                 PathGB_Struct.colors.Add(
-                    new HSLColor(n, 1.0, m_wheelLightness).Color
+                    new HSLColor(angle, 1.0, m_wheelLightness).Color
                 );
-                n += m_stepSize;
+                angle += m_stepSize;
             }
             return PathGB_Struct;
         }
@@ -244,11 +244,11 @@ namespace UIEffect
                 set { FromRGB(value); }
             }
 
-            private void FromRGB(System.Drawing.Color cc)
+            private void FromRGB(System.Drawing.Color color)
             {
-                double red = cc.R / 255.0;
-                double green = cc.G / 255.0;
-                double blue = cc.B / 255.0;
+                double red = color.R / 255.0;
+                double green = color.G / 255.0;
+                double blue = color.B / 255.0;
                 double min = Math.Min(Math.Min(red, green), blue);
                 double max = Math.Max(Math.Max(red, green), blue);
                 m_hue = 0;
