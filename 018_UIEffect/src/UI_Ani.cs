@@ -24,7 +24,6 @@ namespace UIEffect
         /// </summary>
         public void Applly_BlurEffect(UIElement element, int Duration, double From, double To)
         {
-            double fval;
             DoubleAnimation anim = new DoubleAnimation(From, To, new Duration(new System.TimeSpan(0, 0, 0, 0, Duration)));
             if (element.Effect == null)
             {
@@ -33,7 +32,6 @@ namespace UIEffect
             }
             else
             {
-                fval = (System.Convert.ToDouble(element.Effect.GetValue(BlurEffect.RadiusProperty)));
                 element.Effect.BeginAnimation(BlurEffect.RadiusProperty, anim);
             }
         }

@@ -124,7 +124,6 @@ namespace UIEffect
 
         private float Get_Radius(RectangleF r)
         {
-            PointF RCen = Get_RectCenter(r);
             // Half of the shorter side keeps the circle inside non-square areas. Example: 200x100
             // gives 50.
             float radius = Math.Min(r.Width / 2, r.Height / 2);
