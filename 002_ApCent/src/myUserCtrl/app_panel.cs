@@ -248,7 +248,7 @@ namespace ApCent.myUserCtrl
         {
             RegistryKey registryKey = rootKey;
             string name = null;
-            string text = null;
+            string btnNorPath = null;
             if (rootKey == Registry.LocalMachine)
             {
                 name = "SOFTWARE\\gigabyte\\AppCenter\\ApInfo";
@@ -264,29 +264,28 @@ namespace ApCent.myUserCtrl
                 registryKey.Close();
                 if (subKeyNames.Length < 1)
                 {
-                    string str29 = "No NORRANO Utility has been installed.";
-                    App.GetMultiLangStr(101, ref str29);
+                    string noUtilityText = "No NORRANO Utility has been installed.";
+                    App.GetMultiLangStr(101, ref noUtilityText);
                     return;
                 }
                 else
                 {
-                    string[] array = subKeyNames;
-                    foreach (string text2 in array)
+                    foreach (string subKeyName in subKeyNames)
                     {
-                        string empty = string.Empty;
-                        string value = null;
-                        int ap_num = 0;
-                        int num = 0;
-                        bool flag = false;
-                        if (text2.ToLower() == "appcenter")
+                        string subKeyPath = string.Empty;
+                        string exeFolder = null;
+                        int slashIdx = 0;
+                        int special = 0;
+                        bool bListed = false;
+                        if (subKeyName.ToLower() == "appcenter")
                         {
                             continue;
                         }
-                        empty = name + "\\" + text2;
+                        subKeyPath = name + "\\" + subKeyName;
                         ApInfo item = default(ApInfo);
                         try
                         {
-                            registryKey = rootKey.OpenSubKey(empty);
+                            registryKey = rootKey.OpenSubKey(subKeyPath);
                             if (registryKey == null)
                             {
                                 continue;
@@ -295,11 +294,11 @@ namespace ApCent.myUserCtrl
                             {
                                 continue;
                             }
-                            num = (int)registryKey.GetValue("Special", 0);
-                            int num2 = (int)registryKey.GetValue("MinorVer", 0);
-                            if (num == 0)
+                            special = (int)registryKey.GetValue("Special", 0);
+                            int minorVer = (int)registryKey.GetValue("MinorVer", 0);
+                            if (special == 0)
                             {
-                                if (num2 != 1)
+                                if (minorVer != 1)
                                 {
                                     continue;
                                 }
@@ -316,22 +315,22 @@ namespace ApCent.myUserCtrl
                             item.uninstall = (string)registryKey.GetValue("Uninstall", "");
                             if (item.exe_path != null)
                             {
-                                ap_num = item.exe_path.LastIndexOf('\\');
-                                if (ap_num != -1)
+                                slashIdx = item.exe_path.LastIndexOf('\\');
+                                if (slashIdx != -1)
                                 {
-                                    value = item.exe_path.Substring(0, ap_num + 1);
+                                    exeFolder = item.exe_path.Substring(0, slashIdx + 1);
                                 }
                             }
-                            string str30 = "Unknown";
-                            App.GetMultiLangStr(78, ref str30);
-                            item.version = (string)registryKey.GetValue("Version", str30);
-                            item.folder = text2;
-                            text = (string)registryKey.GetValue("BtnNor2");
-                            if (text != null)
+                            string unknownText = "Unknown";
+                            App.GetMultiLangStr(78, ref unknownText);
+                            item.version = (string)registryKey.GetValue("Version", unknownText);
+                            item.folder = subKeyName;
+                            btnNorPath = (string)registryKey.GetValue("BtnNor2");
+                            if (btnNorPath != null)
                             {
-                                if (File.Exists(text))
+                                if (File.Exists(btnNorPath))
                                 {
-                                    item.btnNor = text;
+                                    item.btnNor = btnNorPath;
                                     item.tmp_btnNor = GetTmpPicPath(item.btnNor);
                                 }
                                 else
@@ -346,7 +345,7 @@ namespace ApCent.myUserCtrl
                             item.resideAp = (string)registryKey.GetValue("ResideAp");
                             if (item.resideAp != null)
                             {
-                                if (!File.Exists(value + item.resideAp))
+                                if (!File.Exists(exeFolder + item.resideAp))
                                 {
                                     item.resideAp = null;
                                     item.bIsReside = false;
@@ -365,7 +364,7 @@ namespace ApCent.myUserCtrl
                         {
                             if (bOnce)
                             {
-                                App.eLog.wrLog("[ex002]: Read Registry key thrown exception, " + text2 + " will be ignore");
+                                App.eLog.wrLog("[ex002]: Read Registry key thrown exception, " + subKeyName + " will be ignore");
                             }
                             continue;
                         }
@@ -381,7 +380,7 @@ namespace ApCent.myUserCtrl
                         {
                             if (bOnce)
                             {
-                                App.eLog.wrLog("Miss \"Name\" value, " + text2 + " will be ignore.");
+                                App.eLog.wrLog("Miss \"Name\" value, " + subKeyName + " will be ignore.");
                             }
                             continue;
                         }
@@ -389,7 +388,7 @@ namespace ApCent.myUserCtrl
                         {
                             if (bOnce)
                             {
-                                App.eLog.wrLog("Miss \"Path\" value, " + text2 + " will be ignore.");
+                                App.eLog.wrLog("Miss \"Path\" value, " + subKeyName + " will be ignore.");
                             }
                             continue;
                         }
@@ -397,7 +396,7 @@ namespace ApCent.myUserCtrl
                         {
                             if (bOnce)
                             {
-                                App.eLog.wrLog("Exe file is not exist, " + text2 + " will be ignore.");
+                                App.eLog.wrLog("Exe file is not exist, " + subKeyName + " will be ignore.");
                             }
                             continue;
                         }
@@ -405,31 +404,31 @@ namespace ApCent.myUserCtrl
                         {
                             if (bOnce)
                             {
-                                App.eLog.wrLog("Miss \"Version\" value, " + text2 + " will be ignore.");
+                                App.eLog.wrLog("Miss \"Version\" value, " + subKeyName + " will be ignore.");
                             }
                             continue;
                         }
                         if (item.uninstall == null && bOnce)
                         {
-                            App.eLog.wrLog("Miss \"Uninstall\" value, " + text2 + " will be ignore.");
+                            App.eLog.wrLog("Miss \"Uninstall\" value, " + subKeyName + " will be ignore.");
                         }
-                        if (num == 0 && item.btnNor == null)
+                        if (special == 0 && item.btnNor == null)
                         {
                             if (bOnce)
                             {
-                                App.eLog.wrLog("Miss \"BtnNor\" value, " + text2 + " will be ignore.");
+                                App.eLog.wrLog("Miss \"BtnNor\" value, " + subKeyName + " will be ignore.");
                             }
                             continue;
                         }
-                        foreach (ApInfo item2 in lstAp)
+                        foreach (ApInfo listedAp in lstAp)
                         {
-                            if (item2.ap_name == item.ap_name)
+                            if (listedAp.ap_name == item.ap_name)
                             {
-                                flag = true;
+                                bListed = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!bListed)
                         {
                             item.bHide = false;
                             lstAp.Add(item);
@@ -462,9 +461,9 @@ namespace ApCent.myUserCtrl
         {
             RegistryKey registryKey = Registry.LocalMachine;
             string name = "Software\\Gigabyte\\AppCenter\\ApInfo\\AmbientLED";
-            foreach (ApInfo lstApInfo in App.lstApInfo)
+            foreach (ApInfo apInfo in App.lstApInfo)
             {
-                if (!(lstApInfo.ap_name.ToLower() == "ambient led"))
+                if (!(apInfo.ap_name.ToLower() == "ambient led"))
                 {
                     continue;
                 }
@@ -473,15 +472,15 @@ namespace ApCent.myUserCtrl
                     registryKey = registryKey.OpenSubKey(name);
                     if (registryKey != null && (int)registryKey.GetValue("LedColorMode", 0) == 2)
                     {
-                        string text = (string)registryKey.GetValue("Path", "");
-                        if (text != "" || text != null)
+                        string ambLedPath = (string)registryKey.GetValue("Path", "");
+                        if (ambLedPath != "" || ambLedPath != null)
                         {
-                            int num = text.LastIndexOf('\\');
-                            if (num != -1)
+                            int slashIdx = ambLedPath.LastIndexOf('\\');
+                            if (slashIdx != -1)
                             {
-                                text = text.Substring(0, num + 1);
-                                text += "AmbLED.exe";
-                                App.LaunchApp(text, "/sa");
+                                ambLedPath = ambLedPath.Substring(0, slashIdx + 1);
+                                ambLedPath += "AmbLED.exe";
+                                App.LaunchApp(ambLedPath, "/sa");
                             }
                         }
                     }
