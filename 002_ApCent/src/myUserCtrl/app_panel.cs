@@ -577,41 +577,40 @@ namespace ApCent.myUserCtrl
 
         private void Get_NIS(ref List<ThrPartData> listObj)
         {
-            string text = "";
-            string text2 = "";
+            string engineFolder = "";
+            string stubPath = "";
             string cmd = "";
-            bool flag = false;
+            bool bFound = false;
             if (GVar.bIsX64)
             {
-                text = "\\Norton Security\\Engine64";
+                engineFolder = "\\Norton Security\\Engine64";
             }
             else
             {
-                text = "\\Norton Security\\Engine";
+                engineFolder = "\\Norton Security\\Engine";
             }
-            text = text.Insert(0, PrgfilesX86);
+            engineFolder = engineFolder.Insert(0, PrgfilesX86);
             try
             {
-                foreach (string item in from dir in Directory.EnumerateDirectories(text)
-                                        select dir)
+                foreach (string subFolder in Directory.EnumerateDirectories(engineFolder))
                 {
-                    text2 = item + "\\uiStub.exe";
-                    if (File.Exists(text2))
+                    stubPath = subFolder + "\\uiStub.exe";
+                    if (File.Exists(stubPath))
                     {
-                        flag = true;
-                        cmd = text2;
+                        bFound = true;
+                        cmd = stubPath;
                         break;
                     }
                 }
-                if (flag)
+                if (bFound)
                 {
                     ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/nis.png"));
-                    ThrPartData item2 = default(ThrPartData);
-                    item2.bOpenFolder = false;
-                    item2.Name = "Norton Security";
-                    item2.imgSrc = imgSrc;
-                    item2.Cmd = cmd;
-                    listObj.Add(item2);
+                    ThrPartData nis = default(ThrPartData);
+                    nis.bOpenFolder = false;
+                    nis.Name = "Norton Security";
+                    nis.imgSrc = imgSrc;
+                    nis.Cmd = cmd;
+                    listObj.Add(nis);
                 }
             }
             catch (Exception)
@@ -621,19 +620,19 @@ namespace ApCent.myUserCtrl
 
         private void Get_GoogleChrome(ref List<ThrPartData> listObj)
         {
-            string text = "\\Google\\Chrome";
-            text = text.Insert(0, PrgfilesX86);
-            if (Directory.Exists(text))
+            string exePath = "\\Google\\Chrome";
+            exePath = exePath.Insert(0, PrgfilesX86);
+            if (Directory.Exists(exePath))
             {
-                text += "\\Application\\chrome.exe";
-                if (File.Exists(text))
+                exePath += "\\Application\\chrome.exe";
+                if (File.Exists(exePath))
                 {
                     ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/gchrome.png"));
                     ThrPartData item = default(ThrPartData);
                     item.bOpenFolder = false;
                     item.Name = "Google Chrome";
                     item.imgSrc = imgSrc;
-                    item.Cmd = text;
+                    item.Cmd = exePath;
                     listObj.Add(item);
                 }
             }
@@ -641,19 +640,19 @@ namespace ApCent.myUserCtrl
 
         private void Get_GoogleDrive(ref List<ThrPartData> listObj)
         {
-            string text = "\\Google\\Drive";
-            text = text.Insert(0, PrgfilesX86);
-            if (Directory.Exists(text))
+            string exePath = "\\Google\\Drive";
+            exePath = exePath.Insert(0, PrgfilesX86);
+            if (Directory.Exists(exePath))
             {
-                text += "\\googledrivesync.exe";
-                if (File.Exists(text))
+                exePath += "\\googledrivesync.exe";
+                if (File.Exists(exePath))
                 {
                     ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/gdrive.png"));
                     ThrPartData item = default(ThrPartData);
                     item.bOpenFolder = true;
                     item.Name = "Google Drive";
                     item.imgSrc = imgSrc;
-                    item.Cmd = text;
+                    item.Cmd = exePath;
                     listObj.Add(item);
                 }
             }
@@ -661,32 +660,32 @@ namespace ApCent.myUserCtrl
 
         private void Get_Intel_XTU(ref List<ThrPartData> listObj)
         {
-            string text = "\\Intel\\Intel(R) Extreme Tuning Utility\\Client\\XtuUiLauncher.exe";
-            text = text.Insert(0, PrgfilesX86);
-            if (File.Exists(text))
+            string exePath = "\\Intel\\Intel(R) Extreme Tuning Utility\\Client\\XtuUiLauncher.exe";
+            exePath = exePath.Insert(0, PrgfilesX86);
+            if (File.Exists(exePath))
             {
                 ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/xtu.png"));
                 ThrPartData item = default(ThrPartData);
                 item.bOpenFolder = false;
                 item.Name = "Intel(R) Extreme Tuning Utility";
                 item.imgSrc = imgSrc;
-                item.Cmd = text;
+                item.Cmd = exePath;
                 listObj.Add(item);
             }
         }
 
         private void Get_XSplit(ref List<ThrPartData> listObj)
         {
-            string text = "\\SplitmediaLabs\\XSplit Broadcaster\\XSplit.Core.exe";
-            text = text.Insert(0, PrgfilesX86);
-            if (File.Exists(text))
+            string exePath = "\\SplitmediaLabs\\XSplit Broadcaster\\XSplit.Core.exe";
+            exePath = exePath.Insert(0, PrgfilesX86);
+            if (File.Exists(exePath))
             {
                 ImageSource imgSrc = new BitmapImage(new Uri("pack://application:,,,/Images/third_party/xsplit.png"));
                 ThrPartData item = default(ThrPartData);
                 item.bOpenFolder = false;
                 item.Name = "XSplit";
                 item.imgSrc = imgSrc;
-                item.Cmd = text;
+                item.Cmd = exePath;
                 listObj.Add(item);
             }
         }
@@ -741,16 +740,16 @@ namespace ApCent.myUserCtrl
                 xmlDocument.Load(fileName);
                 foreach (XmlElement childNode in xmlDocument.SelectSingleNode("wsetting").ChildNodes)
                 {
-                    string attribute = childNode.GetAttribute("name");
-                    if ((GVar.OsType == OSTYPE.WIN10 || GVar.OsType == OSTYPE.WIN11) && (attribute.ToLower() == "notification area icons" || attribute.ToLower() == "action center"))
+                    string name = childNode.GetAttribute("name");
+                    if ((GVar.OsType == OSTYPE.WIN10 || GVar.OsType == OSTYPE.WIN11) && (name.ToLower() == "notification area icons" || name.ToLower() == "action center"))
                     {
                         continue;
                     }
-                    string attribute2 = childNode.GetAttribute("langid");
-                    string attribute3 = childNode.GetAttribute("png");
-                    string attribute4 = childNode.GetAttribute("cmd");
-                    string text = childNode.GetAttribute("userundll");
-                    WSetting item = new WSetting(attribute, attribute2, attribute3, attribute4, text);
+                    string langId = childNode.GetAttribute("langid");
+                    string png = childNode.GetAttribute("png");
+                    string cmd = childNode.GetAttribute("cmd");
+                    string useRundll = childNode.GetAttribute("userundll");
+                    WSetting item = new WSetting(name, langId, png, cmd, useRundll);
                     lstWSetData.Add(item);
                 }
             }
