@@ -763,39 +763,38 @@ namespace ApCent.myUserCtrl
         {
             for (int i = 0; i < App.lstApInfo.Count; i++)
             {
-                ApInfo value = App.lstApInfo[i];
-                string text = null;
-                string text2 = "";
-                string text3 = tempPicPath + "\\";
-                int num = -1;
-                int num2 = -1;
-                if (!string.IsNullOrEmpty(value.btnNor))
+                ApInfo apInfo = App.lstApInfo[i];
+                string btnNorLower = null;
+                string skinFolder = "";
+                string tmpSkinFolder = tempPicPath + "\\";
+                int apFolderStart = -1;
+                int apFolderEnd = -1;
+                if (!string.IsNullOrEmpty(apInfo.btnNor))
                 {
-                    text = value.btnNor.ToLower();
-                    num = text.IndexOf("gigabyte");
-                    if (num != -1)
+                    btnNorLower = apInfo.btnNor.ToLower();
+                    apFolderStart = btnNorLower.IndexOf("gigabyte");
+                    if (apFolderStart != -1)
                     {
-                        num += 9;
-                        num2 = text.IndexOf('\\', num);
-                        if (num2 != -1)
+                        apFolderStart += 9;
+                        apFolderEnd = btnNorLower.IndexOf('\\', apFolderStart);
+                        if (apFolderEnd != -1)
                         {
-                            string text4 = text.Substring(num, num2 - num);
-                            if (text.IndexOf('\\', num2 + 1) != -1)
+                            string apFolder = btnNorLower.Substring(apFolderStart, apFolderEnd - apFolderStart);
+                            if (btnNorLower.IndexOf('\\', apFolderEnd + 1) != -1)
                             {
-                                text2 = text.Substring(0, num2 + 6);
-                                text3 = text3 + text4 + "\\skin2";
+                                skinFolder = btnNorLower.Substring(0, apFolderEnd + 6);
+                                tmpSkinFolder = tmpSkinFolder + apFolder + "\\skin2";
                                 try
                                 {
-                                    App.expFunc.DirectoryCopy(text2, text3, bRecursive: true);
+                                    App.expFunc.DirectoryCopy(skinFolder, tmpSkinFolder, bRecursive: true);
                                 }
                                 catch (Exception ex)
                                 {
                                     App.eLog.wrLog("[ex227]: Copy picture fail, " + ex.Message);
                                     Environment.Exit(1);
                                 }
-                                string tmp_btnNor = tempPicPath + text.Substring(num - 1);
-                                value.tmp_btnNor = tmp_btnNor;
-                                App.lstApInfo[i] = value;
+                                apInfo.tmp_btnNor = tempPicPath + btnNorLower.Substring(apFolderStart - 1);
+                                App.lstApInfo[i] = apInfo;
                             }
                         }
                     }
@@ -1392,18 +1391,18 @@ namespace ApCent.myUserCtrl
 
         private string SelectBtnColor(int scolor, string path)
         {
-            int num = -1;
-            string empty = "";
+            int colorIdx = -1;
+            string colorPart = "";
             path = path.ToLower();
-            num = path.IndexOf("color");
-            if (num == -1)
+            colorIdx = path.IndexOf("color");
+            if (colorIdx == -1)
             {
                 return null;
             }
-            empty = path.Substring(num, 6);
-            if (path.Substring(num + 6, 1) != scolor.ToString())
+            colorPart = path.Substring(colorIdx, 6);
+            if (path.Substring(colorIdx + 6, 1) != scolor.ToString())
             {
-                path = path.Replace(empty, "color" + scolor);
+                path = path.Replace(colorPart, "color" + scolor);
             }
             return path;
         }
@@ -1411,9 +1410,9 @@ namespace ApCent.myUserCtrl
         private bool ChkPicExist(string picPath)
         {
             int startIndex = -1;
-            int num;
+            int colorCount;
             string oldValue = null;
-            num = ((!(App.chipsetType == "2")) ? 3 : 4);
+            colorCount = ((!(App.chipsetType == "2")) ? 3 : 4);
             picPath = picPath.ToLower();
             startIndex = picPath.IndexOf("color");
             if (startIndex == -1)
@@ -1424,7 +1423,7 @@ namespace ApCent.myUserCtrl
                 }
                 return false;
             }
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < colorCount; i++)
             {
                 oldValue = picPath.Substring(startIndex, 6);
                 picPath = picPath.Replace(oldValue, "color" + i);
@@ -1442,18 +1441,18 @@ namespace ApCent.myUserCtrl
 
         private string ChkNorBtnExist(string path)
         {
-            int num = -1;
-            string text = "";
+            int szIdx = -1;
+            string szPart = "";
             path = path.ToLower();
-            num = path.IndexOf("sz");
-            if (num == -1)
+            szIdx = path.IndexOf("sz");
+            if (szIdx == -1)
             {
                 return null;
             }
-            text = path.Substring(num, 3);
-            if (path.Substring(num + 2, 1) != App.resolution.ToString())
+            szPart = path.Substring(szIdx, 3);
+            if (path.Substring(szIdx + 2, 1) != App.resolution.ToString())
             {
-                path = path.Replace(text, "sz" + App.resolution.ToString());
+                path = path.Replace(szPart, "sz" + App.resolution.ToString());
             }
             return path;
         }
@@ -1466,15 +1465,15 @@ namespace ApCent.myUserCtrl
         private string GetTmpPicPath(string srcPic)
         {
             string result = "";
-            int num = -1;
+            int vendorIdx = -1;
             if (srcPic == "" || srcPic == null)
             {
                 return result;
             }
-            num = srcPic.ToLower().IndexOf("gigabyte");
-            if (num != -1)
+            vendorIdx = srcPic.ToLower().IndexOf("gigabyte");
+            if (vendorIdx != -1)
             {
-                result = srcPic.Substring(num + 8);
+                result = srcPic.Substring(vendorIdx + 8);
                 result = result.Insert(0, tempPicPath);
             }
             return result;
@@ -1533,35 +1532,34 @@ namespace ApCent.myUserCtrl
 
         private void CopyPicToTmp(ref ApInfo _ai)
         {
-            string text = "";
-            string text2 = "";
-            string text3 = tempPicPath + "\\";
-            int num = -1;
-            int num2 = -1;
+            string btnNorLower = "";
+            string skinFolder = "";
+            string tmpSkinFolder = tempPicPath + "\\";
+            int apFolderStart = -1;
+            int apFolderEnd = -1;
             if (string.IsNullOrEmpty(_ai.btnNor))
             {
                 return;
             }
-            text = _ai.btnNor.ToLower();
-            num = text.IndexOf("gigabyte");
-            if (num == -1)
+            btnNorLower = _ai.btnNor.ToLower();
+            apFolderStart = btnNorLower.IndexOf("gigabyte");
+            if (apFolderStart == -1)
             {
                 return;
             }
-            num += 9;
-            num2 = text.IndexOf('\\', num);
-            if (num2 != -1)
+            apFolderStart += 9;
+            apFolderEnd = btnNorLower.IndexOf('\\', apFolderStart);
+            if (apFolderEnd != -1)
             {
-                string text4 = text.Substring(num, num2 - num);
-                if (text.IndexOf('\\', num2 + 1) != -1)
+                string apFolder = btnNorLower.Substring(apFolderStart, apFolderEnd - apFolderStart);
+                if (btnNorLower.IndexOf('\\', apFolderEnd + 1) != -1)
                 {
-                    text2 = text.Substring(0, num2 + 6);
-                    text3 = text3 + text4 + "\\skin2";
+                    skinFolder = btnNorLower.Substring(0, apFolderEnd + 6);
+                    tmpSkinFolder = tmpSkinFolder + apFolder + "\\skin2";
                     try
                     {
-                        App.expFunc.DirectoryCopy(text2, text3, bRecursive: true);
-                        string tmp_btnNor = tempPicPath + text.Substring(num - 1);
-                        _ai.tmp_btnNor = tmp_btnNor;
+                        App.expFunc.DirectoryCopy(skinFolder, tmpSkinFolder, bRecursive: true);
+                        _ai.tmp_btnNor = tempPicPath + btnNorLower.Substring(apFolderStart - 1);
                     }
                     catch (Exception ex)
                     {
