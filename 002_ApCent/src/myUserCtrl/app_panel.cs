@@ -806,7 +806,7 @@ namespace ApCent.myUserCtrl
         {
             Task_procNotifyData = new Task(delegate
             {
-                for (int num = 5; !App.bGetData && num > 0; num--)
+                for (int secondsLeft = 5; !App.bGetData && secondsLeft > 0; secondsLeft--)
                 {
                     Thread.Sleep(1000);
                 }
@@ -825,13 +825,12 @@ namespace ApCent.myUserCtrl
         {
             bool result = false;
             Process[] processesByName = Process.GetProcessesByName(name);
-            string text = _path + name;
-            Process[] array = processesByName;
-            foreach (Process process in array)
+            string fullPath = _path + name;
+            foreach (Process process in processesByName)
             {
-                string text2 = process.MainModule.FileName.ToLower();
-                string value = text.ToLower();
-                if (text2 == value)
+                string procPath = process.MainModule.FileName.ToLower();
+                string wantedPath = fullPath.ToLower();
+                if (procPath == wantedPath)
                 {
                     result = true;
                     break;
@@ -842,8 +841,8 @@ namespace ApCent.myUserCtrl
 
         private void ApplyLv1ToUI()
         {
-            List<UAPInfo> list = new List<UAPInfo>();
-            int num = 0;
+            List<UAPInfo> lstUpdAp = new List<UAPInfo>();
+            int iFound = 0;
             if (!App.CheckInternetConnection())
             {
                 return;
@@ -891,23 +890,22 @@ namespace ApCent.myUserCtrl
                 App.eLog.wrLog("[msg_279]: Release fListXml.xml token");
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.Load(fListXml_copy1);
-                foreach (XmlNode item in xmlDocument.SelectNodes("xml_data/folder_list/folder"))
+                foreach (XmlNode folderNode in xmlDocument.SelectNodes("xml_data/folder_list/folder"))
                 {
-                    string value = item.Attributes["name"].Value;
-                    int num2 = App.StrToInt(item.Attributes["ap_num"].Value);
-                    if (num2 != -1)
+                    string folderName = folderNode.Attributes["name"].Value;
+                    int apNum = App.StrToInt(folderNode.Attributes["ap_num"].Value);
+                    if (apNum != -1)
                     {
-                        foreach (int item2 in App.lstLv1App)
+                        foreach (int lv1ApNum in App.lstLv1App)
                         {
-                            if (item2 == num2)
+                            if (lv1ApNum == apNum)
                             {
-                                num++;
-                                UAPInfo uAPInfo = new UAPInfo(num2, value, "", 0L);
-                                list.Add(uAPInfo);
+                                iFound++;
+                                lstUpdAp.Add(new UAPInfo(apNum, folderName, "", 0L));
                             }
                         }
                     }
-                    if (num == App.lstLv1App.Count)
+                    if (iFound == App.lstLv1App.Count)
                     {
                         break;
                     }
@@ -917,43 +915,43 @@ namespace ApCent.myUserCtrl
             {
                 App.eLog.wrLog("[ex421]: Read fList.xml date fail,  " + ex2.Message);
             }
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < lstUpdAp.Count; i++)
             {
-                UAPInfo value2 = list[i];
+                UAPInfo uapInfo = lstUpdAp[i];
                 try
                 {
-                    string text = App.tempFolder + value2.Folder + "\\";
-                    string text2 = "";
-                    string path = text;
-                    http_obj2.DL_File(value2.Folder, "ver2.ini", text);
+                    string folderPath = App.tempFolder + uapInfo.Folder + "\\";
+                    string packName = "";
+                    string path = folderPath;
+                    http_obj2.DL_File(uapInfo.Folder, "ver2.ini", folderPath);
                     dl_arEvent2.WaitOne();
-                    if (!ReadIni(App.tempFolder, value2.Folder, ref value2.Build, ref value2.fSize))
+                    if (!ReadIni(App.tempFolder, uapInfo.Folder, ref uapInfo.Build, ref uapInfo.fSize))
                     {
                         continue;
                     }
-                    text2 = App.InsertBuildStr(value2.Build);
-                    path += text2;
-                    if (ChkProcessIsRunning(text, text2))
+                    packName = App.InsertBuildStr(uapInfo.Build);
+                    path += packName;
+                    if (ChkProcessIsRunning(folderPath, packName))
                     {
                         continue;
                     }
-                    http_obj2.DL_File(value2.Folder, text2, text);
+                    http_obj2.DL_File(uapInfo.Folder, packName, folderPath);
                     dl_arEvent2.WaitOne();
                     if (!File.Exists(path))
                     {
                         continue;
                     }
-                    if (new FileInfo(path).Length != value2.fSize)
+                    if (new FileInfo(path).Length != uapInfo.fSize)
                     {
                         continue;
                     }
-                    FUParam fp = new FUParam(bDis: true, value2.uApNum, "Update now.");
+                    FUParam fp = new FUParam(bDis: true, uapInfo.uApNum, "Update now.");
                     SetApBtnState(fp);
                     if (App.LaunchApp(path, "", true) != 0)
                     {
-                        App.eLog.wrLog("[msg211]: Launch UpdPack.exe for " + value2.Folder + " fail.");
+                        App.eLog.wrLog("[msg211]: Launch UpdPack.exe for " + uapInfo.Folder + " fail.");
                     }
-                    fp = new FUParam(bDis: false, value2.uApNum, value2.Build);
+                    fp = new FUParam(bDis: false, uapInfo.uApNum, uapInfo.Build);
                     SetApBtnState(fp);
                 }
                 catch (Exception ex3)
@@ -965,34 +963,34 @@ namespace ApCent.myUserCtrl
 
         private void ApplyLv2ToUI()
         {
-            foreach (int item in App.lstLv2App)
+            foreach (int apNum in App.lstLv2App)
             {
-                bool flag = false;
+                bool bFound = false;
                 for (int i = 0; i < gapp_grid_1.Children.Count; i++)
                 {
                     AppBtn appBtn = (AppBtn)gapp_grid_1.Children[i];
-                    if (appBtn.ApNum == item)
+                    if (appBtn.ApNum == apNum)
                     {
                         appBtn.ToolTipText = "APP need to update for use.";
                         appBtn.bDisable = true;
                         gapp_grid_1.Children[i] = appBtn;
-                        flag = true;
+                        bFound = true;
                         break;
                     }
                 }
-                if (flag || gapp_page_count <= 1)
+                if (bFound || gapp_page_count <= 1)
                 {
                     continue;
                 }
                 for (int j = 0; j < gapp_grid_2.Children.Count; j++)
                 {
                     AppBtn appBtn2 = (AppBtn)gapp_grid_2.Children[j];
-                    if (appBtn2.ApNum == item)
+                    if (appBtn2.ApNum == apNum)
                     {
                         appBtn2.ToolTipText = "APP need to update for use.";
                         appBtn2.bDisable = true;
                         gapp_grid_2.Children[j] = appBtn2;
-                        flag = true;
+                        bFound = true;
                         break;
                     }
                 }
@@ -1014,20 +1012,20 @@ namespace ApCent.myUserCtrl
                 }
                 xmlDocument.Load(App.specialXml);
                 XmlNodeList xmlNodeList = xmlDocument.SelectNodes("contents/cases/items");
-                foreach (XmlNode item in xmlNodeList)
+                foreach (XmlNode itemNode in xmlNodeList)
                 {
-                    string value = item.Attributes["level"].Value;
-                    string value2 = item.Attributes["ap_num"].Value;
-                    string value3 = item.Attributes["ap_name"].Value;
-                    List<string> modelList = item.Attributes["model"].Value.Split(',').ToList();
-                    string value4 = item.Attributes["ver_start"].Value;
-                    string value5 = item.Attributes["ver_end"].Value;
-                    string value6 = item.Attributes["msg_idx"].Value;
-                    int num = App.StrToInt(value);
-                    int num2 = App.StrToInt(value2);
-                    if (num != -1 && num2 != -1)
+                    string levelText = itemNode.Attributes["level"].Value;
+                    string apNumText = itemNode.Attributes["ap_num"].Value;
+                    string apName = itemNode.Attributes["ap_name"].Value;
+                    List<string> modelList = itemNode.Attributes["model"].Value.Split(',').ToList();
+                    string verStart = itemNode.Attributes["ver_start"].Value;
+                    string verEnd = itemNode.Attributes["ver_end"].Value;
+                    string msgIdx = itemNode.Attributes["msg_idx"].Value;
+                    int level = App.StrToInt(levelText);
+                    int apNum = App.StrToInt(apNumText);
+                    if (level != -1 && apNum != -1)
                     {
-                        App.lstNotifyData.Add(new NotifyData(num, num2, value3, modelList, value4, value5, value6));
+                        App.lstNotifyData.Add(new NotifyData(level, apNum, apName, modelList, verStart, verEnd, msgIdx));
                     }
                 }
             }
@@ -1050,7 +1048,7 @@ namespace ApCent.myUserCtrl
 
         private void SetBtnState(FUParam p)
         {
-            bool flag = false;
+            bool bFound = false;
             for (int i = 0; i < gapp_grid_1.Children.Count; i++)
             {
                 AppBtn appBtn = (AppBtn)gapp_grid_1.Children[i];
@@ -1059,11 +1057,11 @@ namespace ApCent.myUserCtrl
                     appBtn.ToolTipText = p.sTip;
                     appBtn.bDisable = p.bDisBtn;
                     gapp_grid_1.Children[i] = appBtn;
-                    flag = true;
+                    bFound = true;
                     break;
                 }
             }
-            if (flag || gapp_page_count <= 1)
+            if (bFound || gapp_page_count <= 1)
             {
                 return;
             }
@@ -1103,7 +1101,7 @@ namespace ApCent.myUserCtrl
 
         private void SortingNotifyData()
         {
-            List<ApInfo> list = App.lstApInfo.ToList();
+            List<ApInfo> lstAp = App.lstApInfo.ToList();
             App.lstLv1App.Clear();
             App.lstLv2App.Clear();
             if (App.lstNotifyData.Count == 0)
@@ -1111,22 +1109,22 @@ namespace ApCent.myUserCtrl
                 App.eLog.wrLog("App.lstNotifyData.Count == 0");
                 return;
             }
-            foreach (NotifyData lstNotifyDatum in App.lstNotifyData)
+            foreach (NotifyData notifyData in App.lstNotifyData)
             {
-                foreach (ApInfo item in list)
+                foreach (ApInfo item in lstAp)
                 {
-                    if (lstNotifyDatum.Ap_Num != item.ap_num || !InModelList(lstNotifyDatum, App.modelName) || !CheckBuildDate(item.version, lstNotifyDatum.ver_start, lstNotifyDatum.ver_end))
+                    if (notifyData.Ap_Num != item.ap_num || !InModelList(notifyData, App.modelName) || !CheckBuildDate(item.version, notifyData.ver_start, notifyData.ver_end))
                     {
                         continue;
                     }
-                    switch (lstNotifyDatum.level)
+                    switch (notifyData.level)
                     {
                         case 1:
-                            App.eLog.wrLog($"[msg_541]: lstLv1App.Add(), Name: {item.ap_name}, ver: {item.version}, ver_end: {lstNotifyDatum.ver_end}");
-                            App.lstLv1App.Add(lstNotifyDatum.Ap_Num);
+                            App.eLog.wrLog($"[msg_541]: lstLv1App.Add(), Name: {item.ap_name}, ver: {item.version}, ver_end: {notifyData.ver_end}");
+                            App.lstLv1App.Add(notifyData.Ap_Num);
                             break;
                         case 2:
-                            App.lstLv2App.Add(lstNotifyDatum.Ap_Num);
+                            App.lstLv2App.Add(notifyData.Ap_Num);
                             break;
                     }
                 }
@@ -1182,12 +1180,12 @@ namespace ApCent.myUserCtrl
         private bool CheckBuildDate(string installedVer, string verStart, string verEnd)
         {
             bool result = false;
-            BuildDate default2 = default(BuildDate);
-            BuildDate default3 = default(BuildDate);
-            BuildDate default4 = default(BuildDate);
-            bool flag = false;
-            bool flag2 = false;
-            int num = 0;
+            BuildDate installed = default(BuildDate);
+            BuildDate start = default(BuildDate);
+            BuildDate end = default(BuildDate);
+            bool bAfterStart = false;
+            bool bBeforeEnd = false;
+            int cmp = 0;
             if (InvaildString(installedVer))
             {
                 return false;
@@ -1196,47 +1194,47 @@ namespace ApCent.myUserCtrl
             {
                 return false;
             }
-            default2.BDate = GetBuildDate(installedVer, ref default2.Minor);
-            if (default2.BDate.Equals(DateTime.MinValue))
+            installed.BDate = GetBuildDate(installedVer, ref installed.Minor);
+            if (installed.BDate.Equals(DateTime.MinValue))
             {
                 return false;
             }
             if (verStart != null && verStart != "")
             {
-                default3.BDate = GetBuildDate(verStart, ref default3.Minor);
-                if (default3.BDate.Equals(DateTime.MinValue))
+                start.BDate = GetBuildDate(verStart, ref start.Minor);
+                if (start.BDate.Equals(DateTime.MinValue))
                 {
                     return false;
                 }
-                num = DateTime.Compare(default2.BDate, default3.BDate);
-                if (num > 0)
+                cmp = DateTime.Compare(installed.BDate, start.BDate);
+                if (cmp > 0)
                 {
-                    flag = true;
+                    bAfterStart = true;
                 }
-                else if (num == 0 && default2.Minor > default3.Minor)
+                else if (cmp == 0 && installed.Minor > start.Minor)
                 {
-                    flag = true;
+                    bAfterStart = true;
                 }
             }
             else
             {
-                flag = true;
+                bAfterStart = true;
             }
-            default4.BDate = GetBuildDate(verEnd, ref default4.Minor);
-            if (default4.BDate.Equals(DateTime.MinValue))
+            end.BDate = GetBuildDate(verEnd, ref end.Minor);
+            if (end.BDate.Equals(DateTime.MinValue))
             {
                 return false;
             }
-            num = DateTime.Compare(default2.BDate, default4.BDate);
-            if (num < 0)
+            cmp = DateTime.Compare(installed.BDate, end.BDate);
+            if (cmp < 0)
             {
-                flag2 = true;
+                bBeforeEnd = true;
             }
-            else if (num == 0 && default2.Minor < default4.Minor)
+            else if (cmp == 0 && installed.Minor < end.Minor)
             {
-                flag2 = true;
+                bBeforeEnd = true;
             }
-            if (flag && flag2)
+            if (bAfterStart && bBeforeEnd)
             {
                 result = true;
             }
@@ -1255,22 +1253,22 @@ namespace ApCent.myUserCtrl
         internal static DateTime GetBuildDate(string strDate, ref int minor)
         {
             string s;
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
+            int year = 0;
+            int month = 0;
+            int day = 0;
             DateTime result = default(DateTime);
             try
             {
                 s = strDate.Substring(1, 2);
-                num = int.Parse(s);
-                num += 2000;
+                year = int.Parse(s);
+                year += 2000;
                 s = strDate.Substring(4, 2);
-                num2 = int.Parse(s);
+                month = int.Parse(s);
                 s = strDate.Substring(6, 2);
-                num3 = int.Parse(s);
+                day = int.Parse(s);
                 s = strDate.Substring(9);
                 minor = int.Parse(s);
-                result = new DateTime(num, num2, num3);
+                result = new DateTime(year, month, day);
             }
             catch (Exception ex)
             {
