@@ -139,8 +139,8 @@ namespace ApCent.myUserCtrl
             try
             {
                 http_obj2 = new HTTP_DL_LIB(DL_UI_Callback2, DL_UI_Completed_Callback2);
-                string text = http_obj2.Get_DL_Server_Addr();
-                App.eLog.wrLog("Download server is " + text);
+                string serverAddr = http_obj2.Get_DL_Server_Addr();
+                App.eLog.wrLog("Download server is " + serverAddr);
             }
             catch (Exception ex2)
             {
@@ -151,9 +151,9 @@ namespace ApCent.myUserCtrl
             CopyPic_Task();
             cm.AddHandler(MenuItem.ClickEvent, new RoutedEventHandler(MenuItem_Click));
             MenuItem menuItem = new MenuItem();
-            string str32 = "Uninstall";
-            App.GetMultiLangStr(108, ref str32);
-            menuItem.Header = str32;
+            string uninstallText = "Uninstall";
+            App.GetMultiLangStr(108, ref uninstallText);
+            menuItem.Header = uninstallText;
             cm.Items.Add(menuItem);
             gapp_page_count = (App.lstApInfo.Count - count_of_service) / 24;
             if (App.lstApInfo.Count % 24 != 0)
@@ -204,11 +204,11 @@ namespace ApCent.myUserCtrl
             }
             for (int i = 0; i < App.lstApInfo.Count; i++)
             {
-                ApInfo value = App.lstApInfo[i];
-                if (value.ap_num == _apNum)
+                ApInfo apInfo = App.lstApInfo[i];
+                if (apInfo.ap_num == _apNum)
                 {
-                    value.bHide = _Hide;
-                    App.lstApInfo[i] = value;
+                    apInfo.bHide = _Hide;
+                    App.lstApInfo[i] = apInfo;
                     Delg_UpdApBtn method = delg_UpdApBtn;
                     Dispatcher.Invoke(method, 1);
                     break;
@@ -1481,7 +1481,7 @@ namespace ApCent.myUserCtrl
         {
             if (App.this_wnd != IntPtr.Zero)
             {
-                App.SetWindowPos(App.this_wnd, HWND_BOTTOM, 0, 0, 0, 0, 3u);
+                App.SetWindowPos(App.this_wnd, HWND_BOTTOM, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE);
             }
         }
 
@@ -1598,41 +1598,41 @@ namespace ApCent.myUserCtrl
 
         private void uninst_task()
         {
-            string text = null;
-            string runFromTempArg = null;
-            int num = -1;
-            int num2 = -1;
-            text = unInstApInfo.uninstall;
-            num = text.IndexOf("/M");
-            if (num != -1)
+            string uninstCmd = null;
+            string uninstArgs = null;
+            int argIdx = -1;
+            int dashIdx = -1;
+            uninstCmd = unInstApInfo.uninstall;
+            argIdx = uninstCmd.IndexOf("/M");
+            if (argIdx != -1)
             {
-                runFromTempArg = text.Substring(num);
-                runFromTempArg += " /X";
-                text = text.Substring(0, num - 1);
+                uninstArgs = uninstCmd.Substring(argIdx);
+                uninstArgs += " /X";
+                uninstCmd = uninstCmd.Substring(0, argIdx - 1);
             }
             else
             {
-                num = text.IndexOf("-runfromtemp");
-                if (num != -1)
+                argIdx = uninstCmd.IndexOf("-runfromtemp");
+                if (argIdx != -1)
                 {
-                    runFromTempArg = text.Substring(num);
-                    text = text.Substring(0, num - 1);
-                    num2 = runFromTempArg.IndexOf('-', 1);
-                    if (num2 != -1)
+                    uninstArgs = uninstCmd.Substring(argIdx);
+                    uninstCmd = uninstCmd.Substring(0, argIdx - 1);
+                    dashIdx = uninstArgs.IndexOf('-', 1);
+                    if (dashIdx != -1)
                     {
-                        runFromTempArg = runFromTempArg.Substring(num2);
+                        uninstArgs = uninstArgs.Substring(dashIdx);
                     }
                 }
             }
-            if (runFromTempArg == null)
+            if (uninstArgs == null)
             {
                 MessageBox.Show("Invaild uninstall command", "ApCent.exe", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
             else
             {
-                if (App.LaunchApp(text, runFromTempArg, bWait: true) != 0)
+                if (App.LaunchApp(uninstCmd, uninstArgs, bWait: true) != 0)
                 {
-                    App.eLog.wrLog("Uninstall fail: " + text);
+                    App.eLog.wrLog("Uninstall fail: " + uninstCmd);
                 }
             }
             t6.Start();
@@ -1654,60 +1654,60 @@ namespace ApCent.myUserCtrl
 
         private void UpdApBtn()
         {
-            List<ApInfo> list = new List<ApInfo>();
-            List<ApInfo> list2 = new List<ApInfo>();
-            List<int> list3 = new List<int>();
-            List<int> list4 = new List<int>();
-            ReadRegData(Registry.LocalMachine, ref list);
-            list2.AddRange(App.lstApInfo);
-            for (int i = 0; i < list2.Count; i++)
+            List<ApInfo> lstRegAp = new List<ApInfo>();
+            List<ApInfo> lstOldAp = new List<ApInfo>();
+            List<int> lstAdded = new List<int>();
+            List<int> lstRemoved = new List<int>();
+            ReadRegData(Registry.LocalMachine, ref lstRegAp);
+            lstOldAp.AddRange(App.lstApInfo);
+            for (int i = 0; i < lstOldAp.Count; i++)
             {
-                ApInfo apInfo = list2[i];
-                bool flag = false;
-                foreach (ApInfo item in list)
+                ApInfo apInfo = lstOldAp[i];
+                bool bFound = false;
+                foreach (ApInfo regAp in lstRegAp)
                 {
-                    if (apInfo.ap_num == item.ap_num)
+                    if (apInfo.ap_num == regAp.ap_num)
                     {
-                        flag = true;
+                        bFound = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!bFound)
                 {
                     App.eLog.wrLog("Remove app btn: " + apInfo.ap_name);
-                    list4.Add(i);
+                    lstRemoved.Add(i);
                 }
             }
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < lstRegAp.Count; j++)
             {
-                ApInfo apInfo2 = list[j];
-                bool flag = false;
-                foreach (ApInfo item2 in list2)
+                ApInfo apInfo2 = lstRegAp[j];
+                bool bFound = false;
+                foreach (ApInfo oldAp in lstOldAp)
                 {
-                    if (apInfo2.ap_num == item2.ap_num)
+                    if (apInfo2.ap_num == oldAp.ap_num)
                     {
-                        flag = true;
-                        apInfo2.bHide = item2.bHide;
-                        list[j] = apInfo2;
+                        bFound = true;
+                        apInfo2.bHide = oldAp.bHide;
+                        lstRegAp[j] = apInfo2;
                         break;
                     }
                 }
-                if (!flag)
+                if (!bFound)
                 {
-                    list3.Add(j);
+                    lstAdded.Add(j);
                     CopyPicToTmp(ref apInfo2);
                     App.eLog.wrLog("Add new app btn : " + apInfo2.ap_name);
                 }
             }
             int iBtn = 0;
-            if (list4.Count != 0 || list3.Count != 0)
+            if (lstRemoved.Count != 0 || lstAdded.Count != 0)
             {
                 iBtn = 1;
             }
             Dispatcher.Invoke(new Action(() =>
             {
                 App.lstApInfo.Clear();
-                App.lstApInfo.AddRange(list);
+                App.lstApInfo.AddRange(lstRegAp);
             }));
             Delg_UpdApBtn method = delg_UpdApBtn;
             Dispatcher.Invoke(method, iBtn);
