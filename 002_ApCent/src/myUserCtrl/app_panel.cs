@@ -96,11 +96,11 @@ namespace ApCent.myUserCtrl
 
         private List<ThrPartData> lstThrPartData_Tmp = new List<ThrPartData>();
 
-        private DispatcherTimer t6 = new DispatcherTimer();
+        private DispatcherTimer updApBtnTimer = new DispatcherTimer();
 
-        private DispatcherTimer t7 = new DispatcherTimer();
+        private DispatcherTimer thirdPartyTimer = new DispatcherTimer();
 
-        private DispatcherTimer t8 = new DispatcherTimer();
+        private DispatcherTimer chkNotifyTimer = new DispatcherTimer();
 
         private Grid gapp_grid_1 = new Grid();
 
@@ -164,13 +164,13 @@ namespace ApCent.myUserCtrl
             GApp_switch.CurPage = 0;
             BuildGAppGrid(bInit: true);
             pageTransitionControl2.ShowPage(gapp_grid_1);
-            t6.Tick += t6_handler;
-            t6.Interval = new TimeSpan(0, 0, 4);
-            t6.Start();
-            t7.Tick += t7_handler;
-            t7.Interval = new TimeSpan(0, 0, 4);
-            t8.Tick += t8_handler;
-            t8.Interval = new TimeSpan(4, 0, 0);
+            updApBtnTimer.Tick += updApBtnTimer_handler;
+            updApBtnTimer.Interval = new TimeSpan(0, 0, 4);
+            updApBtnTimer.Start();
+            thirdPartyTimer.Tick += thirdPartyTimer_handler;
+            thirdPartyTimer.Interval = new TimeSpan(0, 0, 4);
+            chkNotifyTimer.Tick += chkNotifyTimer_handler;
+            chkNotifyTimer.Interval = new TimeSpan(4, 0, 0);
             Task.Factory.StartNew(delegate
             {
                 ReadWsXml();
@@ -198,9 +198,9 @@ namespace ApCent.myUserCtrl
 
         public void HideApBtn(int _apNum, bool _Hide)
         {
-            if (t6.IsEnabled)
+            if (updApBtnTimer.IsEnabled)
             {
-                t6.Stop();
+                updApBtnTimer.Stop();
             }
             for (int i = 0; i < App.lstApInfo.Count; i++)
             {
@@ -214,7 +214,7 @@ namespace ApCent.myUserCtrl
                     break;
                 }
             }
-            t6.Start();
+            updApBtnTimer.Start();
         }
 
         private void App_panel_rootGrid_Loaded(object sender, RoutedEventArgs e)
@@ -238,8 +238,8 @@ namespace ApCent.myUserCtrl
                             break;
                     }
                 }
-                t7.Start();
-                t8.Start();
+                thirdPartyTimer.Start();
+                chkNotifyTimer.Start();
                 bLoaded = true;
             }
         }
@@ -815,9 +815,9 @@ namespace ApCent.myUserCtrl
             Task_procNotifyData.ContinueWith(delegate
             {
                 base.Dispatcher.Invoke(new Action(ApplyLv2ToUI));
-                t6.Stop();
+                updApBtnTimer.Stop();
                 ApplyLv1ToUI();
-                t6.Start();
+                updApBtnTimer.Start();
             });
         }
 
@@ -1589,10 +1589,10 @@ namespace ApCent.myUserCtrl
             {
                 GetNotifyData2();
                 SortingNotifyData();
-                t6.Stop();
+                updApBtnTimer.Stop();
                 base.Dispatcher.Invoke(new Action(ApplyLv2ToUI));
                 ApplyLv1ToUI();
-                t6.Start();
+                updApBtnTimer.Start();
             }
         }
 
@@ -1635,7 +1635,7 @@ namespace ApCent.myUserCtrl
                     App.eLog.wrLog("Uninstall fail: " + uninstCmd);
                 }
             }
-            t6.Start();
+            updApBtnTimer.Start();
             bUninstalling = false;
         }
 
@@ -1725,7 +1725,7 @@ namespace ApCent.myUserCtrl
                 return;
             }
             pre_uninst_item = uninst_item;
-            t6.Stop();
+            updApBtnTimer.Stop();
             bUninstalling = true;
             unInstApInfo = App.lstApInfo[uninst_num];
             App.lstApInfo.RemoveAt(uninst_num);
@@ -1895,7 +1895,7 @@ namespace ApCent.myUserCtrl
             }
         }
 
-        private void t6_handler(object sender, EventArgs e)
+        private void updApBtnTimer_handler(object sender, EventArgs e)
         {
             if (pre_uninst_item != -1)
             {
@@ -1907,7 +1907,7 @@ namespace ApCent.myUserCtrl
             }.Start();
         }
 
-        private void t7_handler(object sender, EventArgs e)
+        private void thirdPartyTimer_handler(object sender, EventArgs e)
         {
             GetInstalledThirdPartyApp(bRe_Enum: true);
             if (lstThrPartData.Count != lstThrPartData_Tmp.Count)
@@ -1921,7 +1921,7 @@ namespace ApCent.myUserCtrl
             }
         }
 
-        private void t8_handler(object sender, EventArgs e)
+        private void chkNotifyTimer_handler(object sender, EventArgs e)
         {
             new Thread(ChkNotify_Thread)
             {
