@@ -333,19 +333,19 @@ namespace ApCent.myUserCtrl
         /// </summary>
         private void modifyXml(string xmlFile, string name, string value, int iSeq)
         {
-            int num = 0;
+            int childIdx = 0;
             XmlDocument xmlDocument = new XmlDocument();
             // With a null resolver, external DTDs and entities are not fetched while loading.
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(xmlFile);
             foreach (XmlElement xmlElement in xmlDocument.SelectSingleNode("Update").ChildNodes)
             {
-                if (xmlElement.GetAttribute("Desp") == name && num == iSeq)
+                if (xmlElement.GetAttribute("Desp") == name && childIdx == iSeq)
                 {
                     xmlElement.SetAttribute("Install", value);
                     break;
                 }
-                num++;
+                childIdx++;
             }
             xmlDocument.Save(xmlFile);
         }
@@ -406,21 +406,21 @@ namespace ApCent.myUserCtrl
                 // event below.
                 if (ucForm.IsSelected)
                 {
-                    bool flag = true;
+                    bool bAllSelected = true;
                     for (int i = 0; i < this.sp_content.Children.Count; i++)
                     {
-                        ucForm1 ucForm2 = this.sp_content.Children[i] as ucForm1;
-                        if (ucForm2 == null)
+                        ucForm1 row = this.sp_content.Children[i] as ucForm1;
+                        if (row == null)
                         {
                             return;
                         }
-                        if (!ucForm2.IsSelected)
+                        if (!row.IsSelected)
                         {
-                            flag = false;
+                            bAllSelected = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (bAllSelected)
                     {
                         if (!this.chkbx_selectAll.IsChecked.Value)
                         {

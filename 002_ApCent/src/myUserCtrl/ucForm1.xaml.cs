@@ -146,7 +146,7 @@ namespace ApCent.myUserCtrl
         /// </summary>
         public void SetIcon2(UpdInfo ui)
         {
-            bool flag = true;
+            bool bApIcon = true;
             BitmapImage bitmapImage = new BitmapImage();
             try
             {
@@ -158,9 +158,9 @@ namespace ApCent.myUserCtrl
             }
             catch (Exception)
             {
-                flag = false;
+                bApIcon = false;
             }
-            if (!flag)
+            if (!bApIcon)
             {
                 try
                 {
