@@ -1364,26 +1364,16 @@ namespace ApCent.myUserCtrl
         private void InitGrid(ref Grid _grid)
         {
             _grid.ShowGridLines = false;
-            ColumnDefinition item = new ColumnDefinition();
-            ColumnDefinition item2 = new ColumnDefinition();
-            ColumnDefinition item3 = new ColumnDefinition();
-            ColumnDefinition item4 = new ColumnDefinition();
-            ColumnDefinition item5 = new ColumnDefinition();
-            ColumnDefinition item6 = new ColumnDefinition();
-            _grid.ColumnDefinitions.Add(item);
-            _grid.ColumnDefinitions.Add(item2);
-            _grid.ColumnDefinitions.Add(item3);
-            _grid.ColumnDefinitions.Add(item4);
-            _grid.ColumnDefinitions.Add(item5);
-            _grid.ColumnDefinitions.Add(item6);
-            RowDefinition item7 = new RowDefinition();
-            RowDefinition item8 = new RowDefinition();
-            RowDefinition item9 = new RowDefinition();
-            RowDefinition item10 = new RowDefinition();
-            _grid.RowDefinitions.Add(item7);
-            _grid.RowDefinitions.Add(item8);
-            _grid.RowDefinitions.Add(item9);
-            _grid.RowDefinitions.Add(item10);
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+            _grid.RowDefinitions.Add(new RowDefinition());
+            _grid.RowDefinitions.Add(new RowDefinition());
+            _grid.RowDefinitions.Add(new RowDefinition());
+            _grid.RowDefinitions.Add(new RowDefinition());
             _grid.Margin = new Thickness(55.0, 22.0, 55.0, 40.0);
         }
 
