@@ -463,7 +463,7 @@ namespace ApCent.myUserCtrl
             string name = "Software\\Gigabyte\\AppCenter\\ApInfo\\AmbientLED";
             foreach (ApInfo apInfo in App.lstApInfo)
             {
-                if (!(apInfo.ap_name.ToLower() == "ambient led"))
+                if (apInfo.ap_name.ToLower() != "ambient led")
                 {
                     continue;
                 }
@@ -1400,7 +1400,7 @@ namespace ApCent.myUserCtrl
             int startIndex = -1;
             int colorCount;
             string oldValue = null;
-            colorCount = ((!(App.chipsetType == "2")) ? 3 : 4);
+            colorCount = ((App.chipsetType != "2") ? 3 : 4);
             picPath = picPath.ToLower();
             startIndex = picPath.IndexOf("color");
             if (startIndex == -1)
@@ -1840,7 +1840,7 @@ namespace ApCent.myUserCtrl
         private void tabbtn_MouseEnter(object sender, MouseEventArgs e)
         {
             ucTabBtn ucTabBtn = sender as ucTabBtn;
-            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && ucTabBtn.Name != curAppPage)
             {
                 ucTabBtn.SetHoverState(bHover: true);
             }
@@ -1849,7 +1849,7 @@ namespace ApCent.myUserCtrl
         private void tabbtn_MouseLeave(object sender, MouseEventArgs e)
         {
             ucTabBtn ucTabBtn = sender as ucTabBtn;
-            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && ucTabBtn.Name != curAppPage)
             {
                 ucTabBtn.SetHoverState(bHover: false);
             }
@@ -1858,7 +1858,7 @@ namespace ApCent.myUserCtrl
         private void tabbtn_MouseLButtonDown(object sender, MouseButtonEventArgs e)
         {
             ucTabBtn ucTabBtn = sender as ucTabBtn;
-            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && ucTabBtn.Name != curAppPage)
             {
                 switch (ucTabBtn.Name)
                 {
@@ -1879,7 +1879,7 @@ namespace ApCent.myUserCtrl
         private void tabbtn_MouseLButtonUp(object sender, MouseButtonEventArgs e)
         {
             ucTabBtn ucTabBtn = sender as ucTabBtn;
-            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && !(ucTabBtn.Name == curAppPage))
+            if (ucTabBtn != null && !ucTabBtn.bDisable && !ucTabBtn.bIsSelected && ucTabBtn.Name != curAppPage)
             {
                 switch_to_page(ucTabBtn.Name);
             }

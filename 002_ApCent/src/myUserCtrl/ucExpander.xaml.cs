@@ -147,7 +147,7 @@ namespace ApCent.myUserCtrl
         /// </summary>
         public void CheckedAllItem(bool bCheckAll = true)
         {
-            this.chkbx_selectAll.IsChecked = new bool?(bCheckAll);
+            this.chkbx_selectAll.IsChecked = bCheckAll;
             this.CheckAll(bCheckAll);
         }
 
@@ -282,7 +282,7 @@ namespace ApCent.myUserCtrl
         /// </summary>
         public void Clear()
         {
-            this.chkbx_selectAll.IsChecked = new bool?(false);
+            this.chkbx_selectAll.IsChecked = false;
             if (this.sp_content.Children.Count > 0)
             {
                 this.sp_content.Children.Clear();
@@ -311,7 +311,7 @@ namespace ApCent.myUserCtrl
         /// </summary>
         public void ChangChildLanguage()
         {
-            if (!(base.Name == "expander_Bios"))
+            if (base.Name != "expander_Bios")
             {
                 for (int i = 0; i < this.sp_content.Children.Count; i++)
                 {
@@ -356,7 +356,7 @@ namespace ApCent.myUserCtrl
         /// </summary>
         private void CheckAll(bool bCheck)
         {
-            if (!(base.Name == "expander_Bios"))
+            if (base.Name != "expander_Bios")
             {
                 for (int i = 0; i < this.sp_content.Children.Count; i++)
                 {
@@ -394,7 +394,7 @@ namespace ApCent.myUserCtrl
 
         private void NotifyItemSelected(object sender, EventArgs e)
         {
-            if (!(base.Name == "expander_Bios"))
+            if (base.Name != "expander_Bios")
             {
                 ucForm1 ucForm = sender as ucForm1;
                 if (ucForm == null)
@@ -424,7 +424,7 @@ namespace ApCent.myUserCtrl
                     {
                         if (!this.chkbx_selectAll.IsChecked.Value)
                         {
-                            this.chkbx_selectAll.IsChecked = new bool?(true);
+                            this.chkbx_selectAll.IsChecked = true;
                         }
                     }
                     // Any item whose name contains "nis", in any case, drives the InstNT registry
@@ -445,7 +445,7 @@ namespace ApCent.myUserCtrl
                 {
                     if (this.chkbx_selectAll.IsChecked.Value)
                     {
-                        this.chkbx_selectAll.IsChecked = new bool?(false);
+                        this.chkbx_selectAll.IsChecked = false;
                     }
                     if (ucForm.ItemName.ToLower().Contains("nis"))
                     {
@@ -463,7 +463,7 @@ namespace ApCent.myUserCtrl
                     return;
                 }
                 // The BIOS panel holds one row, so the header box simply follows it.
-                this.chkbx_selectAll.IsChecked = new bool?(ucForm3.IsSelected);
+                this.chkbx_selectAll.IsChecked = ucForm3.IsSelected;
             }
         }
     }

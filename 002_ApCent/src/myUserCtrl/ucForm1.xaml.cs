@@ -57,7 +57,7 @@ namespace ApCent.myUserCtrl
                 // raises Click.
                 if (value != this.chkbx_select.IsChecked.Value)
                 {
-                    this.chkbx_select.IsChecked = new bool?(value);
+                    this.chkbx_select.IsChecked = value;
                 }
             }
         }

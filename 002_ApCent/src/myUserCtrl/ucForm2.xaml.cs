@@ -19,7 +19,7 @@ namespace ApCent.myUserCtrl
             {
                 if (value != this.chkbx_bios_select.IsChecked.Value)
                 {
-                    this.chkbx_bios_select.IsChecked = new bool?(value);
+                    this.chkbx_bios_select.IsChecked = value;
                 }
             }
         }
