@@ -40,9 +40,9 @@ namespace ApCent
         /// Plain field copy with no checks; fSize keeps whatever value is passed, including zero or
         /// negative.
         /// </summary>
-        public UAPInfo(int val, string fName, string build, long fsize)
+        public UAPInfo(int apNum, string fName, string build, long fsize)
         {
-            uApNum = val;
+            uApNum = apNum;
             Folder = fName;
             Build = build;
             fSize = fsize;
@@ -70,8 +70,8 @@ namespace ApCent
         /// <summary>
         /// bDis sets bDisBtn; the struct only carries the values and applies nothing itself.
         /// </summary>
-        public FUParam(bool bDis, int num, string tip)
-        { bDisBtn = bDis; iApNum = num; sTip = tip; }
+        public FUParam(bool bDis, int apNum, string tip)
+        { bDisBtn = bDis; iApNum = apNum; sTip = tip; }
     }
 
     public struct AvaApInfo
