@@ -186,13 +186,13 @@ namespace ApCent.myUserCtrl
 
         public void ChangeLang()
         {
-            foreach (WSetBtn item in wset_grid1.Children)
+            foreach (WSetBtn wsBtn in wset_grid1.Children)
             {
-                item.ChangeLanguage();
+                wsBtn.ChangeLanguage();
             }
-            foreach (WSetBtn item2 in wset_grid2.Children)
+            foreach (WSetBtn wsBtn in wset_grid2.Children)
             {
-                item2.ChangeLanguage();
+                wsBtn.ChangeLanguage();
             }
         }
 
@@ -1111,16 +1111,16 @@ namespace ApCent.myUserCtrl
             }
             foreach (NotifyData notifyData in App.lstNotifyData)
             {
-                foreach (ApInfo item in lstAp)
+                foreach (ApInfo apInfo in lstAp)
                 {
-                    if (notifyData.Ap_Num != item.ap_num || !InModelList(notifyData, App.modelName) || !CheckBuildDate(item.version, notifyData.ver_start, notifyData.ver_end))
+                    if (notifyData.Ap_Num != apInfo.ap_num || !InModelList(notifyData, App.modelName) || !CheckBuildDate(apInfo.version, notifyData.ver_start, notifyData.ver_end))
                     {
                         continue;
                     }
                     switch (notifyData.level)
                     {
                         case 1:
-                            App.eLog.wrLog($"[msg_541]: lstLv1App.Add(), Name: {item.ap_name}, ver: {item.version}, ver_end: {notifyData.ver_end}");
+                            App.eLog.wrLog($"[msg_541]: lstLv1App.Add(), Name: {apInfo.ap_name}, ver: {apInfo.version}, ver_end: {notifyData.ver_end}");
                             App.lstLv1App.Add(notifyData.Ap_Num);
                             break;
                         case 2:
